@@ -1,0 +1,51 @@
+using System;
+using System.Threading.Tasks;
+using System.Threading;
+using Autodesk.Revit.DB;
+
+namespace Obvivel.Revit2022.Worker
+{
+    public static class RevitWorkManager
+    {
+        public static void InTransaction(Document document, string name, Action<Document> action)
+        {
+            var tranny = new Transaction(document, name);
+            tranny.Start();
+            action(document);
+            tranny.Commit();
+        }
+        
+        /// <summary>
+        /// Runs the action once plus up to numRetries more times, waiting waitTime ms between
+        /// tries. For example, numRetries 2 allows three runs and rethrows the third failure; 0 or
+        /// less rethrows the first.
+        /// </summary>
+        public static void Execute(int numRetries, int waitTime, Action action)
+        {
+            var retry = true;
+            var count = 0;
+            do
+            {
+                try
+                {
+                    action();
+                    retry = false;
+                }
+                catch (Exception)
+                {
+                    count += 1;
+                    if (count > numRetries) throw;
+                    // Blocks the calling thread for the whole wait.
+                    Delay(waitTime).Wait();
+                }
+            } while (retry && count <= numRetries);
+        }
+      static Task Delay(int milliseconds)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            // A period of -1 makes the timer fire only once, after the given milliseconds.
+            new Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
+            return tcs.Task;
+        }
+    }
+}

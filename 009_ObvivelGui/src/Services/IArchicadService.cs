@@ -1,0 +1,14 @@
+using Obvivel.Gui.Models;
+
+
+namespace Obvivel.Gui.Services
+{
+    public interface IArchicadService
+    {
+        /// <summary>
+        /// Returns JSON text. PerformingAction and customIndexNumber are passed into that output as
+        /// given.
+        /// </summary>
+        string TransformWallToArchicadJson(Wall wall, bool isCeiling, int PerformingAction, string customIndexNumber);
+    }
+}

@@ -1,0 +1,13 @@
+using Obvivel.Gui.Models;
+using Obvivel.Gui.Utilitiies;
+
+namespace Obvivel.Gui.Services
+{
+    public interface IArchicadXmlService
+    {
+        /// <summary>
+        /// isCeiling matters because ceilings also arrive as the Wall model.
+        /// </summary>
+        void SaveXmlForWall(Wall wall, bool isCeiling);
+    }
+}

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Diagnostics.SymbolStore;
+using System.Windows;
+using System.Windows.Forms;
+using Obvivel.Gui.Models;
+using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.ViewModel;
+using Obvivel.DataAccessLayer;
+using Obvivel.Gui.Common.Constant;
+
+namespace Obvivel.Gui.Services
+{
+    public interface IWallService
+    {
+        IEnumerable<WallCeilingType> GetWallTypes();
+        IEnumerable<WallCeilingType> GetCeilingTypes();
+        ElementType GetElementType(Wall obj);
+        /// <summary>
+        /// The two GetWalls overloads differ only in key type, so calling GetWalls(null) without a
+        /// cast is a compile error.
+        /// </summary>
+        IEnumerable<Wall> GetWalls(IEnumerable<int> enumerable);
+        IEnumerable<Wall> GetWalls(IEnumerable<string> enumerable);
+        /// <summary>
+        /// The sample wall is chosen by a collection of integer marks.
+        /// </summary>
+        Wall GetSampleWall(IEnumerable<int> mark);
+    }
+}

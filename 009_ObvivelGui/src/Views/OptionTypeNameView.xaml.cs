@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Obvivel.Gui.Models;
+using Obvivel.Gui.ViewModel;
+
+namespace Obvivel.Gui.Views
+{
+    /// <summary>
+    /// Interaction logic for OptionTypeNameView.xaml
+    /// </summary>
+    public partial class OptionTypeNameView : UserControl
+    {
+        public OptionTypeNameView()
+        {
+            InitializeComponent();
+        }
+
+        private void ValidateRevitNameCharsOnInput(object sender, TextCompositionEventArgs e)
+        {
+            // If any typed character fails Wall.IsInvalidNameChar, the whole input is rejected.
+            bool hasChar = e.Text.Any(Wall.IsInvalidNameChar);
+            e.Handled = hasChar;
+        }
+
+        private void ValidateRevitNameCharsOnPaste(object sender, DataObjectPastingEventArgs e)
+        {
+            // limit input to clipboard if pasting string
+            if (e.DataObject.GetDataPresent(typeof(String)))
+            {
+                String dataString = (String)e.DataObject.GetData(typeof(String));
+                // Pasting is all or nothing: one invalid character cancels the entire paste.
+                bool hasChar = dataString.Any(Wall.IsInvalidNameChar);
+                if (hasChar)
+                    e.CancelCommand();
+            }
+
+            // cancel paste since we can't be sure
+            //   the type of data in clipboard - could
+            //   be bitmap, enhmetafile, fileDrop etc
+            else
+                e.CancelCommand();
+        }
+    }
+}

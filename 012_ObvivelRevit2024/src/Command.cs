@@ -1,0 +1,239 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Obvivel.Revit2024.Worker;
+using Obvivel.Revit2024.Worker.ReadDB;
+using System.Collections.Generic;
+using static Obvivel.Revit2024.Worker.ReadDB.Program;
+
+namespace Obvivel.Revit2024
+{
+    /// <summary>
+    /// Manual mode: the methods below open and commit their own transactions.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    public class Command : IExternalCommand
+    {
+        public static List<Material> docMaterialsList = new List<Material>();
+        public static List<string> noMaterialList = new List<string>();
+
+        /// <summary>
+        /// Only captures the application and document handles into variables; it creates nothing.
+        /// </summary>
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            //pull app/doc/uiapp/uidoc to set as global variables that can be accessed easily.
+            variables.uiapp = commandData.Application;
+            variables.uidoc = variables.uiapp.ActiveUIDocument;
+            variables.app = variables.uiapp.Application;
+            variables.doc = variables.uidoc.Document;
+
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Queues interactive placement of the new type, so the user places instances after this
+        /// call returns. A null type is ignored.
+        /// </summary>
+        public static void DrawCeilngInProject(UIApplication uiapp,
+            UIDocument uidoc, Document doc,
+            CeilingType newCeilingType)
+        {
+            ElementType theElement = newCeilingType;
+
+            if (theElement != null)
+            {
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(theElement);
+            }
+        }
+
+        public static void DrawWallInProject(UIApplication uiapp,
+            UIDocument uidoc, Document doc,
+            WallType wt)
+        {
+            ElementType theElement = wt;
+
+            if (theElement != null)
+            {
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(theElement);
+            }
+        }
+
+        /// <summary>
+        /// Looks up the name first because Duplicate rejects a type name already in use, so
+        /// repeated requests reuse the existing type.
+        /// </summary>
+        public static WallType CreateRevitWallType(
+            UIApplication uiapp,
+            UIDocument uidoc,
+            Document doc,
+            RevitElement revitElement,
+            IDictionary<string, string> materialReplacements)
+        {
+            variables.uiapp = uiapp;
+            variables.uidoc = variables.uiapp.ActiveUIDocument;
+            variables.app = variables.uiapp.Application;
+            variables.doc = variables.uidoc.Document;
+
+            WallType newWallType = null;
+            newWallType = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
+
+            if (newWallType != null)
+            {
+                return newWallType;
+            }
+
+            // Tries each candidate base type until one builds successfully; if none exist or all
+            // fail, null is returned.
+            foreach (WallType wallTypeToDuplicate in RevitWorkerElements.GetBasicWallTypeToDuplicate(doc))
+            {
+                if (wallTypeToDuplicate != null)
+                {
+                    bool success = NewRevitWallType(doc, revitElement, materialReplacements, wallTypeToDuplicate, out newWallType);
+                    if (success)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            return newWallType;
+        }
+
+        /// <summary>
+        /// Two transactions: the first duplicates the type and adds parameters while Obvivel's
+        /// shared parameter file is active; the second sets the layers. On failure the half-built
+        /// type is deleted, so its name is free for the next candidate.
+        /// </summary>
+        private static bool NewRevitWallType(Document doc, RevitElement revitElement,
+            IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
+        {
+            //1) create new wall type, duplicate basic wall type
+            using (Transaction transaction_type = new Transaction(doc, "Creating Wall"))
+            {
+                transaction_type.Start();
+                // The user's shared parameter file path is saved here and restored when the layer
+                // step either commits or fails.
+                variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
+                doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
+
+                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                RevitWorkerElements.BlankAllParameterValues(newWallType);
+                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+
+                transaction_type.Commit();
+            }
+            
+            //2) create wall layers in new type
+            using (Transaction transaction_type = new Transaction(doc, "Adding Wall Layers"))
+            {
+                // Materials must exist before the layers that reference them are built.
+                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+
+                //3) create associated wall layers and scaffold assembly
+                CompoundStructure myCS = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                
+                transaction_type.Start();
+                try
+                {
+                    //assign new wall type 
+                    newWallType.SetCompoundStructure(myCS);
+
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    transaction_type.Commit();
+                }
+                catch (System.Exception e)
+                {
+                    System.Console.WriteLine(e);
+                    // Disposing the started, uncommitted transaction rolls it back; it has to be
+                    // closed before the clean-up transaction can start.
+                    transaction_type.Dispose();
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction transaction_type_c = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        transaction_type_c.Start();
+                        doc.Delete(newWallType.Id);
+                        transaction_type_c.Commit();
+                    }
+                    newWallType = null;
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Uses a single base ceiling type; if none is found, null is returned. A failure in
+        /// SetCompoundStructure is only written to the console, and the transaction still commits,
+        /// so the type keeps its parameters but not the new layers.
+        /// </summary>
+        public static CeilingType CreateRevitCeilingType(
+            UIApplication uiapp,
+            UIDocument uidoc,
+            Document doc,
+            RevitElement revitElement,
+            IDictionary<string, string> materialReplacements)
+        {
+            variables.uiapp = uiapp;
+            variables.uidoc = variables.uiapp.ActiveUIDocument;
+            variables.app = variables.uiapp.Application;
+            variables.doc = variables.uidoc.Document;
+
+            CeilingType newCeilingType = RevitWorkerElements.GetCeilingByName(doc, revitElement.RevitFamilyTypeName);
+
+            if (newCeilingType != null)
+            {
+                return newCeilingType;
+            }
+
+            //1) create new ceiling type, duplicate basic ceiling type
+            CeilingType ceilingTypeToDuplicate = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
+
+            if (ceilingTypeToDuplicate != null)
+            {
+                using (Transaction transaction_type = new Transaction(doc, "Create Ceiling"))
+                {
+                    transaction_type.Start();
+                    variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
+                    doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
+
+                    newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+                    RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+                    RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+
+                    transaction_type.Commit();
+                }
+
+                //2) create ceiling layers in new type
+                using (Transaction transaction_type = new Transaction(doc, "Adding Ceiling Layers"))
+                {
+                    // Ceilings share the wall-layer material helper.
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+
+                    //3) create associated ceiling layers and scaffold assembly
+                    CompoundStructure myCS = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    transaction_type.Start();
+                    try
+                    {
+                        //assign new ceiling type 
+                        newCeilingType.SetCompoundStructure(myCS);
+                    }
+                    catch (System.Exception e)
+                    {
+                        System.Console.WriteLine(e);
+
+                    }
+                    // Restores the user's shared parameter file on both the success and the
+                    // logged-failure paths.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    transaction_type.Commit();
+                }
+            }
+
+            return newCeilingType;
+        }
+    }
+}
