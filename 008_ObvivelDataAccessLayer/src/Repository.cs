@@ -114,7 +114,7 @@ namespace Obvivel.DataAccessLayer
                     Document d = new Document();
                     foreach (var key in f.Keys)
                     {
-                        d.Add(key, f[key]);
+                        d.Add(key, f[key].RawValue);
                     }
                     results.Add(d);
                 });
@@ -138,7 +138,7 @@ namespace Obvivel.DataAccessLayer
                     Document d = new Document();
                     foreach (var key in f.Keys)
                     {
-                        d.Add(key, f[key]);
+                        d.Add(key, f[key].RawValue);
                     }
                     results.Add(d);
                 });
@@ -164,7 +164,7 @@ namespace Obvivel.DataAccessLayer
                 if(wall!=null)
                  foreach (var key in wall.Keys)
                     {
-                        d.Add(key, wall[key]);
+                        d.Add(key, wall[key].RawValue);
                     }
                 return d;
             }
@@ -186,7 +186,7 @@ namespace Obvivel.DataAccessLayer
                 if (wall != null)
                     foreach (var key in wall.Keys)
                     {
-                        d.Add(key, wall[key]);
+                        d.Add(key, wall[key].RawValue);
                     }
                 return d;
             }
@@ -206,7 +206,7 @@ namespace Obvivel.DataAccessLayer
                     Document d = new Document();
                     foreach (var key in f.Keys)
                     {
-                        d.Add(key, f[key]);
+                        d.Add(key, f[key].RawValue);
                     }
                     results.Add(d);
                 });

@@ -1,5 +1,3 @@
-using Westwind.Utilities.Configuration;
-
 namespace RevitPlugin.Services.Utility
 {
 	public interface IPluginSettingsManager
