@@ -16,6 +16,7 @@ namespace Obvivel.Tests
 			_repository = new Repository();
 			_repository.DropCollection("Walls");
 			_repository.DropCollection("WallFilters");
+			_repository.DropCollection("CeilingFilters");
 		}
 
 		private static BsonDocument Wall(string model, BsonValue mark) => new BsonDocument { ["Model"] = model, ["Mark"] = mark, ["FileName"] = model + ".rfa" };

@@ -6,6 +6,7 @@ using System.Text;
 using Obvivel.DataAccessLayer;
 using GalaSoft.MvvmLight;
 using System.Collections.Immutable;
+using RevitPlugin.Services.Communications;
 
 namespace Obvivel.Gui.Models
 {
@@ -14,7 +15,7 @@ namespace Obvivel.Gui.Models
     /// live, so nothing is cached and no change notification is raised when entries change. A
     /// missing key gives null unless stated otherwise.
     /// </summary>
-    public class Wall : ObservableObject
+    public class Wall : ObservableObject, IRevitExportable
     {
         /// <summary>
         /// Characters stripped from generated type names, together with every control character.
@@ -101,7 +102,7 @@ namespace Obvivel.Gui.Models
         public string Brand => Properties.TryGetValue(WallPropertyNames.Brand, out string value) ? value : null;
         public string ASTM_E84_Properties => Properties.TryGetValue(WallPropertyNames.ASTM_E84_Properties, out string value) ? value : null;
         public string Discontinuous => Properties.TryGetValue(WallPropertyNames.Discontinuous, out string value) ? value : null;
-        public string ObvivelContact => Properties.TryGetValue(WallPropertyNames.OBRITROContact, out string value) ? value : null;
+        public string ObvivelContact => Properties.TryGetValue(WallPropertyNames.USGBContact, out string value) ? value : null;
         public string RepresentativeFRL => Properties.TryGetValue(WallPropertyNames.RepresentativeFRL, out string value) ? value : null;
         public string FRLBasis => Properties.TryGetValue(WallPropertyNames.FRLBasis, out string value) ? value : null;
         public string AC_Function => Properties.TryGetValue(WallPropertyNames.AC_Function, out string value) ? value : null;
@@ -182,7 +183,7 @@ namespace Obvivel.Gui.Models
         /// value defaults to null.
         /// </summary>
         public string AC23_Index =>
-            Properties.TryGetValue(WallPropertyNames.AC_Index, out string value)
+            Properties.TryGetValue(WallPropertyNames.AC23_Index, out string value)
                 ? value.Replace(",", "")
                 : value;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using Obvivel.Gui.Extensions;
 using Obvivel.Gui.Utilitiies;
 using Newtonsoft.Json;
 

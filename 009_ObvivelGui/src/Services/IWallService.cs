@@ -6,7 +6,6 @@ using Obvivel.Gui.Models;
 using Obvivel.Gui.Utilitiies;
 using Obvivel.Gui.ViewModel;
 using Obvivel.DataAccessLayer;
-using Obvivel.Gui.Common.Constant;
 
 namespace Obvivel.Gui.Services
 {

@@ -20,7 +20,7 @@ namespace Obvivel.Gui.Services
         public List<string> GetLatestRevitMaterials()
         {
             // The adapter answers with a JSON array of material names.
-            return JsonConvert.DeserializeObject<List<string>>(_revitAdapter.GetRevitData(RevitAction.GetAllMaterials));
+            return JsonConvert.DeserializeObject<List<string>>(_revitAdapter.GetRevitData(RevitAction.GetAvailableMaterials));
         }
 
         public Dictionary<string, string> GetSavedMaterials()

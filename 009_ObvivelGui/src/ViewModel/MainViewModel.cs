@@ -671,7 +671,8 @@ namespace Obvivel.Gui.ViewModel
 
         #endregion
 
-        public IEnumerable<WallCeilingType> WallTypes { get; set; }
+        private IEnumerable<WallCeilingType> _wallTypes;
+        public IEnumerable<WallCeilingType> WallTypes { get => _wallTypes; set => Set(ref _wallTypes, value); }
 
         public IEnumerable<Wall> Walls
         {
@@ -734,7 +735,8 @@ namespace Obvivel.Gui.ViewModel
             }
         }
 
-        public IEnumerable<WallCeilingType> CeilingTypes { get; set; }
+        private IEnumerable<WallCeilingType> _ceilingTypes;
+        public IEnumerable<WallCeilingType> CeilingTypes { get => _ceilingTypes; set => Set(ref _ceilingTypes, value); }
         public IEnumerable<FireRating> FireRatingLevel { get; set; }
         public IEnumerable<MasColFixItem> WallHeightCeilingPressure { get; set; }
         public IEnumerable<MasColFixItem> MasonaryType { get; set; }
@@ -3018,6 +3020,9 @@ namespace Obvivel.Gui.ViewModel
         /// </summary>
         private static void ShowAppropriateUpdatesView()
         {
+            if (Globals.IsForArchicad)
+                ShowUpdatesViewArchicad();
+            else
                 ShowUpdatesView();
         }
 
@@ -3729,7 +3734,7 @@ namespace Obvivel.Gui.ViewModel
             _analyticsService.Flush();
 
            
-            Messenger.Default.Unregister<IsBusyMessage>(this, e => IsBusy = e.IsBusy);
+            Messenger.Default.Unregister<IsBusyMessage>(this);
 
             Messenger.Default.Unregister<ViewCollectionViewSourceMessageToken>(this);
             base.Cleanup();

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Obvivel.Gui.Controls;
 using Obvivel.Gui.Utilitiies;
 using GalaSoft.MvvmLight.Messaging;
-using BIM.Edge.AppInsights;
 
 namespace Obvivel.Gui.Views
 {

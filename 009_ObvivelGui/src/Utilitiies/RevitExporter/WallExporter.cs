@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RevitPlugin.Services.Communications;
+using Obvivel.Gui.Models;
 
 namespace Obvivel.Gui.Utilitiies.RevitExporter
 {

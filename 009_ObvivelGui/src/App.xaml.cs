@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.ViewModel;
+using Obvivel.Gui.Views;
+
+namespace Obvivel.Gui
+{
+    /// <summary>
+    /// The start. Revit launches the program with "pid=&lt;process id&gt; revitv=&lt;year&gt;"
+    /// (RevitAdapter reads the pid itself); without pid= it is the ArchiCAD flavour, whose version
+    /// comes as "acv=&lt;version&gt;".
+    /// </summary>
+    public partial class App : Application
+    {
+        private const string AvailableMaterialsFile = "Data/Materials/available_materials.json";
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            Globals.IsForArchicad = Argument(e.Args, "pid=") == null;
+            int.TryParse(Argument(e.Args, "acv="), out var archicadVersion);
+            Globals.ArchicadVersion = archicadVersion;
+            Globals.AvailableMaterials = JsonHelper.DeserializeObjectFromJsonFile<Dictionary<string, string>>(DirectoryHelper.BIMWizardPath + AvailableMaterialsFile);
+
+            MainWindow = new MainView();
+            MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            ViewModelLocator.Cleanup();
+            base.OnExit(e);
+        }
+
+        private static string Argument(IEnumerable<string> args, string prefix)
+        {
+            return args.Where(a => a.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).Select(a => a.Substring(prefix.Length)).FirstOrDefault();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Obvivel.Gui.Utilitiies
+{
+    public static class Property
+    {
+        /// <summary>
+        /// The member's name: Name(() => SelectedWallType) gives "SelectedWallType".
+        /// </summary>
+        public static string Name<T>(Expression<Func<T>> property)
+        {
+            return ((MemberExpression)property.Body).Member.Name;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
+using Obvivel.Gui.Utilitiies.Messages;
+
+namespace Obvivel.Gui.Utilitiies
+{
+    /// <summary>
+    /// Runs work off the UI thread, and reports through IsBusyMessage while any work runs.
+    /// </summary>
+    public static class ServiceDispatcher
+    {
+        private static int _running;
+
+        public static Task InvokeAsync(Action work)
+        {
+            Interlocked.Increment(ref _running);
+            Messenger.Default.Send(new IsBusyMessage { IsBusy = true });
+            return Task.Run(() =>
+            {
+                try
+                {
+                    work();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                }
+                finally
+                {
+                    Messenger.Default.Send(new IsBusyMessage { IsBusy = Interlocked.Decrement(ref _running) > 0 });
+                }
+            });
+        }
+    }
+}

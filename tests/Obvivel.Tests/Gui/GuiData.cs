@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using Obvivel.DataAccessLayer;
+using Obvivel.Gui.Models;
+using Obvivel.Gui.Utilitiies;
+
+namespace Obvivel.Tests.Gui
+{
+	/// <summary>
+	/// Gives the GUI's code the data it ships with: the Data folder copied into the run's BIMWizard
+	/// folder, the sample database rebuilt from its JSON (other tests drop collections), and the
+	/// per-user files in the run's own folder.
+	/// </summary>
+	static class GuiData
+	{
+		public static string DataFolder => Path.Combine(TestEnvironment.BimWizardFolder, "Data");
+
+		public static void Init()
+		{
+			TestEnvironment.Init();
+			if (!Directory.Exists(DataFolder))
+				ArchicadMaterialHelper.CopyAll(new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data")), new DirectoryInfo(DataFolder));
+
+			var repository = new Repository();
+			foreach (var collection in new[] { "Walls", "WallFilters", "CeilingFilters" })
+			{
+				repository.DropCollection(collection);
+				var json = File.ReadAllText(Path.Combine(DataFolder, "Database", collection + ".json"));
+				repository.AddDocuments(LiteDB.JsonSerializer.Deserialize(json).AsArray.Select(d => d.AsDocument), collection);
+				repository.SetIndexes(collection, new[] { "Mark", "Model", "FileName" });
+			}
+
+			var userFolder = Path.Combine(TestEnvironment.ProgramFolder, "User", Guid.NewGuid().ToString("N"));
+			DirectoryHelper.UserFolderDbPath = Path.Combine(userFolder, "UserFolders.json");
+			DirectoryHelper.MaterialsReplacementDbPath = Path.Combine(userFolder, "MaterialsReplacement.json");
+		}
+
+		public static CustomTypeName Name(params CustomTypeNamePart[] parts) => new CustomTypeName { Parts = parts.ToList() };
+
+		public static CustomTypeNamePart Field(string key) => new CustomTypeNamePart { PredefinedField = new FieldInfo { Key = key, Title = key } };
+	}
+}
