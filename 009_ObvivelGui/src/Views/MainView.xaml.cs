@@ -128,6 +128,56 @@ namespace Obvivel.Gui.Views
             return true;
         }
 
+        /// <summary>
+        /// The folder of the tree's selected item (a right click selects it), or null.
+        /// </summary>
+        private Guid? SelectedTreeFolder()
+        {
+            return (treeViewFolders.SelectedItem as TreeViewItem)?.Tag as Guid?;
+        }
+
+        private void NewFolder_OnClick(object sender, RoutedEventArgs e)
+        {
+            _vm.CreateNewFolder();
+            RefreshFolderTab();
+        }
+
+        private void NewSubFolder_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTreeFolder() is Guid folderGuid)
+            {
+                _vm.CreateNewFolder(folderGuid);
+                RefreshFolderTab();
+            }
+        }
+
+        private void DeleteFolder_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTreeFolder() is Guid folderGuid
+                && MessageBox.Show("Are you sure you want to delete this folder and its sub-folders?", "Delete Confirmation", MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
+            {
+                _vm.DeleteFolder(folderGuid);
+                RefreshFolderTab();
+            }
+        }
+
+        private void CopyFolder_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (SelectedTreeFolder() is Guid folderGuid)
+            {
+                _vm.CopyFolder(folderGuid);
+            }
+        }
+
+        /// <summary>
+        /// Pastes under the selected folder, or as a top folder when none is selected.
+        /// </summary>
+        private void PasteFolder_OnClick(object sender, RoutedEventArgs e)
+        {
+            _vm.PasteFolder(SelectedTreeFolder());
+            RefreshFolderTab();
+        }
+
         #endregion
 
         #region Tab Methods
@@ -239,6 +289,14 @@ namespace Obvivel.Gui.Views
                     _vm.UpdateCeilingAndWallTypeForMainTab();
                 }
             }
+        }
+
+        /// <summary>
+        /// A filter's remove button names its view model method in its Tag.
+        /// </summary>
+        private void RemoveFilter_OnClick(object sender, RoutedEventArgs e)
+        {
+            _vm.GetType().GetMethod((string)((FrameworkElement)sender).Tag).Invoke(_vm, null);
         }
 
         private void RegisterClassHandlers()

@@ -16,8 +16,8 @@ namespace Obvivel.Tests.Gui
 		{
 			var rows = ExcelHelper.ExtractExcel();
 
-			Assert.Equal(new[] { "2", "5", "1" }, rows.Select(r => r.Class));
-			var offices = rows[1];
+			Assert.Equal(new[] { "1", "1", "2", "2", "5", "5", "5" }, rows.Select(r => r.Class));
+			var offices = rows[4];
 			Assert.Equal(("1", "Steel"), (offices.Stories, offices.Framing));
 			Assert.Equal("Class 5 offices of one level with steel framing", offices.ResultsTitle);
 			Assert.Equal("OBV-EW-01", offices.Recommendations["External Wall%Recommended"]);
