@@ -116,7 +116,7 @@ namespace Obvivel.Revit2020
 		/// </summary>
 		public void UpdateMaterials()
 		{
-			AppBase.CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.GetMaterials);
+			AppBase.CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.GetAvailableMaterials);
 		}
 
 		/// <summary>

@@ -57,7 +57,7 @@ namespace Obvivel.Revit2020
 			// The payload is converted once and used by both Add and Get.
 			var revitElement = Program.ConvertDbObjectToRevitElement((Dictionary<string, object>)getDataFunc().Dictionary);
 
-			if (RevitAction.Add.Equals(action))
+			if (RevitAction.Paint.Equals(action))
 			{
 				// Defaults to no replacements. When additionalData is present it must contain the
 				// "materialReplacements" key, or the indexer throws.
@@ -91,7 +91,7 @@ namespace Obvivel.Revit2020
 					}
 				}
 			}
-			else if (RevitAction.Get.Equals(action))
+			else if (RevitAction.Save.Equals(action))
 			{
 				// Get creates or finds the type but never starts placement.
 				Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
@@ -129,7 +129,7 @@ namespace Obvivel.Revit2020
 			var application = uiApplication.Application;
 			var document = uiDocument.Document;
 
-			if (RevitAction.GetMaterials.Equals(action))
+			if (RevitAction.GetAvailableMaterials.Equals(action))
 			{
 				// Only material names are sent, as a JSON array of strings.
 				return JsonConvert.SerializeObject(RevitWorkerElements.GetMaterialList(document).Select(x => x.Name));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
+using RevitPlugin.Adapter.R2020.Worker;
 using Autodesk.Revit.UI;
 
 namespace Obvivel.Revit2020.Worker

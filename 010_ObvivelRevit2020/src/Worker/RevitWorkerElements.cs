@@ -1,23 +1,17 @@
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Obvivel.Revit2022.Worker.main_ui;
-using Obvivel.Revit2022.Worker.ReadDB.Program;
-using Microsoft.Win32;
+using static Obvivel.Revit2020.Worker.ReadDB.Program;
 using Newtonsoft.Json;
-using RevitPlugin.Adapter.Worker;
-using RevitPlugin.Adapter.Worker.Interface;
-using RevitPlugin.Adapter.Worker.Models;
-using RevitPlugin.ExternalCommand;
+using RevitPlugin.Adapter.R2020.Worker;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using View = Autodesk.Revit.DB.View;
 
-namespace Obvivel.Revit2022.Worker
+namespace Obvivel.Revit2020.Worker
 {
     /// <summary>
     /// This class contains collection of functions to add common elements to Revit Doc

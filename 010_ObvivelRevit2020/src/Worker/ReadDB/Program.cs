@@ -4,7 +4,7 @@ using System.Linq;
 using LiteDB;
 using Newtonsoft.Json;
 
-namespace Obvivel.Revit2022.Worker.ReadDB
+namespace Obvivel.Revit2020.Worker.ReadDB
 {
     public class Program
     {
