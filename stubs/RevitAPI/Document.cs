@@ -122,7 +122,7 @@ namespace Autodesk.Revit.DB
 			foreach (Element element in deleted)
 			{
 				int index = _elements.IndexOf(element);
-				Changed(element, () => _elements.Insert(index, element), Transaction.Change.Deleted);
+				Changed(element.Id, () => _elements.Insert(index, element), Transaction.Change.Deleted);
 				_elements.RemoveAt(index);
 			}
 			return deleted.Select(e => e.Id).ToList();
@@ -172,7 +172,7 @@ namespace Autodesk.Revit.DB
 
 		internal T Add<T>(T element) where T : Element
 		{
-			Changed(element, () => _elements.Remove(element), Transaction.Change.Added);
+			Changed(new ElementId(_lastId + 1), () => _elements.Remove(element), Transaction.Change.Added);
 			return Load(element, ++_lastId);
 		}
 
@@ -188,11 +188,11 @@ namespace Autodesk.Revit.DB
 		}
 
 		/// <summary>Records a change, with the action that undoes it, in the open transaction.</summary>
-		internal void Changed(Element element, Action undo, Transaction.Change change = Transaction.Change.Modified)
+		internal void Changed(ElementId id, Action undo, Transaction.Change change = Transaction.Change.Modified)
 		{
 			if (OpenTransaction == null)
 				throw new InvalidOperationException("Modifying the document is forbidden outside of an open transaction.");
-			OpenTransaction.Record(element?.Id, change, undo);
+			OpenTransaction.Record(id, change, undo);
 		}
 	}
 

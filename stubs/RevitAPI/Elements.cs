@@ -70,7 +70,7 @@ namespace Autodesk.Revit.DB
 			set
 			{
 				string old = _name;
-				Document?.Changed(this, () => _name = old);
+				Document?.Changed(Id, () => _name = old);
 				_name = value;
 			}
 		}
@@ -124,7 +124,7 @@ namespace Autodesk.Revit.DB
 			if (problem != null)
 				throw new ArgumentException("The compound structure is not valid: " + problem, nameof(structure));
 			CompoundStructure old = Structure;
-			Document.Changed(this, () => Structure = old);
+			Document.Changed(Id, () => Structure = old);
 			Structure = structure.Copy();
 		}
 	}

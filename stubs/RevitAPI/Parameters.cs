@@ -64,7 +64,7 @@ namespace Autodesk.Revit.DB
 			if (storageType != StorageType)
 				return false;
 			object old = _value;
-			_element.Document.Changed(_element, () => _value = old);
+			_element.Document.Changed(_element.Id, () => _value = old);
 			_value = value;
 			return true;
 		}

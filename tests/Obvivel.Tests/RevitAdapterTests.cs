@@ -58,7 +58,8 @@ namespace Obvivel.Tests
 		public NetTcpTestHost(object service, Type contract, object callback)
 		{
 			var address = $"net.tcp://127.0.0.1:{FreePort()}/Test";
-			_host = new ServiceHost(service);
+			// A service type gets an instance per session; an object is the single instance.
+			_host = service is Type type ? new ServiceHost(type) : new ServiceHost(service);
 			_host.AddServiceEndpoint(contract, new NetTcpBinding(SecurityMode.None), address);
 			_host.Open();
 			Address = new EndpointAddress(address);
