@@ -10,7 +10,7 @@ using System.Linq;
 namespace Autodesk.Revit.DB
 {
 	public enum StorageType { None, Integer, Double, String, ElementId }
-	public enum ParameterType { Invalid, Text, Integer, Number, URL, Currency }
+	public enum ParameterType { Invalid, Text, Integer, URL, Currency }
 
 	public enum BuiltInParameterGroup
 	{

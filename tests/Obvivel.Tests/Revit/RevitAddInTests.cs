@@ -149,13 +149,14 @@ namespace Obvivel.Tests.Revit
 			Assert.Equal($"pid={AppBase.RevitProcessId} revitv=2020", File.ReadAllText(arguments).Trim());
 			int pid = int.Parse(File.ReadAllText(Path.Combine(AppBase.AppPath, "pid.txt")));
 			_revit.Project.Close();
-			bool ended = false;
-			for (int i = 0; i < 100 && !ended; i++)
+			bool Ended()
 			{
-				try { Process.GetProcessById(pid).Dispose(); Thread.Sleep(100); }
-				catch (ArgumentException) { ended = true; }
+				try { using (Process companion = Process.GetProcessById(pid)) return companion.HasExited; }
+				catch (ArgumentException) { return true; }
 			}
-			Assert.True(ended, "the companion program still runs");
+			for (int i = 0; i < 100 && !Ended(); i++)
+				Thread.Sleep(100);
+			Assert.True(Ended(), "the companion program still runs");
 		}
 	}
 }
