@@ -18,11 +18,12 @@ namespace Obvivel.Tests
 			// Mono's shell execute finds GUP.exe in the current folder, so the launcher is started from its own.
 			using (var launcher = Process.Start(new ProcessStartInfo("mono", "BwArchiCADUpdater.exe") { WorkingDirectory = folder, UseShellExecute = false }))
 				Assert.True(launcher.WaitForExit(60000));
-			string log = Path.Combine(folder, "GUP.log");
-			for (int i = 0; i < 300 && !File.Exists(log); i++)
-				System.Threading.Thread.Sleep(100);
+			// GUP runs on after the launcher has ended, so its log is awaited until its line is written.
+			string log = Path.Combine(folder, "GUP.log"), text = "";
+			for (int i = 0; i < 300 && !text.Contains(Environment.NewLine); i++, System.Threading.Thread.Sleep(100))
+				text = File.Exists(log) ? File.ReadAllText(log) : "";
 
-			Assert.Contains("GUP stand-in started in " + folder, File.ReadAllText(log));
+			Assert.Contains("GUP stand-in started in " + folder, text);
 		}
 	}
 }
