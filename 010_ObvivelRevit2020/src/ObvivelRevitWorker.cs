@@ -18,7 +18,7 @@ using RevitWorkerElements = Obvivel.Revit2020.Worker.RevitWorkerElements;
 namespace Obvivel.Revit2020
 {
 	/// <summary>
-	/// Runs queued requests from the companion app. DoWork handles Add and Get, and DoGet returns
+	/// Runs queued requests from the companion app. DoWork handles Paint and Save, and DoGet returns
 	/// the material names.
 	/// </summary>
 	public class ObvivelRevitWorker : RevitWorker
@@ -54,7 +54,7 @@ namespace Obvivel.Revit2020
 			var application = uiApplication.Application;
 			var document = uiDocument.Document;
 
-			// The payload is converted once and used by both Add and Get.
+			// The payload is converted once and used by both Paint and Save.
 			var revitElement = Program.ConvertDbObjectToRevitElement((Dictionary<string, object>)getDataFunc().Dictionary);
 
 			if (RevitAction.Paint.Equals(action))
@@ -93,7 +93,7 @@ namespace Obvivel.Revit2020
 			}
 			else if (RevitAction.Save.Equals(action))
 			{
-				// Get creates or finds the type but never starts placement.
+				// Save creates or finds the type but never starts placement.
 				Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
 
 				if (additionalData != null)
@@ -136,7 +136,7 @@ namespace Obvivel.Revit2020
 			}
 
 
-			// Actions other than GetMaterials return null.
+			// Actions other than GetAvailableMaterials return null.
 			return null;
 		}
 
@@ -232,7 +232,7 @@ namespace Obvivel.Revit2020
 			WallType newWallType = null;
 
 			// A type with this name is returned as is. Its parameters and layers are not
-			// rewritten, so a repeated Add reuses it.
+			// rewritten, so a repeated Paint reuses it.
 			newWallType = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
 
 			if (newWallType != null)
