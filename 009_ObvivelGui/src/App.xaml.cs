@@ -1,10 +1,9 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using Obvivel.Gui.Utilitiies;
 using Obvivel.Gui.ViewModel;
 using Obvivel.Gui.Views;
+using RevitPlugin.Services.Utility;
 
 namespace Obvivel.Gui
 {
@@ -21,8 +20,8 @@ namespace Obvivel.Gui
         {
             base.OnStartup(e);
 
-            Globals.IsForArchicad = Argument(e.Args, "pid=") == null;
-            int.TryParse(Argument(e.Args, "acv="), out var archicadVersion);
+            Globals.IsForArchicad = RevitApp.GetArgument(e.Args, "pid=") == null;
+            int.TryParse(RevitApp.GetArgument(e.Args, "acv="), out var archicadVersion);
             Globals.ArchicadVersion = archicadVersion;
             Globals.AvailableMaterials = JsonHelper.DeserializeObjectFromJsonFile<Dictionary<string, string>>(DirectoryHelper.BIMWizardPath + AvailableMaterialsFile);
 
@@ -34,11 +33,6 @@ namespace Obvivel.Gui
         {
             ViewModelLocator.Cleanup();
             base.OnExit(e);
-        }
-
-        private static string Argument(IEnumerable<string> args, string prefix)
-        {
-            return args.Where(a => a.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).Select(a => a.Substring(prefix.Length)).FirstOrDefault();
         }
     }
 }

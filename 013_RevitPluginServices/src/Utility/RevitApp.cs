@@ -15,7 +15,10 @@ namespace RevitPlugin.Services.Utility
 		/// </summary>
 		public static string RevitProcessId => GetArgument(Environment.GetCommandLineArgs(), RevitProcessIdArgumentPrefix);
 
-		internal static string GetArgument(string[] args, string prefix)
+		/// <summary>
+		/// The value of the first argument that starts with prefix, or null.
+		/// </summary>
+		public static string GetArgument(string[] args, string prefix)
 		{
 			return args.Where(a => a.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).Select(a => a.Substring(prefix.Length)).FirstOrDefault();
 		}
