@@ -11,11 +11,26 @@ namespace Obvivel.DataAccessLayer.Example
     /// Builds the sample database at %ProgramW6432%\BELRITRO\BIMWizard\ from the GUI's sample JSON
     /// (Walls, WallFilters, CeilingFilters), then prints what the repository's lookups return.
     /// </summary>
-    class Program
+    public class Program
     {
         static void Main(string[] args)
         {
-            string jsonFolder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database");
+            var repository = BuildSampleDatabase(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database"));
+
+            Print("GetWallTypes", repository.GetWallTypes(), "Walldropdownmenuname");
+            Print("GetCeilingTypes", repository.GetCeilingTypes(), "Walldropdownmenuname");
+            Print("GetWallsByMarks(1, 2)", repository.GetWallsByMarks(new[] { 1, 2 }), "Model");
+            Print("GetWallsByModels(OBV-EW-01, OBV-CL-01)", repository.GetWallsByModels(new[] { "OBV-EW-01", "OBV-CL-01" }), "Model");
+            Print("GetSampleWallByMark(40)", new DocumentCollection { repository.GetSampleWallByMark(new[] { 40 }) }, "Model");
+            Print("GetSampleWallByName(OBV-AT-01)", new DocumentCollection { repository.GetSampleWallByName(new[] { "OBV-AT-01" }) }, "Model");
+        }
+
+        /// <summary>
+        /// Fills the collections Walls, WallFilters and CeilingFilters anew from the JSON files of
+        /// the same names in jsonFolder.
+        /// </summary>
+        public static Repository BuildSampleDatabase(string jsonFolder)
+        {
             Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("ProgramW6432"), "BELRITRO", "BIMWizard"));
 
             var repository = new Repository();
@@ -26,13 +41,7 @@ namespace Obvivel.DataAccessLayer.Example
                 repository.AddDocuments(documents, collection);
                 repository.SetIndexes(collection, new[] { "Mark", "Model", "FileName" });
             }
-
-            Print("GetWallTypes", repository.GetWallTypes(), "Walldropdownmenuname");
-            Print("GetCeilingTypes", repository.GetCeilingTypes(), "Walldropdownmenuname");
-            Print("GetWallsByMarks(1, 2)", repository.GetWallsByMarks(new[] { 1, 2 }), "Model");
-            Print("GetWallsByModels(OBV-EW-01, OBV-CL-01)", repository.GetWallsByModels(new[] { "OBV-EW-01", "OBV-CL-01" }), "Model");
-            Print("GetSampleWallByMark(40)", new DocumentCollection { repository.GetSampleWallByMark(new[] { 40 }) }, "Model");
-            Print("GetSampleWallByName(OBV-AT-01)", new DocumentCollection { repository.GetSampleWallByName(new[] { "OBV-AT-01" }) }, "Model");
+            return repository;
         }
 
         private static void Print(string title, DocumentCollection documents, string field)

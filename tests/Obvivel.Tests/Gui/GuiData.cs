@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Obvivel.DataAccessLayer;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Utilitiies;
 
@@ -22,14 +21,7 @@ namespace Obvivel.Tests.Gui
 			if (!Directory.Exists(DataFolder))
 				ArchicadMaterialHelper.CopyAll(new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data")), new DirectoryInfo(DataFolder));
 
-			var repository = new Repository();
-			foreach (var collection in new[] { "Walls", "WallFilters", "CeilingFilters" })
-			{
-				repository.DropCollection(collection);
-				var json = File.ReadAllText(Path.Combine(DataFolder, "Database", collection + ".json"));
-				repository.AddDocuments(LiteDB.JsonSerializer.Deserialize(json).AsArray.Select(d => d.AsDocument), collection);
-				repository.SetIndexes(collection, new[] { "Mark", "Model", "FileName" });
-			}
+			Obvivel.DataAccessLayer.Example.Program.BuildSampleDatabase(Path.Combine(DataFolder, "Database"));
 
 			var userFolder = Path.Combine(TestEnvironment.ProgramFolder, "User", Guid.NewGuid().ToString("N"));
 			DirectoryHelper.UserFolderDbPath = Path.Combine(userFolder, "UserFolders.json");
