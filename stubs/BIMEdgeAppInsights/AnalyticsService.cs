@@ -16,7 +16,7 @@ namespace BIMEdgeAppInsights
         /// <summary>
         /// The log file that Flush appends to.
         /// </summary>
-        public string LogFile { get; set; } = Path.Combine(Path.GetTempPath(), "BIMEdgeAppInsights.log");
+        public string LogFile { get; } = Path.Combine(Path.GetTempPath(), "BIMEdgeAppInsights.log");
 
         public void SetupAnalytics(string instrumentationKey, string userName, bool isEnabled)
         {

@@ -288,7 +288,7 @@ namespace Autodesk.Revit.DB
 
 		/// <summary>
 		/// Why the structure can't be used, or null: it needs a layer, a core between the shells,
-		/// no negative width, and membrane layers without width.
+		/// no negative width, and width on every layer but a membrane, which has none.
 		/// </summary>
 		internal string Problem()
 		{
@@ -296,7 +296,7 @@ namespace Autodesk.Revit.DB
 				return "it has no layer";
 			if (_shells[0] + _shells[1] >= _layers.Count)
 				return "the shells leave no core layer";
-			int index = _layers.FindIndex(l => l.Width < 0 || (l.Function == MaterialFunctionAssignment.Membrane && l.Width != 0));
+			int index = _layers.FindIndex(l => l.Width < 0 || (l.Function == MaterialFunctionAssignment.Membrane) != (l.Width == 0));
 			return index < 0 ? null : $"layer {index + 1} has a width that its function does not allow";
 		}
 	}

@@ -9,8 +9,8 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-	public enum StorageType { None, Integer, Double, String, ElementId }
-	public enum ParameterType { Invalid, Text, Integer, URL, Currency }
+	public enum StorageType { Integer, Double, String, ElementId }
+	public enum ParameterType { Invalid, Text, Integer, URL }
 
 	public enum BuiltInParameterGroup
 	{
@@ -35,8 +35,6 @@ namespace Autodesk.Revit.DB
 		public bool HasValue => _value != null;
 
 		public string AsString() => _value as string;
-		public int AsInteger() => _value is int value ? value : 0;
-		public ElementId AsElementId() => _value as ElementId ?? ElementId.InvalidElementId;
 
 		public bool Set(string value) => Put(StorageType.String, value);
 		public bool Set(int value) => Put(StorageType.Integer, value);

@@ -1,6 +1,6 @@
 // Stand-in for Autodesk Revit 2020's user interface API (RevitAPIUI.dll), written from the
 // Obvivel add-in's calls; Revit itself is not rebuilt. UIControlledApplication also plays the
-// host: it makes a view active and raises Idling, as Revit does. Ribbon items, placement
+// host: it makes a view active and raises Idling, as Revit does. Ribbon panels, placement
 // requests and task dialogs are recorded or reported rather than shown.
 using System;
 using System.Collections.Generic;
@@ -11,9 +11,9 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-	public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
-	public enum TaskDialogCommonButtons { None, Close }
-	public enum TaskDialogResult { None, Close }
+	public enum Result { Succeeded = 0 }
+	public enum TaskDialogCommonButtons { Close }
+	public enum TaskDialogResult { Close }
 
 	public interface IExternalApplication
 	{
@@ -98,37 +98,18 @@ namespace Autodesk.Revit.UI
 		internal RibbonPanel(string name) { Name = name; }
 
 		public string Name { get; }
-		public List<RibbonItem> Items { get; } = new List<RibbonItem>();
 
-		public RibbonItem AddItem(RibbonItemData itemData)
-		{
-			var button = new PushButton((PushButtonData)itemData);
-			Items.Add(button);
-			return button;
-		}
+		public RibbonItem AddItem(RibbonItemData itemData) => new PushButton();
 	}
 
 	public abstract class RibbonItemData
 	{
-		protected RibbonItemData(string name) { Name = name; }
-
-		public string Name { get; }
 	}
 
-	/// <summary>A button that runs the external command className from the assembly file assemblyName.</summary>
+	/// <summary>A button that would run the external command className from the assembly file assemblyName.</summary>
 	public class PushButtonData : RibbonItemData
 	{
-		public PushButtonData(string name, string text, string assemblyName, string className)
-			: base(name)
-		{
-			Text = text;
-			AssemblyName = assemblyName;
-			ClassName = className;
-		}
-
-		public string Text { get; }
-		public string AssemblyName { get; }
-		public string ClassName { get; }
+		public PushButtonData(string name, string text, string assemblyName, string className) { }
 	}
 
 	public abstract class RibbonItem
@@ -137,9 +118,8 @@ namespace Autodesk.Revit.UI
 
 	public class PushButton : RibbonItem
 	{
-		internal PushButton(PushButtonData data) { Data = data; }
+		internal PushButton() { }
 
-		public PushButtonData Data { get; }
 		public ImageSource LargeImage { get; set; }
 		public string ToolTip { get; set; }
 		public ImageSource ToolTipImage { get; set; }

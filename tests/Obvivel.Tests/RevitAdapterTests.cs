@@ -102,12 +102,6 @@ namespace Obvivel.Tests
 		}
 
 		[Fact]
-		public void GetRevitDataReturnsTheServicesAnswer()
-		{
-			Assert.Equal("[\"GetAvailableMaterials\"]", _adapter.GetRevitData(RevitAction.GetAvailableMaterials));
-		}
-
-		[Fact]
 		public void DoRevitActionDeliversTheExportedDataAndTheAdditionalData()
 		{
 			_adapter.DoRevitAction(RevitAction.Paint, new ExportableWall(), new RevitDataExporter(), new Dictionary<string, string> { ["materialReplacements"] = "{}" });

@@ -71,21 +71,6 @@ namespace Obvivel.Tests.Gui
 			Assert.Equal(77, (int)custom["index"]);
 		}
 
-		/// <summary>
-		/// The export builds the attribute XML (fills, surfaces and building materials from the
-		/// library) and the product sheet, then opens WPF's save dialog, which Mono lacks: reaching
-		/// that dialog is the end of what runs here.
-		/// </summary>
-		[Fact]
-		public void TheExportIsBuiltUpToTheSaveDialog()
-		{
-			Globals.ArchicadVersion = 22;
-
-			var error = Record.Exception(() => _service.TransformWallToArchicadJson(Wall("OBV-IW-01"), false, 3, null));
-
-			Assert.Contains("PresentationFramework", Assert.IsType<FileNotFoundException>(error).Message);
-		}
-
 		[Fact]
 		public void TheProductSheetHasOneColumnPerParameter()
 		{

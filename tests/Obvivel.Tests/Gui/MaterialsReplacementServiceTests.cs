@@ -3,6 +3,8 @@ using System.IO;
 using System.ServiceModel;
 using Obvivel.Gui.Services;
 using Obvivel.Gui.Utilitiies;
+using Obvivel.Tests.Revit;
+using RevitPlugin.Adapter.R2020.Communication;
 using RevitPlugin.Services.Communications;
 using RevitPlugin.Services.Communications.Implementation;
 using Xunit;
@@ -19,14 +21,15 @@ namespace Obvivel.Tests.Gui
 		[Fact]
 		public void TheRevitProjectsMaterialsAreAskedForThroughTheAdapter()
 		{
-			using (var host = new NetTcpTestHost(new RecordingConnector(), typeof(IRevitConnector), new RevitCallback()))
+			using (var revit = new RevitHost())
+			using (var host = new NetTcpTestHost(typeof(RevitConnector), typeof(IRevitConnector), new RevitCallback()))
 			{
 				var factory = new DuplexChannelFactory<IRevitConnector>(host.Callback, new NetTcpBinding(SecurityMode.None), host.Address);
 				try
 				{
 					var service = new MaterialsReplacementService(new RevitAdapter(factory));
 
-					Assert.Equal(new List<string> { "GetAvailableMaterials" }, service.GetLatestRevitMaterials());
+					Assert.Equal(new List<string> { "Gypsum Wall Board", "Default Wall" }, service.GetLatestRevitMaterials());
 				}
 				finally
 				{

@@ -37,7 +37,7 @@ namespace Obvivel.Tests.Revit
 			WallType wallType = _revit.Types<WallType>("Obvivel Internal Wall 90").Single();
 			CompoundStructure structure = wallType.GetCompoundStructure();
 			IList<CompoundStructureLayer> layers = structure.GetLayers();
-			Assert.Equal(new[] { MaterialFunctionAssignment.Finish1, MaterialFunctionAssignment.Structure, MaterialFunctionAssignment.Insulation, MaterialFunctionAssignment.Finish1 }, layers.Select(l => l.Function).ToArray());
+			Assert.Equal(new[] { MaterialFunctionAssignment.Finish1, MaterialFunctionAssignment.Structure, MaterialFunctionAssignment.Membrane, MaterialFunctionAssignment.Finish1 }, layers.Select(l => l.Function).ToArray());
 			Assert.Equal(new[] { "Gypsum Wall Board", "Obvivel Steel Stud 64mm", "Obvivel Glasswool Insulation", "Gypsum Wall Board" }, layers.Select(MaterialName));
 			Assert.Equal(new[] { 13 * FeetPerMillimetre, 64 * FeetPerMillimetre, 0, 13 * FeetPerMillimetre }, layers.Select(l => l.Width));
 			Assert.Equal(1, structure.GetNumberOfShellLayers(ShellLayerType.Exterior));
@@ -91,12 +91,14 @@ namespace Obvivel.Tests.Revit
 			Assert.Empty(_revit.ActiveUIDocument.PlacementRequests);
 		}
 
-		[Fact]
-		public void ATemplateWhoseStructureIsRefusedIsDeletedAndTheNextOneTried()
+		// Every template refuses a membrane layer with a width, and any other layer without one.
+		[Theory]
+		[InlineData("{\"Wrap\": {\"Function\": \"Membrane Layer\", \"Material\": \"Obvivel Wall Wrap\", \"Thickness\": \"1\"}}")]
+		[InlineData("{\"Stud\": {\"Function\": \"Structure [1]\", \"Material\": \"Obvivel Steel Stud 64mm\"}}")]
+		public void ATemplateWhoseStructureIsRefusedIsDeletedAndTheNextOneTried(string core)
 		{
-			// A membrane layer with a width: every template refuses it.
 			Dictionary<string, string> data = RevitHost.SampleSystem("Obvivel Internal Wall 90");
-			data["Boundaries"] = "{\"Core\": {\"Wrap\": {\"Function\": \"Membrane Layer\", \"Material\": \"Obvivel Wall Wrap\", \"Thickness\": \"1\"}}}";
+			data["Boundaries"] = "{\"Core\": " + core + "}";
 			var duplicates = new List<ElementId>();
 			_revit.Application.DocumentChanged += (sender, e) => duplicates.AddRange(e.GetAddedElementIds().Where(id => _revit.Project.GetElement(id) is WallType));
 
