@@ -27,6 +27,8 @@ namespace Obvivel.Gui.Utilitiies
 
         /// <summary>
         /// One attribute as an XML element named elementName; "@" members become XML attributes.
+        /// Elements keep the library's order, one per indented line: a surface's FillIndex is
+        /// followed by its Index, so the Name that ModifyMaterialsXml appends to it stays inside.
         /// </summary>
         public static string SerializeToXml(object attribute, string elementName)
         {

@@ -7,31 +7,37 @@ using Obvivel.Gui.Utilitiies.Messages;
 namespace Obvivel.Gui.Utilitiies
 {
     /// <summary>
-    /// Runs work off the UI thread, and reports through IsBusyMessage while any work runs.
+    /// Runs work off the UI thread, one piece at a time in the order given (the database file
+    /// lets in one open at a time), and reports through IsBusyMessage while any work runs.
     /// </summary>
     public static class ServiceDispatcher
     {
+        private static readonly object Gate = new object();
+        private static Task _last = Task.CompletedTask;
         private static int _running;
 
         public static Task InvokeAsync(Action work)
         {
             Interlocked.Increment(ref _running);
             Messenger.Default.Send(new IsBusyMessage { IsBusy = true });
-            return Task.Run(() =>
+            lock (Gate)
             {
-                try
+                return _last = _last.ContinueWith(_ =>
                 {
-                    work();
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(e);
-                }
-                finally
-                {
-                    Messenger.Default.Send(new IsBusyMessage { IsBusy = Interlocked.Decrement(ref _running) > 0 });
-                }
-            });
+                    try
+                    {
+                        work();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
+                    finally
+                    {
+                        Messenger.Default.Send(new IsBusyMessage { IsBusy = Interlocked.Decrement(ref _running) > 0 });
+                    }
+                }, TaskScheduler.Default);
+            }
         }
     }
 }

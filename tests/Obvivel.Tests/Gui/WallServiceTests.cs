@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using Obvivel.DataAccessLayer;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
+using Obvivel.Gui.Utilitiies;
 using Xunit;
 
 namespace Obvivel.Tests.Gui
@@ -17,10 +19,15 @@ namespace Obvivel.Tests.Gui
 		}
 
 		[Fact]
-		public void TypesCarryTheirMarksAndActiveFilters()
+		public void BothTypeListsLoadThroughTheDispatcherWithTheirMarksAndActiveFilters()
 		{
-			var internalWall = _service.GetWallTypes().Single(t => t.Name == "Internal Wall");
-			var acousticTiles = _service.GetCeilingTypes().Single(t => t.Name == "Acoustic Tiles");
+			// As the main view model loads them: both at once, each opening the database file.
+			IEnumerable<WallCeilingType> wallTypes = null, ceilingTypes = null;
+			ServiceDispatcher.InvokeAsync(delegate { wallTypes = _service.GetWallTypes(); });
+			ServiceDispatcher.InvokeAsync(delegate { ceilingTypes = _service.GetCeilingTypes(); }).Wait();
+
+			var internalWall = wallTypes.Single(t => t.Name == "Internal Wall");
+			var acousticTiles = ceilingTypes.Single(t => t.Name == "Acoustic Tiles");
 
 			Assert.Equal(new[] { 1, 2 }, internalWall.Mark);
 			Assert.True(internalWall.ActiveFilters["FRL"]);
@@ -37,6 +44,8 @@ namespace Obvivel.Tests.Gui
 			Assert.Equal(new[] { "OBV-IW-01", "OBV-IW-02" }, walls.Select(w => w.Model));
 			Assert.Contains("Plasterboard", walls[0].Boundries["Boundaries"]);
 			Assert.Equal("1101", walls[0].AC23_Index);
+			// With nothing entered, the span and acoustic filters keep only such walls.
+			Assert.All(walls, w => Assert.Equal(("1", "1"), (w.BlankOr2, w.NoAcoustic)));
 		}
 
 		[Fact]
