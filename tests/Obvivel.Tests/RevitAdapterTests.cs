@@ -11,7 +11,8 @@ using Xunit;
 namespace Obvivel.Tests
 {
 	/// <summary>
-	/// The test's own IRevitConnector service: it records what reaches it and answers GetCommand.
+	/// The test's own IRevitConnector service: it records the command that reaches it. GetCommand is
+	/// asked of the add-in's own RevitConnector instead (MaterialsReplacementServiceTests).
 	/// </summary>
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
 	class RecordingConnector : IRevitConnector
@@ -24,7 +25,7 @@ namespace Obvivel.Tests
 			Received.TrySetResult((action, data, additionalData));
 		}
 
-		public string GetCommand(RevitAction action) => $"[\"{action}\"]";
+		public string GetCommand(RevitAction action) => throw new NotSupportedException();
 	}
 
 	class NoCallback : IRevitCallback
