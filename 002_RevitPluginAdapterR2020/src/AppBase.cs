@@ -167,6 +167,8 @@ namespace RevitPlugin.Adapter.R2020
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 image.StreamSource = imageStream;
+                // Decodes the whole stream at EndInit, before it is disposed below.
+                image.CacheOption = BitmapCacheOption.OnLoad;
                 image.EndInit();
                 useAction.Invoke(image);
             }

@@ -36,10 +36,9 @@ namespace RevitPlugin.Adapter.R2020
 
             try
             {
-                _pluginProcess = AppBase.Launch();
-                // The lambda reads _pluginProcess when the document closes, not the process
-                // started on this line.
-                doc.DocumentClosing += (sender, eventArgs) => { CloseApp(_pluginProcess); };
+                Process launched = _pluginProcess = AppBase.Launch();
+                // Closing this document ends the process started on this line, not a later one.
+                doc.DocumentClosing += (sender, eventArgs) => { CloseApp(launched); };
             }
             catch (Exception e)
             {

@@ -29,13 +29,14 @@ namespace RevitPlugin.Adapter.R2020.Communication
 
         private ConcurrentQueue<RevitQueuedAction> Queue { get; set; }
 
-        public static DispatchQueue Instance => _instance ?? (_instance = new DispatchQueue());
+        public static DispatchQueue Instance => _instance;
 
         #endregion
 
         #region Private fields
 
-        private static DispatchQueue _instance;
+        // Created with the type, so the service and Revit threads share one queue.
+        private static readonly DispatchQueue _instance = new DispatchQueue();
 
         #endregion
 

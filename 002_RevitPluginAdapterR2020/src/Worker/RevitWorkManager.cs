@@ -54,10 +54,13 @@ namespace RevitPlugin.Adapter.R2020.Worker
 
         public static void InTransaction(Document document, string name, Action<Document> action)
         {
-            Transaction transaction = new Transaction(document, name);
-            transaction.Start();
-            action.Invoke(document);
-            transaction.Commit();
+            // If the action throws, disposing the started transaction rolls it back.
+            using (Transaction transaction = new Transaction(document, name))
+            {
+                transaction.Start();
+                action.Invoke(document);
+                transaction.Commit();
+            }
         }
 
         /// <summary>
@@ -92,10 +95,8 @@ namespace RevitPlugin.Adapter.R2020.Worker
 
         private static Task Delay(int milliseconds)
         {
-            TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
-            // A period of -1 makes the timer fire only once.
-            new Timer(_ => { tcs.SetResult(null); }).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
