@@ -129,11 +129,11 @@ namespace Obvivel.Revit2020
 		private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
 		{
 			// Added, deleted and modified ids are scanned together, because any of them may be a
-			// material.
+			// material. A deleted id no longer resolves to its element, so any deletion counts.
 			foreach (ElementId addedElement in e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds()))
 			{
 				var matchedElement = currentDocument.GetElement(addedElement) as Material;
-				if (matchedElement != null)
+				if (matchedElement != null || e.GetDeletedElementIds().Contains(addedElement))
 				{
 					// One refresh covers the whole change, so stop at the first material found.
 					UpdateMaterials();

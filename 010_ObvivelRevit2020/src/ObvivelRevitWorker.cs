@@ -126,6 +126,11 @@ namespace Obvivel.Revit2020
 
 			var uiApplication = RevitUIApp;
 			var uiDocument = uiApplication.ActiveUIDocument;
+			// With no project open there is no material list to give.
+			if (uiDocument == null)
+			{
+				return null;
+			}
 			var application = uiApplication.Application;
 			var document = uiDocument.Document;
 
@@ -308,6 +313,7 @@ namespace Obvivel.Revit2020
 					// Disposing the started, uncommitted transaction rolls back the layer change.
 					// The duplicated type is then deleted in its own transaction.
 					trans.Dispose();
+					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
 					using (var trans2 = new Transaction(doc, "Clean up Wall Type"))
 					{
@@ -350,7 +356,8 @@ namespace Obvivel.Revit2020
 				return newCeilingType;
 			}
 
-			// Ceilings use a single template. When none is found, the method returns null.
+			// Ceilings use a single template. When none is found, or its layers are refused, the
+			// method returns null.
 			var basicCeiling = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
 
 			if (basicCeiling != null)
@@ -385,8 +392,7 @@ namespace Obvivel.Revit2020
 
 					trans.Start();
 
-					// Unlike walls, a layer failure is only written out. The ceiling type is still
-					// kept and committed.
+					// As for walls, a refused layer set rolls back and the duplicated type is deleted.
 					try
 					{
 						newCeilingType.SetCompoundStructure(layers);
@@ -394,6 +400,18 @@ namespace Obvivel.Revit2020
 					catch (Exception ex)
 					{
 						Console.WriteLine(ex);
+						trans.Dispose();
+						doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+						using (var trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+						{
+							trans2.Start();
+
+							doc.Delete(newCeilingType.Id);
+
+							trans2.Commit();
+						}
+						return null;
 					}
 
 					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;

@@ -120,10 +120,8 @@ namespace Obvivel.Revit2020.Worker
 
 		private static Task Delay(int milliseconds)
 		{
-			var tcs = new TaskCompletionSource<object>();
-			// A due time with period -1 makes the timer fire once, which completes the task.
-			new Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
-			return tcs.Task;
+			// Task.Delay keeps its timer alive until it fires, then disposes it.
+			return Task.Delay(milliseconds);
 		}
 
 		protected void SetupTemporaryFolders()
@@ -155,11 +153,14 @@ namespace Obvivel.Revit2020.Worker
 		/// <param name="action"></param>
 		protected static void InTransaction(Document document, string name, Action<Document> action)
 		{
-			var t = new Transaction(document, name);
-			t.Start();
-			// Commit is reached only when the action returns without throwing.
-			action(document);
-			t.Commit();
+			using (var t = new Transaction(document, name))
+			{
+				t.Start();
+				// Commit is reached only when the action returns without throwing; otherwise
+				// disposing the started transaction rolls it back.
+				action(document);
+				t.Commit();
+			}
 		}
 
 		#endregion

@@ -216,7 +216,9 @@ namespace Obvivel.Revit2020.Worker
                 catch (Exception ex)
                 {
                     // Any failure in the transaction or the save yields false, and the caller then
-                    // returns null.
+                    // returns null. The material is listed as missing, as when it is not found.
+                    if (!Command.noMaterialList.Contains(materialName))
+                        Command.noMaterialList.Add(materialName);
                     return false; // Error occured, the the family will need to be updated or replaced
                 }
                 finally
@@ -297,8 +299,8 @@ namespace Obvivel.Revit2020.Worker
 
             val = "";
             revitElement.ParameterList.TryGetValue("TypeImage", out val);
-            // This is null only when the key is absent, and then the Type Image is left as it was.
-            if (val != null)
+            // Without a file name (key absent or empty) the Type Image is left as it was.
+            if (!string.IsNullOrEmpty(val))
             {
                 // Images are reused by full path, so a file under the same path string is imported
                 // once per document.

@@ -76,6 +76,15 @@ namespace Obvivel.Tests.Revit
 			}
 
 			Assert.Equal("[\"Gypsum Wall Board\",\"Concrete\"]", AppBase.CurrentMaterials);
+
+			using (var transaction = new Transaction(_revit.Project, "Delete"))
+			{
+				transaction.Start();
+				_revit.Project.Delete(_revit.Types<Material>("Concrete").Single().Id);
+				transaction.Commit();
+			}
+
+			Assert.Equal("[\"Gypsum Wall Board\"]", AppBase.CurrentMaterials);
 		}
 
 		[Fact]
@@ -91,6 +100,8 @@ namespace Obvivel.Tests.Revit
 			Assert.Empty(_revit.ActiveUIDocument.PlacementRequests);
 		}
 
+		private const string UserSharedParameterFile = "/home/user/SharedParameters.txt";
+
 		// Every template refuses a membrane layer with a width, and any other layer without one.
 		[Theory]
 		[InlineData("{\"Wrap\": {\"Function\": \"Membrane Layer\", \"Material\": \"Obvivel Wall Wrap\", \"Thickness\": \"1\"}}")]
@@ -101,6 +112,7 @@ namespace Obvivel.Tests.Revit
 			data["Boundaries"] = "{\"Core\": " + core + "}";
 			var duplicates = new List<ElementId>();
 			_revit.Application.DocumentChanged += (sender, e) => duplicates.AddRange(e.GetAddedElementIds().Where(id => _revit.Project.GetElement(id) is WallType));
+			_revit.Application.SharedParametersFilename = UserSharedParameterFile;
 
 			_revit.DoCommand(RevitAction.Paint, data);
 
@@ -108,16 +120,32 @@ namespace Obvivel.Tests.Revit
 			Assert.All(duplicates, id => Assert.Null(_revit.Project.GetElement(id)));
 			Assert.Empty(_revit.Types<WallType>("Obvivel Internal Wall 90"));
 			Assert.Empty(_revit.ActiveUIDocument.PlacementRequests);
+			Assert.Equal(UserSharedParameterFile, _revit.Application.SharedParametersFilename);
 		}
 
 		[Fact]
-		public void PaintWithoutAnOpenProjectAsksForOne()
+		public void ACeilingWhoseStructureIsRefusedIsDeletedAndNotPlaced()
+		{
+			Dictionary<string, string> data = RevitHost.SampleSystem("Obvivel Ceiling 13");
+			data["Boundaries"] = "{\"Core\": {\"Wrap\": {\"Function\": \"Membrane Layer\", \"Material\": \"Obvivel Wall Wrap\", \"Thickness\": \"1\"}}}";
+			_revit.Application.SharedParametersFilename = UserSharedParameterFile;
+
+			_revit.DoCommand(RevitAction.Paint, data);
+
+			Assert.Empty(_revit.Types<CeilingType>("Obvivel Ceiling 13"));
+			Assert.Empty(_revit.ActiveUIDocument.PlacementRequests);
+			Assert.Equal(UserSharedParameterFile, _revit.Application.SharedParametersFilename);
+		}
+
+		[Fact]
+		public void WithoutAnOpenProjectPaintAsksForOneAndTheMaterialListIsNull()
 		{
 			using (var revit = new RevitHost(openProject: false))
 			{
 				revit.DoCommand(RevitAction.Paint, RevitHost.SampleSystem("Obvivel Internal Wall 90"));
 
 				Assert.Contains("You must have a project open to add an element.", revit.Shown);
+				Assert.Null(DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(revit.Application), RevitAction.GetAvailableMaterials));
 			}
 		}
 

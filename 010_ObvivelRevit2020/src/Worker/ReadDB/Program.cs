@@ -344,23 +344,19 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         }
         public class RevitElementLayer
         {
-            private RevitElementLayer revitLayer;
-
             public RevitElementLayer()
             {
             }
 
             public RevitElementLayer(RevitElementLayer revitLayer)
             {
-                var layer = new RevitElementLayer() {
-                    Function = revitLayer.Function,
-                    Material = revitLayer.Material,
-                    Thickness = revitLayer.Thickness,
-                    IsLayerMembraneLayer = revitLayer.IsLayerMembraneLayer,
-                    LayerNumber = revitLayer.LayerNumber,
-                    LayerName = revitLayer.LayerName,
-                    WallBourndaryLayer = revitLayer.WallBourndaryLayer };
-                this.revitLayer = layer;
+                Function = revitLayer.Function;
+                Material = revitLayer.Material;
+                Thickness = revitLayer.Thickness;
+                IsLayerMembraneLayer = revitLayer.IsLayerMembraneLayer;
+                LayerNumber = revitLayer.LayerNumber;
+                LayerName = revitLayer.LayerName;
+                WallBourndaryLayer = revitLayer.WallBourndaryLayer;
             }
             
             public string Function { get; set; }
