@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Xml.Serialization;
 using Newtonsoft.Json.Linq;
 using System.IO;
@@ -213,19 +214,19 @@ namespace Obvivel.Gui
                    ArchicadMaterialHelper.SerializeToXml(bmat,"BuildingMaterial"));
             }
 
-            // Unlike the JSON path, Int32.Parse here throws on an index that cannot be parsed, and
-            // the group separator comes from the current culture.
+            // Unlike the JSON path, Int32.Parse here throws on an index that cannot be parsed. As
+            // there, the group separator is a comma.
             int customAcIndex = 0;
             if (customIndexNumber  != null)
             {
                 customAcIndex = Int32.Parse(customIndexNumber);
             }
             else if (Globals.ArchicadVersion == 23 || Globals.ArchicadVersion == 24 || Globals.ArchicadVersion == 25) {
-                customAcIndex = Int32.Parse(wall.AC23_Index, NumberStyles.AllowThousands);
+                customAcIndex = Int32.Parse(wall.AC23_Index, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
             }
             else
             {
-                customAcIndex = Int32.Parse(wall.AC_Index, NumberStyles.AllowThousands);
+                customAcIndex = Int32.Parse(wall.AC_Index, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
             }
 
             // A new guid is made on every export, so each saved file gives the composite a new
@@ -233,18 +234,18 @@ namespace Obvivel.Gui
             var xml = $@"{_xmlStaticPartA}
                                 <Attributes Type=""Composite Structures"">
                                 	<RefID>1129791794</RefID>
-			                        <CompositeWall Idx=""{customAcIndex}"" Name=""{fileName}"">
+			                        <CompositeWall Idx=""{customAcIndex}"" Name=""{SecurityElement.Escape(fileName)}"">
 			                        	<OdbObj Mv=""5"" Sv=""0"">
 			                        		<OdbRef>
 			                        			<guid>{Guid.NewGuid()}</guid>
 			                        		</OdbRef>
 			                        	</OdbObj>
-			                        	<Name>{fileName}</Name>
+			                        	<Name>{SecurityElement.Escape(fileName)}</Name>
 			                        	<Index>{customAcIndex}</Index>
 			                        	<Flags>{structDisplay}</Flags>
 			                        	<ModiTime>0</ModiTime>
 			                        	<RegMemoTable MemoNumber=""0"" Mv=""1"" Sv=""0""/>
-			                        	<TotalThickness>{ParseAndGetAsMeters(wall.TrueWidth)}</TotalThickness>
+			                        	<TotalThickness>{ParseAndGetAsMeters(wall.TrueWidth).ToString(CultureInfo.InvariantCulture)}</TotalThickness>
                                         {MaterialsXml(archicadLayers)}
                                     </CompositeWall>
 		                        </Attributes>
@@ -318,7 +319,7 @@ namespace Obvivel.Gui
             var buildingMaterialsXmlChunk = "";
 
             foreach (var bmat in archicadLayers) {
-                var formattedMaterials = String.Format(@"
+                var formattedMaterials = String.Format(CultureInfo.InvariantCulture, @"
                         <SkinFaceLine>
                             <LineType>10000</LineType>
                             <Pen>1</Pen>
@@ -438,8 +439,8 @@ namespace Obvivel.Gui
 
         /// <summary>
         /// Converts millimetres to metres, e.g. 92 becomes 0.092. Accepts Int32, Double or a
-        /// numeric string; a string is parsed with the current culture, and any other type throws
-        /// InvalidCastException.
+        /// numeric string; a string is parsed with the invariant culture, as the data holds it, and
+        /// any other type throws InvalidCastException.
         /// </summary>
         private double ParseAndGetAsMeters(object width)
         {
@@ -454,7 +455,7 @@ namespace Obvivel.Gui
             }
             else
             {
-                parsedWidth = Double.Parse((string)width);
+                parsedWidth = Double.Parse((string)width, CultureInfo.InvariantCulture);
             }
             return (parsedWidth / 1000);
         }
@@ -491,7 +492,7 @@ namespace Obvivel.Gui
                         // Building materials are keyed by name and materials and fills by their
                         // Index, so a material, surface or fill shared by several layers is
                         // written only once. A lookup failure is swallowed here and then throws at
-                        // the layerIndex line.
+                        // the layerIndex line, which stops the whole composite below.
                         if (!buildingMaterialsDictionary.ContainsKey(currentBoundary["Material"]))
                         {
                             try
@@ -518,8 +519,10 @@ namespace Obvivel.Gui
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // No composite is drawn or saved with layers missing.
+                throw new InvalidOperationException("Sorry. There's been an issue reading the layers of this wall.", ex);
             }
 
             // Runs after all layers are built, so positions count across every boundary.

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Windows;
 using System.Xml;
 
@@ -168,9 +169,9 @@ namespace Obvivel.Gui
                    {ArchicadMaterialHelper.SerializeToXml(buildingMaterial, "BuildingMaterial")}";
             }
 
-            // Only digits and group separators from the current culture are accepted, so "1,024"
-            // gives 1024 under en-US, while a sign, decimals or surrounding spaces throw.
-            var acIndex = int.Parse(wall.AC_Index, NumberStyles.AllowThousands);
+            // Only digits and comma group separators are accepted, so "1,024" gives 1024, while a
+            // sign, decimals or surrounding spaces throw.
+            var acIndex = int.Parse(wall.AC_Index, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
 
             // The blocks must keep this order, with the static parts placed between the generated
             // sections. A new guid is made on every export.
@@ -178,18 +179,18 @@ namespace Obvivel.Gui
                 $@"{_xmlStaticPartA}
                                 <Attributes Type=""Composite Structures"">
                                 	<RefID>1129791794</RefID>
-			                        <CompositeWall Idx=""{acIndex}"" Name=""{wallName}"">
+			                        <CompositeWall Idx=""{acIndex}"" Name=""{SecurityElement.Escape(wallName)}"">
 			                        	<OdbObj Mv=""5"" Sv=""0"">
 			                        		<OdbRef>
 			                        			<guid>{Guid.NewGuid()}</guid>
 			                        		</OdbRef>
 			                        	</OdbObj>
-			                        	<Name>{wallName}</Name>
+			                        	<Name>{SecurityElement.Escape(wallName)}</Name>
 			                        	<Index>{acIndex}</Index>
 			                        	<Flags>{flags}</Flags>
 			                        	<ModiTime>0</ModiTime>
 			                        	<RegMemoTable MemoNumber=""0"" Mv=""1"" Sv=""0""/>
-			                        	<TotalThickness>{ParseAndGetAsMeters(wall.Width)}</TotalThickness>
+			                        	<TotalThickness>{ParseAndGetAsMeters(wall.Width).ToString(CultureInfo.InvariantCulture)}</TotalThickness>
                                         {GetLayersXml(wall, buildingMaterialsDictionary, materialDictionary, fillDictionary)}
                                     </CompositeWall>
 		                        </Attributes>
@@ -246,8 +247,9 @@ namespace Obvivel.Gui
         }
 
         /// <summary>
-        /// Converts millimetres to metres, so 150 becomes 0.15. Strings are parsed in the current
-        /// culture, and any type other than int, double or string fails the cast.
+        /// Converts millimetres to metres, so 150 becomes 0.15. Strings are parsed in the invariant
+        /// culture, as the data holds them, and any type other than int, double or string fails
+        /// the cast. Callers write the result in the invariant culture too.
         /// </summary>
         private double ParseAndGetAsMeters(object width)
         {
@@ -261,7 +263,7 @@ namespace Obvivel.Gui
                 outputDouble = (double)width;
             } else
             {
-                outputDouble = double.Parse((string)width); // Fail if string not handled
+                outputDouble = double.Parse((string)width, CultureInfo.InvariantCulture); // Fail if string not handled
             }
 
             return outputDouble / 1000;
@@ -320,7 +322,7 @@ namespace Obvivel.Gui
                         	<BuildingMaterialIndex>{buildingMaterialsDictionary[skinInnerDict["Material"]].Index}</BuildingMaterialIndex>
                         	<EndFacePen>1</EndFacePen>
                         	<FlagBits>{skinfunctio}</FlagBits>
-                        	<FillThickness>{ParseAndGetAsMeters(thicckneass)}</FillThickness>
+                        	<FillThickness>{ParseAndGetAsMeters(thicckneass).ToString(CultureInfo.InvariantCulture)}</FillThickness>
                         </Skin>";
 
                     skinsXML += skinxml;

@@ -5,8 +5,8 @@ using System.Windows.Data;
 namespace Obvivel.Gui.Converters
 {
     /// <summary>
-    /// The result is always a boxed bool. Values that aren't bool, such as unset bindings, are
-    /// skipped.
+    /// The result is always a boxed bool: true only when no value is false. Values that aren't
+    /// bool, such as unset bindings, are skipped.
     /// </summary>
     public class BooleanAndConverter : IMultiValueConverter
     {
@@ -16,10 +16,10 @@ namespace Obvivel.Gui.Converters
         {
             foreach (object value in values)
             {
-                if (value is bool && (bool)value)
-                    return true;
+                if (value is bool && !(bool)value)
+                    return false;
             }
-            return false;
+            return true;
 
         }
 

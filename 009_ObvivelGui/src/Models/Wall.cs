@@ -55,7 +55,7 @@ namespace Obvivel.Gui.Models
         /// Null when the key is missing or the text isn't a number in the current culture's format.
         /// </summary>
         public double? TileL => Properties.TryGetValue(WallPropertyNames.TileL, out string value) && double.TryParse(value, out double tileL) ? tileL : default(double?);
-        public string Rw => Properties.TryGetValue("RwCtr", out string value) ? value : null;
+        public string Rw => Properties.TryGetValue("Rw", out string value) ? value : null;
         public string RwCtr => Properties.TryGetValue("RwCtr", out string value) ? value : null;
         public string Acoustic => Properties.TryGetValue(WallPropertyNames.AcousticRating_ANZRS, out string value) ? value : null;
         public string Insulation => Properties.TryGetValue("insul", out string value) ? value : null;
@@ -179,12 +179,11 @@ namespace Obvivel.Gui.Models
         public string Advantage { get; set; }
 
         /// <summary>
-        /// Removes commas, so "1,200" becomes "1200". A missing key returns null because the out
-        /// value defaults to null.
+        /// Removes commas, so "1,200" becomes "1200". A missing key or a null value returns null.
         /// </summary>
         public string AC23_Index =>
             Properties.TryGetValue(WallPropertyNames.AC23_Index, out string value)
-                ? value.Replace(",", "")
+                ? value?.Replace(",", "")
                 : value;
 
         public string TrueWidth => Properties.TryGetValue("TrueW", out string value) ? value : null;

@@ -121,13 +121,13 @@ namespace Obvivel.Gui.Services
         public void CopyFolder(Guid folderGuid)
         {
             // Keeps a reference, not a snapshot. A paste copies the folder as it is at paste time,
-            // including later renames or added walls.
+            // including later renames or added walls; a folder deleted since is not pasted.
             _copiedFolder = Globals.Folders[folderGuid];
         }
 
         public void PasteFolder(Guid? folderToPasteToGuid = null)
         {
-            if (_copiedFolder == null)
+            if (_copiedFolder == null || !Globals.Folders.ContainsKey(_copiedFolder.Id))
                 return;
 
             var foldersToDuplicate = new List<FolderForDb>();

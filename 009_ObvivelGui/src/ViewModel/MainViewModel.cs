@@ -712,8 +712,9 @@ namespace Obvivel.Gui.ViewModel
         {
             get
             {
-                // Compares the code of Mark's first character with 37 and 38; an empty Mark reads
-                // as '\0'. With no selected type, the answer is IsCeilingType alone.
+                // Compares the type's first mark number with 37 and 38, the acoustic tile marks; a
+                // type without marks gives 0. With no selected type, the answer is IsCeilingType
+                // alone.
                 return SelectedCeilingType != null ? IsCeilingType && SelectedCeilingType.Mark.FirstOrDefault() != 37 && SelectedCeilingType.Mark.FirstOrDefault() != 38 : IsCeilingType;
             }
         }
@@ -1741,7 +1742,7 @@ namespace Obvivel.Gui.ViewModel
 
         public void AddTestFilter()
         {
-            if (CanRemoveFireResistanceLevelFilter)
+            if (CanRemoveTestFilter)
             {
                 DataSource.Filter -= FilterByTestFilter;
                 DataSource.Filter += FilterByTestFilter;
@@ -1749,7 +1750,7 @@ namespace Obvivel.Gui.ViewModel
             else
             {
                 DataSource.Filter += FilterByTestFilter;
-                CanRemoveFireResistanceLevelFilter = true;
+                CanRemoveTestFilter = true;
             }
         }
         
@@ -2446,7 +2447,7 @@ namespace Obvivel.Gui.ViewModel
 
         public void AddCACFilter()
         {
-            if (CanRemoveCACFilter || NRC == null)
+            if (CanRemoveCACFilter)
             {
                 DataSource.Filter -= FilterByCAC;
                 DataSource.Filter += FilterByCAC;
@@ -3312,7 +3313,16 @@ namespace Obvivel.Gui.ViewModel
 
                 var trackedEvents = new Dictionary<string, string>();
                 PerformingAction = 1;
-                _archicadCommunicationService.AddToQueue(_archicadService.TransformWallToArchicadJson(SelectedWall, IsCeilingType, PerformingAction, CustomIndexNumber));
+                try
+                {
+                    _archicadCommunicationService.AddToQueue(_archicadService.TransformWallToArchicadJson(SelectedWall, IsCeilingType, PerformingAction, CustomIndexNumber));
+                }
+                catch (InvalidOperationException ex)
+                {
+                    // A wall whose layers can't be read is not drawn.
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 trackedEvents.Add("Draw ", SelectedWall.Model);
                 _analyticsService.TrackEvent("Draw", trackedEvents);
             }
@@ -3369,9 +3379,9 @@ namespace Obvivel.Gui.ViewModel
             var solutionAnswers = _solutionsParsedFromDb.Where(l => l.Class == buildingClass && ((!overFour && l.Stories == stories) || (overFour && l.Stories == stories || l.Stories == "Any")) && l.Framing == framing).ToList();
 
             
-            // At least one row must match; an empty result throws here. The first row's title is
-            // used.
-            SolutionResultsDescription = solutionAnswers[0].ResultsTitle;
+            // The first row's title is used. With no matching row there is no title, and the
+            // answers below come out empty.
+            SolutionResultsDescription = solutionAnswers.FirstOrDefault()?.ResultsTitle;
 
             // Merges all rows' recommendations; a key found in several rows gets the distinct
             // union of its model names.
@@ -3492,7 +3502,15 @@ namespace Obvivel.Gui.ViewModel
             if (SelectedWall != null)
             {
                 PerformingAction = 3;
-                _archicadService.TransformWallToArchicadJson(SelectedWall, IsCeilingType, PerformingAction, CustomIndexNumber);
+                try
+                {
+                    _archicadService.TransformWallToArchicadJson(SelectedWall, IsCeilingType, PerformingAction, CustomIndexNumber);
+                }
+                catch (InvalidOperationException ex)
+                {
+                    // A wall whose layers can't be read is not saved.
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 

@@ -92,8 +92,8 @@ namespace Obvivel.Gui.ViewModel
             if (popup.Success && !string.IsNullOrWhiteSpace((string)popup.MaterialsListBox.SelectedItem))
             {
                 var selectNewMaterial = (string)popup.MaterialsListBox.SelectedItem;
-                // SelectedMaterial must be a row from the collection. Its default value has a null
-                // Key, which matches nothing.
+                // SelectedMaterial's default value has a null Key, which matches no row, so
+                // nothing changes.
                 ReplaceMaterial(SelectedMaterial.Key, selectNewMaterial);
             }
         }
@@ -117,13 +117,15 @@ namespace Obvivel.Gui.ViewModel
         }
 
         /// <summary>
-        /// materialKey must already be in the collection, or First throws. KeyValuePair is
-        /// immutable, so the entry is swapped at its index; this keeps the row order and raises a
-        /// Replace change instead of a reset.
+        /// A materialKey that isn't in the collection (no row selected) changes nothing. KeyValuePair
+        /// is immutable, so the entry is swapped at its index; this keeps the row order and raises
+        /// a Replace change instead of a reset.
         /// </summary>
         private void ReplaceMaterial(string materialKey, string newMaterialValue)
         {
-            var materialToChange = ReplacementsDictionary.First(x => x.Key == materialKey);
+            var materialToChange = ReplacementsDictionary.FirstOrDefault(x => x.Key == materialKey);
+            if (materialToChange.Key == null)
+                return;
             var indexToChange = ReplacementsDictionary.IndexOf(materialToChange);
             var updatedMaterial = new KeyValuePair<string, string>(materialToChange.Key, newMaterialValue);
             ReplacementsDictionary[indexToChange] = updatedMaterial;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -55,6 +56,34 @@ namespace Obvivel.Tests.Gui
 		}
 
 		[Fact]
+		public void UnderADecimalCommaCultureTheDataStillReadsAsMillimetres()
+		{
+			var wall = Wall("OBV-IW-01");
+			wall.Boundries["Boundaries"] = wall.Boundries["Boundaries"].Replace("\"Thickness\": \"64\"", "\"Thickness\": \"64.5\"");
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var json = JObject.Parse(_service.TransformWallToArchicadJson(wall, false, 1, null));
+
+				Assert.Equal(0.0645, Math.Round((double)json["layers"][1]["fillThickness"], 6));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void AWallWithALayerMaterialOutsideTheLibraryIsRefusedWhole()
+		{
+			var wall = Wall("OBV-IW-01");
+			wall.Boundries["Boundaries"] = wall.Boundries["Boundaries"].Replace("Obvivel Steel Stud 64mm", "Unknown Stud");
+
+			Assert.Throws<InvalidOperationException>(() => _service.TransformWallToArchicadJson(wall, false, 1, null));
+		}
+
+		[Fact]
 		public void ACeilingTakesTheCeilingNameAndTheIndexOfItsArchicadVersion()
 		{
 			Globals.ArchicadVersion = 23;
@@ -69,6 +98,10 @@ namespace Obvivel.Tests.Gui
 			Assert.Equal(int.Parse(ceiling.AC23_Index), (int)json["index"]);
 			Assert.NotEqual(ceiling.AC_Index.Replace(",", ""), ceiling.AC23_Index);
 			Assert.Equal(77, (int)custom["index"]);
+
+			// A stored null index reads as no index.
+			ceiling.Properties["AC23_Index"] = null;
+			Assert.Equal(0, (int)JObject.Parse(_service.TransformWallToArchicadJson(ceiling, true, 2, null))["index"]);
 		}
 
 		[Fact]

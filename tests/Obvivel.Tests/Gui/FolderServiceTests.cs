@@ -82,6 +82,12 @@ namespace Obvivel.Tests.Gui
 			Assert.NotEqual(child, childCopy);
 			Assert.Equal(new[] { "OBV-EW-01" }, Reloaded(childCopy).Walls);
 			Assert.Equal(new[] { child }, Globals.Folders[source].SubFolders);
+
+			// A folder deleted after it was copied is not pasted.
+			_service.DeleteFolder(source);
+			var left = Globals.Folders.Keys.ToList();
+			_service.PasteFolder(_example);
+			Assert.Equal(left, Globals.Folders.Keys);
 		}
 
 		[Fact]

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.ServiceModel;
 using Obvivel.Gui.Services;
 using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.ViewModel;
 using Obvivel.Tests.Revit;
 using RevitPlugin.Adapter.R2020.Communication;
 using RevitPlugin.Services.Communications;
@@ -30,6 +32,13 @@ namespace Obvivel.Tests.Gui
 					var service = new MaterialsReplacementService(new RevitAdapter(factory));
 
 					Assert.Equal(new List<string> { "Gypsum Wall Board", "Default Wall" }, service.GetLatestRevitMaterials());
+
+					// Resetting with no row selected changes nothing.
+					var viewModel = new MaterialsReplacementViewModel(service, new FileService());
+					var rows = viewModel.ReplacementsDictionary.ToList();
+					viewModel.ResetMaterialCommand.Execute(null);
+					viewModel.Cleanup();
+					Assert.Equal(rows, viewModel.ReplacementsDictionary);
 				}
 				finally
 				{
