@@ -270,32 +270,59 @@ namespace Obvivel.Revit2020
 				trans.Start();
 
 				// Keeps the user's shared parameter file so it can be put back once the layers are
-				// set.
+				// set, or when a step fails.
 				variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
 
 				doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-				// Cloning the selected basic wall chosen by the user.
-				newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+				try
+				{
+					// Cloning the selected basic wall chosen by the user.
+					newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-				// Clears values inherited from the template before the Obvivel parameters are
-				// written.
-				RevitWorkerElements.BlankAllParameterValues(newWallType);
+					// Clears values inherited from the template before the Obvivel parameters are
+					// written.
+					RevitWorkerElements.BlankAllParameterValues(newWallType);
 
-				RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+					RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
 
-				RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+					RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-				trans.Commit();
+					trans.Commit();
+				}
+				catch (Exception)
+				{
+					// The user's file is restored before the exception is passed on; leaving the
+					// using block rolls the duplicate back.
+					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+					throw;
+				}
 			}
 
 			using (var trans = new Transaction(doc, "Adding Wall Layers"))
 			{
 				// Materials and layers are built before Start, so these helpers run outside this
 				// transaction.
-				RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+				CompoundStructure layers;
+				try
+				{
+					RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-				var layers = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+					layers = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+				}
+				catch (Exception)
+				{
+					// The user's file is restored and the half-built type deleted before the
+					// exception is passed on.
+					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+					using (var trans2 = new Transaction(doc, "Clean up Wall Type"))
+					{
+						trans2.Start();
+						doc.Delete(newWallType.Id);
+						trans2.Commit();
+					}
+					throw;
+				}
 
 				trans.Start();
 
@@ -370,25 +397,48 @@ namespace Obvivel.Revit2020
 
 					doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-					// Cloning the basic ceiling type.
-					newCeilingType = basicCeiling.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+					try
+					{
+						// Cloning the basic ceiling type.
+						newCeilingType = basicCeiling.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
 
-					RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+						RevitWorkerElements.BlankAllParameterValues(newCeilingType);
 
-					RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+						RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
 
-					RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+						RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
 
-					trans.Commit();
+						trans.Commit();
+					}
+					catch (Exception)
+					{
+						doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+						throw;
+					}
 
 				}
 
 				using (var trans = new Transaction(doc, "Adding Ceiling Layers"))
 				{
 					// Ceiling layers use the same material creation as walls.
-					RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+					CompoundStructure layers;
+					try
+					{
+						RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-					var layers = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+						layers = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+					}
+					catch (Exception)
+					{
+						doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+						using (var trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+						{
+							trans2.Start();
+							doc.Delete(newCeilingType.Id);
+							trans2.Commit();
+						}
+						throw;
+					}
 
 					trans.Start();
 

@@ -26,6 +26,8 @@ namespace Obvivel.Tests.Revit
 
 		private string MaterialName(CompoundStructureLayer layer) => _revit.Project.GetElement(layer.MaterialId).Name;
 
+		private const string UserSharedParameterFile = "/home/user/SharedParameters.txt";
+
 		[Fact]
 		public void PaintOfAWallCreatesTheTypeFromTheDataAndRequestsItsPlacement()
 		{
@@ -92,15 +94,17 @@ namespace Obvivel.Tests.Revit
 		{
 			Dictionary<string, string> data = RevitHost.SampleSystem("Obvivel Internal Wall 90");
 			data["Boundaries"] = data["Boundaries"].Replace("Structure [1]", "Structure [9]");
+			_revit.Application.SharedParametersFilename = UserSharedParameterFile;
 
 			_revit.DoCommand(RevitAction.Paint, data);
 
 			Assert.Contains(App.UnableToAddWallsError, _revit.Shown);
 			Assert.Contains("Layer number 1 has an incorrect or empty function.", _revit.Shown);
 			Assert.Empty(_revit.ActiveUIDocument.PlacementRequests);
+			// No half-built type is left for a later Paint to reuse.
+			Assert.Empty(_revit.Types<WallType>("Obvivel Internal Wall 90"));
+			Assert.Equal(UserSharedParameterFile, _revit.Application.SharedParametersFilename);
 		}
-
-		private const string UserSharedParameterFile = "/home/user/SharedParameters.txt";
 
 		// Every template refuses a membrane layer with a width, and any other layer without one.
 		[Theory]
