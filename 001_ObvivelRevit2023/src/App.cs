@@ -132,8 +132,8 @@ namespace Obvivel.Revit2023
 
         /// <summary>
         /// Refreshes at most once per change event. The loop returns at the first id that resolves
-        /// to a Material. Union also drops ids that appear in more than one of the added, deleted
-        /// or modified sets.
+        /// to a Material or was deleted, since a deleted id no longer resolves to its element. Union
+        /// also drops ids that appear in more than one of the added, deleted or modified sets.
         /// </summary>
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
@@ -142,7 +142,7 @@ namespace Obvivel.Revit2023
                 Element element = currentDocument.GetElement(id);
                 Material material = element as Material;
 
-                if(material != null)
+                if(material != null || e.GetDeletedElementIds().Contains(id))
                 {
                     UpdateMaterials();
                     return;

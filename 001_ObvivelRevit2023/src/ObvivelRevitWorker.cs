@@ -111,6 +111,11 @@ namespace Obvivel.Revit2023
             base.DoGet(uiApp, action);
             var revitUiApp = RevitUIApp;
             var revitUiDocument = revitUiApp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (revitUiDocument == null)
+            {
+                return null;
+            }
             var revitApp = revitUiApp.Application;
             var revitDocument = revitUiDocument.Document;
 
@@ -233,7 +238,8 @@ namespace Obvivel.Revit2023
         /// <summary>
         /// Works in two steps. The first transaction duplicates the type and writes its parameters.
         /// The second sets the layer structure. Returns false, with newWallType null, when the
-        /// structure is rejected.
+        /// structure is rejected. A step that throws puts the user's shared parameter file back,
+        /// deletes a half-built type and passes the error on.
         /// </summary>
         private static bool NewRevitWallType(Document doc, Worker.ReadDB.Program.RevitElement revitElement,  IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
         {
@@ -247,22 +253,49 @@ namespace Obvivel.Revit2023
                 // parameters. The user's path is saved first so it can be put back.
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                try
+                {
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-                // BLANK THE WALLTYPE (JUST IN CASE)
-                RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    // BLANK THE WALLTYPE (JUST IN CASE)
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);
 
 
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
-                trans.Commit();
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                    trans.Commit();
+                }
+                catch
+                {
+                    // A step that throws gives back the user's shared parameter file before its
+                    // error is passed on. Leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             using (Transaction trans = new Transaction(doc, "Adding Wall Layers"))
             {
                 // Layer materials are prepared before the structure that refers to them is built.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                var newStructure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                CompoundStructure newStructure;
+                try
+                {
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    newStructure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch
+                {
+                    // A failure here also gives back the user's shared parameter file and deletes
+                    // the half-built type before the error is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction trans2 = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        trans2.Start();
+                        doc.Delete(newWallType.Id);
+                        trans2.Commit();
+                    }
+                    throw;
+                }
                 trans.Start();
                 try
                 {
@@ -279,6 +312,7 @@ namespace Obvivel.Revit2023
                     // the first transaction is already committed, so it needs its own transaction
                     // to be deleted.
                     trans.Dispose();
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
                     using (Transaction trans2 = new Transaction(doc, "Clean up Wall Type"))
                     {
@@ -316,8 +350,8 @@ namespace Obvivel.Revit2023
                 return newCeilingType;
             }
 
-            // There is only one candidate. If none exists, null is returned and nothing is
-            // created.
+            // There is only one candidate. If none exists, or its layers are refused, null is
+            // returned and nothing is created.
             CeilingType ceilingTypeToDuplicate = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
 
             if (ceilingTypeToDuplicate != null)
@@ -329,15 +363,25 @@ namespace Obvivel.Revit2023
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    try
+                    {
+                        newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
 
-                    // BLANK THE CEILINGTYPE (JUST IN CASE)
-                    RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+                        // BLANK THE CEILINGTYPE (JUST IN CASE)
+                        RevitWorkerElements.BlankAllParameterValues(newCeilingType);
 
 
-                    RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
-                    RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
-                    trans.Commit();
+                        RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+                        trans.Commit();
+                    }
+                    catch
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
 
@@ -346,12 +390,28 @@ namespace Obvivel.Revit2023
 
 
 
-                // Unlike walls, a rejected structure is only logged. The duplicated type keeps its
-                // original layers and the transaction still commits.
+                // As for walls, a rejected structure rolls back and the duplicated type is deleted.
                 using (Transaction trans = new Transaction(doc, "Adding Ceiling Layers"))
                 {
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                    var newStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    CompoundStructure newStructure;
+                    try
+                    {
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                        newStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    }
+                    catch
+                    {
+                        // As for walls, the user's file comes back and the half-built type is
+                        // deleted before the error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            trans2.Start();
+                            doc.Delete(newCeilingType.Id);
+                            trans2.Commit();
+                        }
+                        throw;
+                    }
                     trans.Start();
                     try
                     {
@@ -360,6 +420,16 @@ namespace Obvivel.Revit2023
                     catch (Exception e)
                     {
                         System.Console.WriteLine(e);
+                        trans.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+                        using (Transaction trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            trans2.Start();
+                            doc.Delete(newCeilingType.Id);
+                            trans2.Commit();
+                        }
+                        return null;
                     }
 
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;

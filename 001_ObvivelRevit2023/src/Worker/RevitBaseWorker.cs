@@ -143,21 +143,22 @@ namespace Obvivel.Revit2023.Worker
         /// <param name="action"></param>
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            // Commits only if action returns normally.
-            var transaction = new Transaction(document, name);
-            transaction.Start();
+            // Commits only if action returns normally; otherwise disposing the started
+            // transaction rolls it back.
+            using (var transaction = new Transaction(document, name))
+            {
+                transaction.Start();
 
-            action(document);
+                action(document);
 
-            transaction.Commit();
+                transaction.Commit();
+            }
         }
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // A period of -1 makes the timer fire once.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
         #endregion Protected Methods
 

@@ -185,6 +185,11 @@ namespace Obvivel.Revit2023.Worker
                 }
                 catch (Exception e)
                 {
+                    // The material is listed as missing, as when it is not found.
+                    if (!Command.noMaterialList.Contains(materialName))
+                    {
+                        Command.noMaterialList.Add(materialName);
+                    }
                     return false;
                 }
                 finally
@@ -258,8 +263,8 @@ namespace Obvivel.Revit2023.Worker
 
             strValue = "";
             revitElement.ParameterList.TryGetValue("TypeImage", out strValue);
-            // An image is found or created from ImagePath only when the TypeImage key is present.
-            if (strValue != null)
+            // Without a file name (key absent or empty) the Type Image is left as it was.
+            if (!string.IsNullOrEmpty(strValue))
             {
                 ImageType imageType = GetOrAddImage(doc, Path.Combine(variables.ImagePath, strValue));
                 GetElemParam(ele, "Type Image").Set(imageType.Id);
