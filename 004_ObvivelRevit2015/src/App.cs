@@ -116,10 +116,11 @@ namespace Obvivel.Revit2015
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // Looks at added, deleted and modified ids together. The first Material found triggers
-            // a single refresh, and the return stops any further refreshes for this event.
+            // a single refresh, and the return stops any further refreshes for this event. A
+            // deleted id no longer resolves to its element, so any deletion counts.
             foreach (var elementId in e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds()))
             {
-                if (this.currentDocument.GetElement(elementId) is Material)
+                if (this.currentDocument.GetElement(elementId) is Material || e.GetDeletedElementIds().Contains(elementId))
                 {
                     this.UpdateMaterials();
                     return;

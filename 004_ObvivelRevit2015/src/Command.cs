@@ -131,7 +131,8 @@ namespace Obvivel.Revit2015
         /// <summary>
         /// Works in two transactions. The first duplicates the type and sets its parameters; the
         /// second applies the layers. If the layers are rejected, the new type is deleted and false
-        /// is returned so the caller can try the next base type.
+        /// is returned so the caller can try the next base type. A step that throws restores the
+        /// user's shared parameter file, deletes a half-built type and passes the error on.
         /// </summary>
         private static bool NewRevitWallType(Document doc, Program.RevitElement revitElement, IDictionary<string, string> materialReplacements,WallType wallTypeToDuplicate,out WallType newWallType)
         {
@@ -141,27 +142,53 @@ namespace Obvivel.Revit2015
                 txCreateWallType.Start();
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                 // Parameters are bound through the Obvivel shared parameter file. The user's file
-                // is restored on both the success path and the failure path of the layer step.
+                // is restored on the success path and on every failure path below.
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                try
+                {
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-                // Clears the values copied from the base type so only the Obvivel values remain.
-                RevitWorkerElements.BlankAllParameterValues(newWallType);
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                    // Clears the values copied from the base type so only the Obvivel values remain.
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                txCreateWallType.Commit();
+                    txCreateWallType.Commit();
+                }
+                catch
+                {
+                    // The error is passed on, and leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             //Create wall layers
             using (Transaction txSetWallLayers = new Transaction(doc, "Adding Wall Layers"))
             {
-                //Create materials for Revit wall. First create materials, then use them in next step.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                // Materials are created first because the layers reference them. Both happen
-                // before this transaction starts.
-                CompoundStructure structure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                CompoundStructure structure;
+                try
+                {
+                    //Create materials for Revit wall. First create materials, then use them in next step.
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    // Materials are created first because the layers reference them. Both happen
+                    // before this transaction starts.
+                    structure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch
+                {
+                    // A failure here also restores the user's file and deletes the half-built type
+                    // before the error is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction txDelete = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        txDelete.Start();
+                        doc.Delete(newWallType.Id);
+                        txDelete.Commit();
+                    }
+                    throw;
+                }
 
                 txSetWallLayers.Start();
 
@@ -192,8 +219,8 @@ namespace Obvivel.Revit2015
         }
 
         /// <summary>
-        /// Uses a single base type. A failure to set the layers is only logged here; the duplicated
-        /// type is still committed and returned.
+        /// Uses a single base type. As for walls, if the layers are rejected the new type is
+        /// deleted, and null is returned.
         /// </summary>
         public static CeilingType CreateRevitCeilingType(UIApplication uiapp, UIDocument uidoc, Document doc, Program.RevitElement revitElement, IDictionary<string, string> materialReplacements)
         {
@@ -217,21 +244,47 @@ namespace Obvivel.Revit2015
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    ctNew = ct.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    try
+                    {
+                        ctNew = ct.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
 
-                    RevitWorkerElements.BlankAllParameterValues(ctNew);
-                    RevitWorkerElements.AddParameters(doc, ctNew, revitElement);
-                    RevitWorkerElements.AddParametersCeiling(doc, ctNew, revitElement);
+                        RevitWorkerElements.BlankAllParameterValues(ctNew);
+                        RevitWorkerElements.AddParameters(doc, ctNew, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, ctNew, revitElement);
 
-                    txCreateWallType.Commit();
+                        txCreateWallType.Commit();
+                    }
+                    catch
+                    {
+                        // As for walls, the user's file comes back before the error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
                 //Create ceiling layers
                 using (Transaction txSetWallLayers = new Transaction(doc, "Adding Ceiling Layers"))
                 {
-                    //Create materials for Revit ceiling. First create materials, then use them in next step.
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement,materialReplacements);
-                    CompoundStructure ctStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ctNew);
+                    CompoundStructure ctStructure;
+                    try
+                    {
+                        //Create materials for Revit ceiling. First create materials, then use them in next step.
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement,materialReplacements);
+                        ctStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ctNew);
+                    }
+                    catch
+                    {
+                        // As for walls, the user's file comes back and the half-built type is
+                        // deleted before the error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction txDelete = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            txDelete.Start();
+                            doc.Delete(ctNew.Id);
+                            txDelete.Commit();
+                        }
+                        throw;
+                    }
 
                     txSetWallLayers.Start();
 
@@ -242,6 +295,16 @@ namespace Obvivel.Revit2015
                     catch (Exception e)
                     {
                         Console.WriteLine(e);
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        // Disposing the uncommitted transaction rolls it back before the clean-up.
+                        txSetWallLayers.Dispose();
+                        using (Transaction txDelete = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            txDelete.Start();
+                            doc.Delete(ctNew.Id);
+                            txDelete.Commit();
+                        }
+                        return null;
                     }
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     txSetWallLayers.Commit();

@@ -100,6 +100,11 @@ namespace Obvivel.Revit2015
             base.DoGet(uiApp, action);
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 

@@ -104,26 +104,26 @@ namespace Obvivel.Revit2015.Worker
             MessageBox.Show(message);
         }
         /// <summary>
-        /// The transaction is committed only if the action returns without throwing.
+        /// The transaction is committed only if the action returns without throwing; otherwise
+        /// disposing the started transaction rolls it back.
         /// </summary>
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            Transaction transaction = new Transaction(document, name);
-            transaction.Start();
+            using (Transaction transaction = new Transaction(document, name))
+            {
+                transaction.Start();
 
-            action.Invoke(document);
+                action.Invoke(document);
 
-            transaction.Commit();
+                transaction.Commit();
+            }
         }
 
 
         static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // The period of -1 makes the timer fire once, completing the task after the given
-            // number of milliseconds.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
