@@ -62,13 +62,14 @@ namespace Obvivel.Revit2022
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // Added, deleted and modified ids are checked together. The material list is rebuilt
-            // at most once per change event, on the first id that resolves to a Material.
+            // at most once per change event, on the first id that resolves to a Material or was
+            // deleted.
             foreach (ElementId id in e.GetAddedElementIds().Union(e.GetDeletedElementIds().Union(e.GetModifiedElementIds())))
             {
-                // Deleted ids no longer resolve to an element, so removing a material does not by
-                // itself trigger a refresh here.
+                // Deleted ids no longer resolve to an element, so any deletion counts, which lets
+                // removing a material trigger a refresh here.
                 Material checkMaterial = this.currentDocument.GetElement(id) as Material;
-                if(checkMaterial != null)
+                if(checkMaterial != null || e.GetDeletedElementIds().Contains(id))
                 {
                     this.UpdateMaterials();
                     break;

@@ -142,7 +142,8 @@ namespace Obvivel.Revit2022
         /// <summary>
         /// The first transaction duplicates the base type and sets its parameters, and the second
         /// applies the layer structure. A failure in the second deletes the duplicated type in a
-        /// third transaction.
+        /// third transaction. Every failure puts the user's shared parameter file back, and one
+        /// that throws is passed on.
         /// </summary>
         private static bool NewRevitWallType(Autodesk.Revit.DB.Document doc, Program.RevitElement revitElement, IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
         {
@@ -157,27 +158,54 @@ namespace Obvivel.Revit2022
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                // Duplicate throws if the name is already used by a type; the name check in the
-                // caller avoids that case.
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
-                // Blanking comes before Obvivel values are written, so values from the base type
-                // do not carry over.
-                RevitWorkerElements.BlankAllParameterValues(newWallType);
-                // Assign parameter to wall type
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                try
+                {
+                    // Duplicate throws if the name is already used by a type; the name check in the
+                    // caller avoids that case.
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                    // Blanking comes before Obvivel values are written, so values from the base type
+                    // do not carry over.
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    // Assign parameter to wall type
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                // Commit Transaction
-                transaction.Commit();
+                    // Commit Transaction
+                    transaction.Commit();
+                }
+                catch
+                {
+                    // A step that throws gives back the user's shared parameter file before the
+                    // error is passed on; leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             using (Transaction transLayer = new Transaction(doc, "Adding Wall Layers"))
             {
-                // Layer materials are set up before CreateWallLayers builds the structure, and
-                // outside transLayer.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                // Create Wall Layers
-                CompoundStructure wallCs = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                CompoundStructure wallCs;
+                try
+                {
+                    // Layer materials are set up before CreateWallLayers builds the structure, and
+                    // outside transLayer.
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    // Create Wall Layers
+                    wallCs = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch
+                {
+                    // A failure here also restores the user's shared parameter file and removes
+                    // the incomplete wall type before the error is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction transCleanup = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        transCleanup.Start();
+                        doc.Delete(newWallType.Id);
+                        transCleanup.Commit();
+                    }
+                    throw;
+                }
                 // Start Transaction
                 transLayer.Start();
                 // Assign wall layers to the wall
@@ -195,6 +223,7 @@ namespace Obvivel.Revit2022
                     // Disposing the started transaction rolls it back. Only then can the cleanup
                     // transaction start, since a document allows one open transaction.
                     transLayer.Dispose();
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     // Remove the incomplete wall type
                     using (Transaction transCleanup = new Transaction(doc, "Clean up Wall Type"))
                     {
@@ -211,8 +240,8 @@ namespace Obvivel.Revit2022
         }
 
         /// <summary>
-        /// Same pattern as walls, but with a single base type. If none is found, no type is created
-        /// and null is returned.
+        /// Same pattern as walls, but with a single base type. If none is found, or its layer
+        /// structure fails, no type is kept and null is returned.
         /// </summary>
         public static CeilingType CreateRevitCeilingType(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, Program.RevitElement revitElement, IDictionary<string, string> materialReplacements)
         {
@@ -241,24 +270,51 @@ namespace Obvivel.Revit2022
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    newCeilingType = ceilingTypesToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
-                    RevitWorkerElements.BlankAllParameterValues(newCeilingType);
-                    // Assign parameter to ceiling type
-                    RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
-                    RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+                    try
+                    {
+                        newCeilingType = ceilingTypesToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                        RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+                        // Assign parameter to ceiling type
+                        RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
 
-                    // Commit Transaction
-                    transaction.Commit();
+                        // Commit Transaction
+                        transaction.Commit();
+                    }
+                    catch
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
                 using (Transaction transLayer = new Transaction(doc, "Adding Ceiling Layers"))
                 {
-                    // Ceilings reuse the wall layer material step.
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    CompoundStructure wallCs;
+                    try
+                    {
+                        // Ceilings reuse the wall layer material step.
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-                    // Create Ceiling Layers
+                        // Create Ceiling Layers
 
-                    CompoundStructure wallCs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                        wallCs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    }
+                    catch
+                    {
+                        // As for walls, the user's file comes back and the incomplete ceiling type
+                        // is removed before the error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction transCleanup = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            transCleanup.Start();
+                            doc.Delete(newCeilingType.Id);
+                            transCleanup.Commit();
+                        }
+                        throw;
+                    }
                     // Start Transaction
                     transLayer.Start();
                     // Assign Ceiling layers to the ceiling
@@ -268,11 +324,21 @@ namespace Obvivel.Revit2022
                     }
                     catch (Exception ex)
                     {
-                        // A failed SetCompoundStructure is only logged. The ceiling type still
-                        // commits with its duplicated structure and is returned.
+                        // As for walls, a failed SetCompoundStructure rolls back and the
+                        // duplicated ceiling type is deleted, so null is returned.
                         Console.WriteLine(ex);
+                        transLayer.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        // Remove the incomplete ceiling type
+                        using (Transaction transCleanup = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            transCleanup.Start();
+                            doc.Delete(newCeilingType.Id);
+                            transCleanup.Commit();
+                        }
+                        return null;
                     }
-                    // Reached on both outcomes, since the exception is caught above.
+                    // Reached only when the layers were set.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     // Commit Transaction
                     transLayer.Commit();

@@ -108,8 +108,12 @@ namespace Obvivel.Revit2022
             base.DoGet(uiApp, action);
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
-            // Requires an open project, since ActiveUIDocument is dereferenced directly.
             Autodesk.Revit.DB.Document doc = uidoc.Document;
 
             if (RevitAction.GetMaterials.Equals(action))

@@ -30,15 +30,15 @@ namespace Obvivel.Revit2022.Updaters
             // Union drops ids that appear in more than one list, so each element is checked once.
             foreach (ElementId addedElemId in data.GetAddedElementIds().Union(data.GetDeletedElementIds()).Union(data.GetModifiedElementIds()))
             {
-                // A deleted element no longer resolves and comes back null, so deletions never
-                // pass the material check.
+                // A deleted element no longer resolves and comes back null, so a deleted id counts
+                // as a material change.
                 Element elem = doc.GetElement(addedElemId);
 
                 Material mat = elem as Material;
-                if (mat != null)
+                if (mat != null || data.GetDeletedElementIds().Contains(addedElemId))
                 {
-                    // Runs once per changed material, so a change touching three materials calls
-                    // the action three times.
+                    // Runs once per changed material or deleted id, so a change touching three
+                    // materials calls the action three times.
                     _action.Invoke();
                 }
             }

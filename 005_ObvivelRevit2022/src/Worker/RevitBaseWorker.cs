@@ -99,20 +99,20 @@ namespace Obvivel.Revit2022.Worker
 
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            // An exception from action skips the commit.
-            Transaction transaction = new Transaction(document, name);
-            transaction.Start();
-            action(document);
-            transaction.Commit();
+            // An exception from action skips the commit, and disposing the started transaction
+            // rolls it back.
+            using (Transaction transaction = new Transaction(document, name))
+            {
+                transaction.Start();
+                action(document);
+                transaction.Commit();
+            }
         }
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // A one-shot timer completes the task after the delay; Timeout.Infinite disables
-            // repeats.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, Timeout.Infinite);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }

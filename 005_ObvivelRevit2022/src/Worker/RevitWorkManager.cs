@@ -9,10 +9,13 @@ namespace Obvivel.Revit2022.Worker
     {
         public static void InTransaction(Document document, string name, Action<Document> action)
         {
-            var tranny = new Transaction(document, name);
-            tranny.Start();
-            action(document);
-            tranny.Commit();
+            // If the action throws, disposing the started transaction rolls it back.
+            using (var tranny = new Transaction(document, name))
+            {
+                tranny.Start();
+                action(document);
+                tranny.Commit();
+            }
         }
         
         /// <summary>
@@ -42,10 +45,8 @@ namespace Obvivel.Revit2022.Worker
         }
       static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // A period of -1 makes the timer fire only once, after the given milliseconds.
-            new Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
