@@ -111,11 +111,12 @@ namespace Obvivel.Revit2017
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // Added, deleted and modified ids all count. The refresh runs at most once per change
-            // event, on the first Material found.
+            // event, on the first Material found. A deleted id no longer resolves to its element,
+            // so any deletion counts.
             var changes = e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds());
             foreach (var id in changes)
             {
-                if (currentDocument.GetElement(id) is Material)
+                if (currentDocument.GetElement(id) is Material || e.GetDeletedElementIds().Contains(id))
                 {
                     UpdateMaterials();
                     return;

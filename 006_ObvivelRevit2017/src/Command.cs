@@ -121,6 +121,9 @@ namespace Obvivel.Revit2017
         /// <summary>
         /// Works in two phases: parameters are set in one committed transaction, then layers in a
         /// second. Returns false and deletes the new type when the compound structure is rejected.
+        /// A failure in the first phase rolls the duplicate back and is passed on, and a failure
+        /// while building the layers deletes the new type and is passed on. The user's shared
+        /// parameter file is put back on every one of these paths.
         /// </summary>
         private static bool NewRevitWallType(Document doc, Worker.ReadDB.Program.RevitElement revitElement, IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
         {
@@ -133,25 +136,53 @@ namespace Obvivel.Revit2017
                 // file. The previous path lives in a static field until it is restored after the
                 // layers are set.
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;  // sets the app to use our own parameter file               
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                try
+                {
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-                // Clean up the parameters before we assign them.
+                    // Clean up the parameters before we assign them.
 
-                RevitWorkerElements.BlankAllParameterValues(newWallType);    // SET TO NULL IS THE OTHR OPTION
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);    // SET TO NULL IS THE OTHR OPTION
                
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
                 
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                t.Commit();
+                    t.Commit();
+                }
+                catch (System.Exception)
+                {
+                    // A step that throws gives back the user's shared parameter file before the
+                    // error is passed on; leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             using (Transaction t = new Transaction(doc, "Adding Wall Layers"))
             {
                 // These two calls run before this transaction starts.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                CompoundStructure wallCompoundStructure;
+                try
+                {
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
             
-                CompoundStructure wallCompoundStructure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                    wallCompoundStructure = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch (System.Exception)
+                {
+                    // A failure here also puts back the user's file and deletes the type from the
+                    // first phase before it is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+                    using (Transaction r = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        r.Start();
+                        doc.Delete(newWallType.Id);
+                        r.Commit();
+                    }
+                    throw;
+                }
                                               
             t.Start();
 
@@ -170,6 +201,7 @@ namespace Obvivel.Revit2017
                     // The uncommitted layer transaction is rolled back. A separate transaction
                     // then deletes the type that the first phase already committed.
                     t.Dispose(); // abort transaction, but still do a cleanup
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
                     using (Transaction r = new Transaction(doc, "Clean up Wall Type"))
                     {
@@ -187,8 +219,10 @@ namespace Obvivel.Revit2017
         }
 
         /// <summary>
-        /// Only one base type is tried, and null is returned when none exists. Unlike walls, a
-        /// rejected compound structure is only logged, and the type is kept with its parameters.
+        /// Only one base type is tried, and null is returned when none exists. As for walls, a
+        /// rejected compound structure is rolled back, the new type is deleted and null is
+        /// returned; a failure while building the layers also deletes the new type and is passed
+        /// on.
         /// </summary>
         public static CeilingType CreateRevitCeilingType(UIApplication uiapp, UIDocument uidoc, Document doc, Worker.ReadDB.Program.RevitElement revitElement, IDictionary<string, string> materialReplacements)
         {
@@ -211,23 +245,49 @@ namespace Obvivel.Revit2017
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename; // save existing parameter file               
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;  // sets the app to use our own parameter file
 
-                    ceilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    try
+                    {
+                        ceilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
                     
-                    // Clean up the parameters before we assign them.
-                    RevitWorkerElements.BlankAllParameterValues(ceilingType);    // SET TO NULL IS THE OTHR OPTION
-                    RevitWorkerElements.AddParameters(doc, ceilingType, revitElement);
+                        // Clean up the parameters before we assign them.
+                        RevitWorkerElements.BlankAllParameterValues(ceilingType);    // SET TO NULL IS THE OTHR OPTION
+                        RevitWorkerElements.AddParameters(doc, ceilingType, revitElement);
 
-                    RevitWorkerElements.AddParametersCeiling(doc, ceilingType, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, ceilingType, revitElement);
 
-                    t.Commit();
+                        t.Commit();
+                    }
+                    catch (System.Exception)
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
                 
                 using (Transaction t = new Transaction(doc, "Adding Ceiling Layers"))
                 {
                     // Ceilings use the same layer-material routine as walls.
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    CompoundStructure ceilingCompoundStructure;
+                    try
+                    {
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-                    CompoundStructure ceilingCompoundStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ceilingType);
+                        ceilingCompoundStructure = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ceilingType);
+                    }
+                    catch (System.Exception)
+                    {
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+                        using (Transaction r = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            r.Start();
+                            doc.Delete(ceilingType.Id);
+                            r.Commit();
+                        }
+                        throw;
+                    }
 
                     t.Start();
 
@@ -238,9 +298,20 @@ namespace Obvivel.Revit2017
                     catch (System.Exception e)
                     {
                         System.Console.WriteLine(e);
+                        t.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+                        using (Transaction r = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            r.Start();
+                            doc.Delete(ceilingType.Id);
+                            r.Commit();
+                        }
+                        return null;
                     }
 
-                    // Restored here whether or not SetCompoundStructure threw.
+                    // Restored here once the layers are set. The catch above restores it before its
+                    // clean-up.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
                     t.Commit();

@@ -105,8 +105,8 @@ namespace Obvivel.Revit2017
 
         /// <summary>
         /// Only GetMaterialList returns data: a JSON array of material names, for example
-        /// ["Concrete","Glass"]. Every other action returns null. An active UI document is
-        /// required.
+        /// ["Concrete","Glass"]. Every other action returns null, as does any action without an
+        /// active UI document.
         /// </summary>
         public override string DoGet(UI.UIApplication uiApp, RevitAction action)
         {
@@ -114,6 +114,11 @@ namespace Obvivel.Revit2017
 
             UIApplication uiapp = RevitUIApp;    // 原先的revit参数
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
 
             Document doc = uidoc.Document;

@@ -60,16 +60,19 @@ namespace Obvivel.Revit2017.Worker
         }
 
         /// <summary>
-        /// The action runs inside the open transaction, which is committed afterwards.
+        /// The action runs inside the open transaction, which is committed afterwards. If the
+        /// action throws, disposing the started transaction rolls it back.
         /// </summary>
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            var transaction = new Transaction(document, name);
-            transaction.Start();
+            using (var transaction = new Transaction(document, name))
+            {
+                transaction.Start();
 
-            action(document);
+                action(document);
 
-            transaction.Commit();
+                transaction.Commit();
+            }
         }
 
         /// <summary>
@@ -109,10 +112,8 @@ namespace Obvivel.Revit2017.Worker
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();        // 创建1个异步任务
-            // A period of -1 makes the timer fire once, completing the task after the delay.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);  // 生成1个线程，并设置线程经过milliseconds毫秒后执行tcs.SetResult()函数，并复位其等待时间。
-            return tcs.Task;   //返回异步任务
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
