@@ -122,13 +122,13 @@ namespace Obvivel.Revit2018
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // Union removes duplicate ids, so an element that was both added and modified is
-            // checked once.
+            // checked once. A deleted id no longer resolves to its element, so any deletion counts.
             var elementIds = e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds());
             foreach (var id in elementIds)
             {
                 var element = currentDocument.GetElement(id) as Material;
             
-                if (element != null)
+                if (element != null || e.GetDeletedElementIds().Contains(id))
                 {
                     // One refresh per change event, however many materials were touched.
                     UpdateMaterials();

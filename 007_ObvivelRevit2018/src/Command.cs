@@ -79,8 +79,11 @@ namespace Obvivel.Revit2018
 
         /// <summary>
         /// Works in two committed steps. The first step duplicates the type and fills in its
-        /// parameters. The second step sets the layers. If the second step fails, the type from the
+        /// parameters. The second step sets the layers. If the layers are refused, the type from the
         /// first step is deleted and false is returned, so the caller can try the next base type.
+        /// If the first step throws, it is rolled back and the exception is passed on; if building
+        /// the layers throws, the type is deleted and the exception is passed on. The user's shared
+        /// parameter file is restored on each of these paths.
         /// </summary>
         private static bool NewRevitWallType(Document doc, Worker.ReadDB.Program.RevitElement revitElement, IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
         {
@@ -92,22 +95,49 @@ namespace Obvivel.Revit2018
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                try
+                {
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-                // Values inherited from the duplicated base type are cleared before the supplier's
-                // values are written.
-                Worker.RevitWorkerElements.BlankAllParameterValues(newWallType);
-                Worker.RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                Worker.RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
-                transaction.Commit();
+                    // Values inherited from the duplicated base type are cleared before the supplier's
+                    // values are written.
+                    Worker.RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    Worker.RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    Worker.RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                    transaction.Commit();
+                }
+                catch (Exception)
+                {
+                    // A step that throws gives back the user's shared parameter file before the
+                    // error is passed on; leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             using (Transaction transaction = new Transaction(doc, "Adding Wall Layers"))
             {
                 // Materials are created before the compound structure is built, so the layers can
                 // refer to them.
-                Worker.RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                var cs = Worker.RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                CompoundStructure cs;
+                try
+                {
+                    Worker.RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    cs = Worker.RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch (Exception)
+                {
+                    // The user's file is restored and the type from the first step deleted before
+                    // the exception is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction newTransaction = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        newTransaction.Start();
+                        doc.Delete(newWallType.Id);
+                        newTransaction.Commit();
+                    }
+                    throw;
+                }
 
                 transaction.Start();
                 try
@@ -122,6 +152,7 @@ namespace Obvivel.Revit2018
                     // Disposing the uncommitted transaction rolls back the failed layer change
                     // before the cleanup transaction starts.
                     transaction.Dispose();
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     
                     using (Transaction newTransaction = new Transaction(doc, "Clean up Wall Type"))
                     {
@@ -139,9 +170,9 @@ namespace Obvivel.Revit2018
         }
 
         /// <summary>
-        /// Only one base ceiling type is tried, and the result is null if none exists. Unlike
-        /// walls, a layer failure is swallowed: the new type is kept with the base type's
-        /// structure.
+        /// Only one base ceiling type is tried, and the result is null if none exists. As for
+        /// walls, refused layers are rolled back, the new type is deleted and the result is null;
+        /// if building the layers throws, the new type is deleted and the exception is passed on.
         /// </summary>
         public static CeilingType CreateRevitCeilingType(UIApplication uiapp, UIDocument uidoc, Document doc, Worker.ReadDB.Program.RevitElement revitElement, IDictionary<string, string> materialReplacements)
         {
@@ -165,19 +196,44 @@ namespace Obvivel.Revit2018
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    newCeilingType = basicCeilingType.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    try
+                    {
+                        newCeilingType = basicCeilingType.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
 
-                    Worker.RevitWorkerElements.BlankAllParameterValues(newCeilingType);
-                    Worker.RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
-                    Worker.RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
-                    transaction.Commit();
+                        Worker.RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+                        Worker.RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+                        Worker.RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+                        transaction.Commit();
+                    }
+                    catch (Exception)
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
                 using (Transaction transaction = new Transaction(doc, "Adding Ceiling Layers"))
                 {
                     // Ceilings use the same layer-material creation as walls.
-                    Worker.RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                    var cs = Worker.RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    CompoundStructure cs;
+                    try
+                    {
+                        Worker.RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                        cs = Worker.RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    }
+                    catch (Exception)
+                    {
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction newTransaction = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            newTransaction.Start();
+                            doc.Delete(newCeilingType.Id);
+                            newTransaction.Commit();
+                        }
+                        throw;
+                    }
 
                     transaction.Start();
                     try
@@ -187,9 +243,19 @@ namespace Obvivel.Revit2018
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex);
+                        transaction.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+
+                        using (Transaction newTransaction = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            newTransaction.Start();
+                            doc.Delete(newCeilingType.Id);
+                            newTransaction.Commit();
+                        }
+                        return null;
                     }
-                    // Runs whether or not the layers were set, so the user's shared parameter file
-                    // is restored in every case.
+                    // Runs once the layers are set. The catch above restores the user's shared
+                    // parameter file before its clean-up.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     transaction.Commit();
                 }

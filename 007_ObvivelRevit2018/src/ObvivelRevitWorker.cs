@@ -98,8 +98,8 @@ namespace Obvivel.Revit2018
 
         /// <summary>
         /// Only GetMaterialsList produces data. It returns a JSON array of material names, such as
-        /// ["A","B"]. Every other action returns null. An active UI document is required, because
-        /// its Document is read directly.
+        /// ["A","B"]. Every other action returns null, as does any action without an active UI
+        /// document, whose Document is read directly.
         /// </summary>
         public override string DoGet(UIApplication uiApp, RevitAction action)
         {
@@ -107,6 +107,11 @@ namespace Obvivel.Revit2018
 
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Autodesk.Revit.DB.Document doc = uidoc.Document;
 

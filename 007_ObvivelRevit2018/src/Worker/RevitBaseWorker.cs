@@ -98,22 +98,23 @@ namespace Obvivel.Revit2018.Worker
         }
 
         /// <summary>
-        /// Commits only when the action returns without throwing.
+        /// Commits only when the action returns without throwing. Otherwise disposing the started
+        /// transaction rolls it back.
         /// </summary>
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            Transaction transaction = new Transaction(document, name);
-            transaction.Start();
-            action(document);
-            transaction.Commit();
+            using (Transaction transaction = new Transaction(document, name))
+            {
+                transaction.Start();
+                action(document);
+                transaction.Commit();
+            }
         }
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // A single-shot timer: a period of -1 means it fires once after the given delay.
-            new System.Threading.Timer(_ => { tcs.SetResult(null); }).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
