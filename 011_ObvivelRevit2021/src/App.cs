@@ -92,11 +92,11 @@ namespace Obvivel.Revit2021
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
             // Union removes duplicate ids, so an element that is both added and modified is
-            // checked once.
+            // checked once. A deleted id no longer resolves to its element, so any deletion counts.
             var allIds = e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds());
             foreach (var id in allIds)
             {
-                if (currentDocument.GetElement(id) is Material)
+                if (currentDocument.GetElement(id) is Material || e.GetDeletedElementIds().Contains(id))
                 {
                     UpdateMaterials();
                     // One material hit is enough. The whole list is reported again, so the

@@ -124,25 +124,52 @@ namespace Obvivel.Revit2021
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                //wallTypeToDuplicate or Basic Wall can be used as a base to finalize the wall features like SPAN Dimensions, Double Sided
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                try
+                {
+                    //wallTypeToDuplicate or Basic Wall can be used as a base to finalize the wall features like SPAN Dimensions, Double Sided
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
 
-                // Values copied from the base type are blanked before the Obvivel parameters are
-                // set, so none carry over into the new type.
-                RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    // Values copied from the base type are blanked before the Obvivel parameters are
+                    // set, so none carry over into the new type.
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);
 
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                trans.Commit();
+                    trans.Commit();
+                }
+                catch (Exception)
+                {
+                    // A step that throws gives back the user's shared parameter file before the
+                    // error is passed on; leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
 
             using (Transaction trx = new Transaction(doc, "Adding Wall Layers"))
             {
                 // Layer materials must exist before CreateWallLayers builds a compound structure
                 // that refers to them.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                CompoundStructure cs = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                CompoundStructure cs;
+                try
+                {
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    cs = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch (Exception)
+                {
+                    // A failure here also restores the user's file and deletes the half-built type
+                    // before the exception is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction trans = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        trans.Start();
+                        doc.Delete(newWallType.Id);
+                        trans.Commit();
+                    }
+                    throw;
+                }
 
                 trx.Start();
 
@@ -159,6 +186,7 @@ namespace Obvivel.Revit2021
                     // the two are never open at once. The half-built type is deleted so the next
                     // base type can reuse the same name.
                     trx.Dispose();
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     using (Transaction trans = new Transaction(doc, "Clean up Wall Type"))
                     {
                         trans.Start();
@@ -191,7 +219,8 @@ namespace Obvivel.Revit2021
             }
 
             // Ceilings have only one base candidate. When there is none, the method returns null
-            // and nothing is created.
+            // and nothing is created. When its layers are refused, the duplicated type is deleted
+            // and null is returned.
             CeilingType firstCeilingType = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
 
             if (firstCeilingType != null)
@@ -203,26 +232,52 @@ namespace Obvivel.Revit2021
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    ct = firstCeilingType.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                    try
+                    {
+                        ct = firstCeilingType.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
 
-                    RevitWorkerElements.BlankAllParameterValues(ct);
+                        RevitWorkerElements.BlankAllParameterValues(ct);
 
-                    RevitWorkerElements.AddParameters(doc, ct, revitElement);
-                    RevitWorkerElements.AddParametersCeiling(doc, ct, revitElement);
+                        RevitWorkerElements.AddParameters(doc, ct, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, ct, revitElement);
 
-                    trans.Commit();
+                        trans.Commit();
+                    }
+                    catch (Exception)
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
                 using (Transaction trx = new Transaction(doc, "Adding Ceiling Layers"))
                 {
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
-                    CompoundStructure cs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ct);
+                    CompoundStructure cs;
+                    try
+                    {
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                        cs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, ct);
+                    }
+                    catch (Exception)
+                    {
+                        // As for walls, the user's file is restored and the half-built type deleted
+                        // before the exception is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction trans = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            trans.Start();
+                            doc.Delete(ct.Id);
+                            trans.Commit();
+                        }
+                        throw;
+                    }
 
                     trx.Start();
 
-                    // A failure to set the layers is only written to the console. The transaction
-                    // still commits, so the duplicated ceiling type remains with the structure of
-                    // its base type.
+                    // As for walls, a refused layer set rolls back and the duplicated type is
+                    // deleted.
                     try
                     {
                         ct.SetCompoundStructure(cs);
@@ -230,10 +285,18 @@ namespace Obvivel.Revit2021
                     catch (Exception ex)
                     {
                         System.Console.WriteLine(ex);
+                        trx.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction trans = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            trans.Start();
+                            doc.Delete(ct.Id);
+                            trans.Commit();
+                        }
+                        return null;
                     }
 
-                    // The user's shared parameter file is restored whether or not the layers were
-                    // applied.
+                    // The user's shared parameter file is restored once the layers are applied.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
                     trx.Commit();

@@ -102,6 +102,11 @@ namespace Obvivel.Revit2021
 
             UIApplication uiapp = this.RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 

@@ -111,20 +111,21 @@ namespace Obvivel.Revit2021.Worker
 
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            var transaction = new Transaction(document, name);
-            transaction.Start();
+            // If the action throws, disposing the started transaction rolls it back.
+            using (var transaction = new Transaction(document, name))
+            {
+                transaction.Start();
 
-            action(document);
+                action(document);
 
-            transaction.Commit();
+                transaction.Commit();
+            }
         }
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // A period of -1 makes the timer fire once. The task completes after the given delay.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, -1);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
