@@ -107,7 +107,7 @@ namespace Obvivel.Revit2024
 
         /// <summary>
         /// Refreshes materials at most once per change event, as soon as the first changed id
-        /// resolves to a Material.
+        /// resolves to a Material or is a deleted id, which no longer resolves to its element.
         /// </summary>
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
         {
@@ -121,7 +121,7 @@ namespace Obvivel.Revit2024
 
             foreach (Autodesk.Revit.DB.ElementId elementId in union)
             {
-                if (currentDocument.GetElement(elementId) is Autodesk.Revit.DB.Material)
+                if (currentDocument.GetElement(elementId) is Autodesk.Revit.DB.Material || deletedElementIds.Contains(elementId))
                 {
                     UpdateMaterials();
                     return;

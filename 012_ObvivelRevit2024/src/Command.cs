@@ -102,8 +102,11 @@ namespace Obvivel.Revit2024
 
         /// <summary>
         /// Two transactions: the first duplicates the type and adds parameters while Obvivel's
-        /// shared parameter file is active; the second sets the layers. On failure the half-built
-        /// type is deleted, so its name is free for the next candidate.
+        /// shared parameter file is active; the second sets the layers. When the layers are
+        /// refused the half-built type is deleted, so its name is free for the next candidate. A
+        /// failure in the first step restores the user's shared parameter file and is passed on.
+        /// When building the layers throws, the half-built type is deleted and the exception is
+        /// passed on.
         /// </summary>
         private static bool NewRevitWallType(Document doc, RevitElement revitElement,
             IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
@@ -112,27 +115,54 @@ namespace Obvivel.Revit2024
             using (Transaction transaction_type = new Transaction(doc, "Creating Wall"))
             {
                 transaction_type.Start();
-                // The user's shared parameter file path is saved here and restored when the layer
-                // step either commits or fails.
+                // The user's shared parameter file path is saved here and restored when the
+                // first step fails or the layer step either commits or fails.
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                 doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
-                RevitWorkerElements.BlankAllParameterValues(newWallType);
-                RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
-                RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
+                try
+                {
+                    newWallType = wallTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as WallType;
+                    RevitWorkerElements.BlankAllParameterValues(newWallType);
+                    RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
+                    RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                transaction_type.Commit();
+                    transaction_type.Commit();
+                }
+                catch (System.Exception)
+                {
+                    // A step that throws gives back the user's shared parameter file before the
+                    // error is passed on; leaving the using block rolls the duplicate back.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    throw;
+                }
             }
             
             //2) create wall layers in new type
             using (Transaction transaction_type = new Transaction(doc, "Adding Wall Layers"))
             {
                 // Materials must exist before the layers that reference them are built.
-                RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                CompoundStructure myCS;
+                try
+                {
+                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-                //3) create associated wall layers and scaffold assembly
-                CompoundStructure myCS = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                    //3) create associated wall layers and scaffold assembly
+                    myCS = RevitWorkerElements.CreateWallLayers(doc, revitElement, newWallType);
+                }
+                catch (System.Exception)
+                {
+                    // The user's file is restored and the half-built type deleted before the
+                    // exception is passed on.
+                    doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                    using (Transaction transaction_type_c = new Transaction(doc, "Clean up Wall Type"))
+                    {
+                        transaction_type_c.Start();
+                        doc.Delete(newWallType.Id);
+                        transaction_type_c.Commit();
+                    }
+                    throw;
+                }
                 
                 transaction_type.Start();
                 try
@@ -165,9 +195,10 @@ namespace Obvivel.Revit2024
         }
 
         /// <summary>
-        /// Uses a single base ceiling type; if none is found, null is returned. A failure in
-        /// SetCompoundStructure is only written to the console, and the transaction still commits,
-        /// so the type keeps its parameters but not the new layers.
+        /// Uses a single base ceiling type; if none is found, null is returned. As for walls, a
+        /// failure in SetCompoundStructure rolls back the layer change, deletes the type and
+        /// returns null; when building the layers throws, the type is deleted and the exception is
+        /// passed on.
         /// </summary>
         public static CeilingType CreateRevitCeilingType(
             UIApplication uiapp,
@@ -199,22 +230,47 @@ namespace Obvivel.Revit2024
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
-                    newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
-                    RevitWorkerElements.BlankAllParameterValues(newCeilingType);
-                    RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
-                    RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
+                    try
+                    {
+                        newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                        RevitWorkerElements.BlankAllParameterValues(newCeilingType);
+                        RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
+                        RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
 
-                    transaction_type.Commit();
+                        transaction_type.Commit();
+                    }
+                    catch (System.Exception)
+                    {
+                        // As for walls, the user's shared parameter file comes back before the
+                        // error is passed on.
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        throw;
+                    }
                 }
 
                 //2) create ceiling layers in new type
                 using (Transaction transaction_type = new Transaction(doc, "Adding Ceiling Layers"))
                 {
                     // Ceilings share the wall-layer material helper.
-                    RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
+                    CompoundStructure myCS;
+                    try
+                    {
+                        RevitWorkerElements.CreateWallLayerMaterials(doc, revitElement, materialReplacements);
 
-                    //3) create associated ceiling layers and scaffold assembly
-                    CompoundStructure myCS = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                        //3) create associated ceiling layers and scaffold assembly
+                        myCS = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                    }
+                    catch (System.Exception)
+                    {
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction transaction_type_c = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            transaction_type_c.Start();
+                            doc.Delete(newCeilingType.Id);
+                            transaction_type_c.Commit();
+                        }
+                        throw;
+                    }
                     transaction_type.Start();
                     try
                     {
@@ -224,10 +280,18 @@ namespace Obvivel.Revit2024
                     catch (System.Exception e)
                     {
                         System.Console.WriteLine(e);
-
+                        transaction_type.Dispose();
+                        doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
+                        using (Transaction transaction_type_c = new Transaction(doc, "Clean up Ceiling Type"))
+                        {
+                            transaction_type_c.Start();
+                            doc.Delete(newCeilingType.Id);
+                            transaction_type_c.Commit();
+                        }
+                        return null;
                     }
-                    // Restores the user's shared parameter file on both the success and the
-                    // logged-failure paths.
+                    // Restores the user's shared parameter file once the layers are set; the catch
+                    // restores it before its clean-up.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     transaction_type.Commit();
                 }

@@ -100,7 +100,8 @@ namespace Obvivel.Revit2024
 
         /// <summary>
         /// Only GetMaterials yields data: a JSON array of the project's material names, e.g.
-        /// ["Concrete","Glass"]. Every other action returns null. Requires an active UI document.
+        /// ["Concrete","Glass"]. Every other action returns null, as does any action without an
+        /// active UI document.
         /// </summary>
         public override string DoGet(UIApplication uiApp, RevitAction action)
         {
@@ -108,6 +109,11 @@ namespace Obvivel.Revit2024
 
             UIApplication uiapp = RevitUIApp;
             UIDocument uidoc = uiapp.ActiveUIDocument;
+            // With no project open there is no material list to give.
+            if (uidoc == null)
+            {
+                return null;
+            }
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 

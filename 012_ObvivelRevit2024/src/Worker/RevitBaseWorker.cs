@@ -110,18 +110,19 @@ namespace Obvivel.Revit2024.Worker
 
         protected static void InTransaction(Document document, string name, Action<Document> action)
         {
-            var transaction = new Transaction(document, name);
-            transaction.Start();
-            action.Invoke(document);
-            transaction.Commit();
+            // If the action throws, disposing the started transaction rolls it back.
+            using (var transaction = new Transaction(document, name))
+            {
+                transaction.Start();
+                action.Invoke(document);
+                transaction.Commit();
+            }
         }
 
         private static Task Delay(int milliseconds)
         {
-            var tcs = new TaskCompletionSource<object>();
-            // Fires once after the given milliseconds; an Infinite period stops it from repeating.
-            new System.Threading.Timer(_ => tcs.SetResult(null)).Change(milliseconds, System.Threading.Timeout.Infinite);
-            return tcs.Task;
+            // Task.Delay keeps its timer alive until it fires, then disposes it.
+            return Task.Delay(milliseconds);
         }
     }
 }
