@@ -11,10 +11,12 @@ namespace RevitPlugin.Services.Data.Csv
 	public static class CsvReader
 	{
 		/// <summary>
-		/// These fields are shared by all callers, and each read replaces them.
+		/// Each thread has its own copy of these fields, and each read on it replaces them.
 		/// </summary>
+		[System.ThreadStatic]
 		private static CsvFileDescription _inputFileDescription;
 
+		[System.ThreadStatic]
 		private static CsvContext _csvContext;
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -82,6 +83,14 @@ namespace RevitPlugin.Services.Data.Database.Implementation
 			var _resetSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
 			// Counts all matching rows before paging is applied, so total is not capped at size.
 			total = _resetSet.Count();
+			// LINQ to Entities skips only over a sorted query, so the rows are ordered by the entity key.
+			var keys = ((IObjectContextAdapter)Context).ObjectContext.CreateObjectSet<TObject>().EntitySet.ElementType.KeyMembers;
+			var row = Expression.Parameter(typeof(TObject), "row");
+			for (var i = 0; i < keys.Count; i++)
+			{
+				var key = Expression.Property(row, keys[i].Name);
+				_resetSet = _resetSet.Provider.CreateQuery<TObject>(Expression.Call(typeof(Queryable), i == 0 ? "OrderBy" : "ThenBy", new[] { typeof(TObject), key.Type }, _resetSet.Expression, Expression.Lambda(key, row)));
+			}
 			_resetSet = skipCount == 0 ? _resetSet.Take(size) : _resetSet.Skip(skipCount).Take(size);
 			return _resetSet.AsQueryable();
 		}

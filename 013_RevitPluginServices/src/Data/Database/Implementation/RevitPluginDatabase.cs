@@ -32,7 +32,15 @@ namespace RevitPlugin.Services.Data.Database.Implementation
 		private SqlCeConnection OpenNewConnection(string connectionString)
 		{
 			var connection = new SqlCeConnection(connectionString);
-			connection.Open();
+			try
+			{
+				connection.Open();
+			}
+			catch
+			{
+				connection.Dispose();
+				throw;
+			}
 			return connection;
 		}
 	}
