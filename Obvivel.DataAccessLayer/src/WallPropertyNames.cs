@@ -104,10 +104,7 @@ namespace Obvivel.DataAccessLayer
         public static string WallH000Hi = "WallH000Hi";
         public static string InMxSp025Lo = "InMxSp025Lo";
         public static string InMxSp025Hi = "InMxSp025Hi";
-        /// <summary>
-        /// InMnT025HiLo holds "InMnT025Lo", the low value of this pair.
-        /// </summary>
-        public static string InMnT025HiLo = "InMnT025Lo";
+        public static string InMnT025Lo = "InMnT025Lo";
         public static string InMnT025Hi = "InMnT025Hi";
         public static string WallH025Lo = "WallH025Lo";
         public static string WallH025Hi = "WallH025Hi";

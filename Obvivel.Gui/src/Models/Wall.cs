@@ -142,7 +142,7 @@ namespace Obvivel.Gui.Models
         public string InNoTick025Hi => Properties.TryGetValue(WallPropertyNames.InNoTick025Hi, out string value) ? value : null;
         public string InMxSp025Lo => Properties.TryGetValue(WallPropertyNames.InMxSp025Lo, out string value) ? value : null;
         public string InMxSp025Hi => Properties.TryGetValue(WallPropertyNames.InMxSp025Hi, out string value) ? value : null;
-        public string InMnT025HiLo => Properties.TryGetValue(WallPropertyNames.InMnT025HiLo, out string value) ? value : null;
+        public string InMnT025Lo => Properties.TryGetValue(WallPropertyNames.InMnT025Lo, out string value) ? value : null;
         public string InMnT025Hi => Properties.TryGetValue(WallPropertyNames.InMnT025Hi, out string value) ? value : null;
         public string WallH025Lo => Properties.TryGetValue(WallPropertyNames.WallH025Lo, out string value) ? value : null;
         public string WallH025Hi => Properties.TryGetValue(WallPropertyNames.WallH025Hi, out string value) ? value : null;

@@ -1997,7 +1997,7 @@ namespace Obvivel.Gui.ViewModel
                             break;
 
                         case "025kpa":
-                            lo = wall.InMnT025HiLo;
+                            lo = wall.InMnT025Lo;
                             hi = wall.InMnT025Hi;
                             break;
 
