@@ -173,14 +173,14 @@ namespace Obvivel.DataAccessLayer
         /// <summary>
         /// Names are matched against the FileName field as given, without conversion.
         /// </summary>
-        public Document GetSampleWallByName(IEnumerable<string> name)
+        public Document GetSampleWallByName(IEnumerable<string> names)
         {
-            BsonArray marksArray = new BsonArray();
-            name.ToList().ForEach(m => marksArray.Add(new BsonValue(m)));
+            BsonArray namesArray = new BsonArray();
+            names.ToList().ForEach(m => namesArray.Add(new BsonValue(m)));
 
             using (var db = new LiteDatabase(_connectionString))
             {
-                BsonDocument wall = db.GetCollection("Walls").Find(Query.In("FileName", marksArray)).FirstOrDefault();
+                BsonDocument wall = db.GetCollection("Walls").Find(Query.In("FileName", namesArray)).FirstOrDefault();
 
                 Document d = new Document();
                 if (wall != null)
