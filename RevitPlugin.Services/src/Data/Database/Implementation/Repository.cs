@@ -80,19 +80,19 @@ namespace RevitPlugin.Services.Data.Database.Implementation
 			// rows 101 to 150.
 			int skipCount = index * size;
 			// A null filter pages over the whole set.
-			var _resetSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
+			var resultSet = filter != null ? DbSet.Where(filter).AsQueryable() : DbSet.AsQueryable();
 			// Counts all matching rows before paging is applied, so total is not capped at size.
-			total = _resetSet.Count();
+			total = resultSet.Count();
 			// LINQ to Entities skips only over a sorted query, so the rows are ordered by the entity key.
 			var keys = ((IObjectContextAdapter)Context).ObjectContext.CreateObjectSet<TObject>().EntitySet.ElementType.KeyMembers;
 			var row = Expression.Parameter(typeof(TObject), "row");
 			for (var i = 0; i < keys.Count; i++)
 			{
 				var key = Expression.Property(row, keys[i].Name);
-				_resetSet = _resetSet.Provider.CreateQuery<TObject>(Expression.Call(typeof(Queryable), i == 0 ? "OrderBy" : "ThenBy", new[] { typeof(TObject), key.Type }, _resetSet.Expression, Expression.Lambda(key, row)));
+				resultSet = resultSet.Provider.CreateQuery<TObject>(Expression.Call(typeof(Queryable), i == 0 ? "OrderBy" : "ThenBy", new[] { typeof(TObject), key.Type }, resultSet.Expression, Expression.Lambda(key, row)));
 			}
-			_resetSet = skipCount == 0 ? _resetSet.Take(size) : _resetSet.Skip(skipCount).Take(size);
-			return _resetSet.AsQueryable();
+			resultSet = skipCount == 0 ? resultSet.Take(size) : resultSet.Skip(skipCount).Take(size);
+			return resultSet.AsQueryable();
 		}
 
 		public bool Contains(Expression<Func<TObject, bool>> predicate)
