@@ -4,10 +4,6 @@ using System;
 
 namespace RevitPlugin.Services.Annotations
 {
-	/// <summary>
-	/// Flag values are powers of two so that they can be combined.
-	/// </summary>
-	[Flags]
   /// <summary>
   /// This specifier is used to define, where marked symbol could be used implicitly
   /// </summary>
@@ -19,6 +15,7 @@ namespace RevitPlugin.Services.Annotations
   /// public static void EntryPoint(INotifyPropertyChanged component) { }
   /// </code>
   /// </example>
+  [Flags]
   public enum ImplicitUseKindFlags
   {
     /// <summary>
