@@ -96,9 +96,9 @@ namespace Obvivel.Revit2020
 				// Exception catch.
 				DispatchQueue.ProcessQueue<ObvivelRevitWorker>(app);
 			}
-			catch (ArgumentException araEx)
+			catch (ArgumentException argEx)
 			{
-				ShowTaskMessage(UnableToAddWallsError, "Update Obvivel BIM Wizard or contact Obvivel Support for an updated Master Wall Database.", WrapExceptionForUserMessage(araEx));
+				ShowTaskMessage(UnableToAddWallsError, "Update Obvivel BIM Wizard or contact Obvivel Support for an updated Master Wall Database.", WrapExceptionForUserMessage(argEx));
 			}
 			catch (System.IO.IOException ioEx)
 			{
@@ -130,10 +130,10 @@ namespace Obvivel.Revit2020
 		{
 			// Added, deleted and modified ids are scanned together, because any of them may be a
 			// material. A deleted id no longer resolves to its element, so any deletion counts.
-			foreach (ElementId addedElement in e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds()))
+			foreach (ElementId changedElementId in e.GetAddedElementIds().Union(e.GetDeletedElementIds()).Union(e.GetModifiedElementIds()))
 			{
-				var matchedElement = currentDocument.GetElement(addedElement) as Material;
-				if (matchedElement != null || e.GetDeletedElementIds().Contains(addedElement))
+				var matchedElement = currentDocument.GetElement(changedElementId) as Material;
+				if (matchedElement != null || e.GetDeletedElementIds().Contains(changedElementId))
 				{
 					// One refresh covers the whole change, so stop at the first material found.
 					UpdateMaterials();
