@@ -55,7 +55,7 @@ namespace Obvivel.Revit2020
 			var document = uiDocument.Document;
 
 			// The payload is converted once and used by both Paint and Save.
-			var revitElement = Program.ConvertDbObjectToRevitElement((Dictionary<string, object>)getDataFunc().Dictionary);
+			var revitElement = Program.ConvertDbObjectToRevitElement(getDataFunc().Dictionary);
 
 			if (RevitAction.Paint.Equals(action))
 			{
@@ -87,7 +87,7 @@ namespace Obvivel.Revit2020
 
 					if (newCeilingType != null)
 					{
-						Command.DrawCeilngInProject(uiApplication, uiDocument, document, newCeilingType);
+						Command.DrawCeilingInProject(uiApplication, uiDocument, document, newCeilingType);
 					}
 				}
 			}
@@ -186,16 +186,14 @@ namespace Obvivel.Revit2020
 		}
 
 		#region Make in Revit
-		public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
+		public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
 		{
 			// Null when no ceiling type was created, and then nothing is posted.
-			var wallElementType = (ElementType)newCeilingType;
-
-			if (wallElementType != null)
+			if (newCeilingType != null)
 			{
 				// The placement request is posted, and Revit starts placement after this call
 				// returns.
-				uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wallElementType);
+				uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
 			}
 		}
 
@@ -208,11 +206,9 @@ namespace Obvivel.Revit2020
 		/// <param name="wt"></param>
 		public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
 		{
-			var wallElementType = (ElementType)wt;
-
-			if (wallElementType != null)
+			if (wt != null)
 			{
-				uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wallElementType);
+				uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
 			}
 		}
 		#endregion
@@ -249,11 +245,11 @@ namespace Obvivel.Revit2020
 
 			// Tries each template in turn until one yields a type with valid layers. If all fail,
 			// the result is null.
-			foreach (var x in basicWalls)
+			foreach (var basicWall in basicWalls)
 			{
-				if (x != null)
+				if (basicWall != null)
 				{
-					if (NewRevitWallType(doc, revitElement, materialReplacements, x, out newWallType))
+					if (NewRevitWallType(doc, revitElement, materialReplacements, basicWall, out newWallType))
 					{
 						break;
 					}
@@ -315,11 +311,11 @@ namespace Obvivel.Revit2020
 					// The user's file is restored and the half-built type deleted before the
 					// exception is passed on.
 					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-					using (var trans2 = new Transaction(doc, "Clean up Wall Type"))
+					using (var cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
 					{
-						trans2.Start();
+						cleanupTrans.Start();
 						doc.Delete(newWallType.Id);
-						trans2.Commit();
+						cleanupTrans.Commit();
 					}
 					throw;
 				}
@@ -342,13 +338,13 @@ namespace Obvivel.Revit2020
 					trans.Dispose();
 					doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-					using (var trans2 = new Transaction(doc, "Clean up Wall Type"))
+					using (var cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
 					{
-						trans2.Start();
+						cleanupTrans.Start();
 
 						doc.Delete(newWallType.Id);
 
-						trans2.Commit();
+						cleanupTrans.Commit();
 					}
 					// Returning false with a null type makes the caller try the next template.
 					newWallType = null;
@@ -431,11 +427,11 @@ namespace Obvivel.Revit2020
 					catch (Exception)
 					{
 						doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-						using (var trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+						using (var cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
 						{
-							trans2.Start();
+							cleanupTrans.Start();
 							doc.Delete(newCeilingType.Id);
-							trans2.Commit();
+							cleanupTrans.Commit();
 						}
 						throw;
 					}
@@ -453,13 +449,13 @@ namespace Obvivel.Revit2020
 						trans.Dispose();
 						doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-						using (var trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+						using (var cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
 						{
-							trans2.Start();
+							cleanupTrans.Start();
 
 							doc.Delete(newCeilingType.Id);
 
-							trans2.Commit();
+							cleanupTrans.Commit();
 						}
 						return null;
 					}
