@@ -78,12 +78,11 @@ namespace Obvivel.Revit2020.Worker
 
 			foreach (var file in Directory.GetFiles(variables.TempFolderPath))
 			{
-				var theFile = file;
 				// Each file is retried on its own. A file still locked after all retries throws
 				// and stops the loop.
 				Execute(NumRetries, WaitTime, () =>
 				{
-					File.Delete(theFile);
+					File.Delete(file);
 				});
 			}
 		}

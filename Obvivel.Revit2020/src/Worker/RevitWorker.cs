@@ -43,10 +43,9 @@ namespace Obvivel.Revit2020.Worker
 
 			foreach (var file in Directory.GetFiles(TempFolderPath))
 			{
-				var theFile = file;
 				RevitWorkManager.Execute(NumRetries, WaitTime, () =>
 				{
-					File.Delete(theFile);
+					File.Delete(file);
 				});
 			}
 		}
