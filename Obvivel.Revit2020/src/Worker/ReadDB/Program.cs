@@ -44,7 +44,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
             // With no boundaries the element gets an empty layer list, never null.
             if (boundaryWithValues.Any())
             {
-                layers = ConvertRawJasonToRevitEleLayer(boundaryWithValues);
+                layers = ConvertRawJsonToRevitEleLayer(boundaryWithValues);
             }
 
             revitElement.LayerList = layers;
@@ -57,7 +57,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         /// across all boundaries in enumeration order: an Exterior with two layers followed by a
         /// Core with one gives 0, 1, 2.
         /// </summary>
-        private static List<RevitElementLayer> ConvertRawJasonToRevitEleLayer(Dictionary<string, Dictionary<string, Dictionary<string, string>>> boundaries)
+        private static List<RevitElementLayer> ConvertRawJsonToRevitEleLayer(Dictionary<string, Dictionary<string, Dictionary<string, string>>> boundaries)
         {
             var revitElmLayers = new List<RevitElementLayer>();
             int counter = 0;
@@ -101,11 +101,11 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                         newRevitEle.IsLayerMembraneLayer = false;
                     }
                         
-                    Dictionary<string, string> layerThickness = new Dictionary<string, string>();
-                    item.Value.TryGetValue(entry.Key, out layerThickness);
+                    Dictionary<string, string> layerProperties = new Dictionary<string, string>();
+                    item.Value.TryGetValue(entry.Key, out layerProperties);
 
                     // Process each Layer properties
-                    foreach (var prop in layerThickness)
+                    foreach (var prop in layerProperties)
                     {
                         // Property keys match case-sensitively. Unknown keys are dropped, and a
                         // missing Function or Material stays null.
@@ -170,7 +170,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
             List<RevitElementLayer> layers = new List<RevitElementLayer>();
             if (boundaryWithValues.Any())
             {
-                layers = ConvertRawJasonToRevitEleLayer(boundaryWithValues);
+                layers = ConvertRawJsonToRevitEleLayer(boundaryWithValues);
             }
 
             revitElement.LayerList = layers;
@@ -185,8 +185,8 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         /// </summary>
         private static RevitData.RevitElementType GetBsonEleType(string mark)
         {
-            var bsonType = Convert.ToInt32(mark);
-            switch (bsonType)
+            var markNumber = Convert.ToInt32(mark);
+            switch (markNumber)
             {
                 case <=28:
                 case 39:
@@ -207,36 +207,36 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         public static RevitElementLayer ConvertRawBsonToRevitEleLayer(KeyValuePair<string, BsonValue> layerBson, int number)
         {
             var revitElmLayer = new RevitElementLayer();
-            var javaScriptSerializer =  JsonConvert.DeserializeObject<Dictionary<string, object>>(layerBson.Value.ToString());
-            javaScriptSerializer.TryGetValue("IsLayerMembraneLayer", out var membraneLayer);
-            if (membraneLayer != null)
+            var layerProperties =  JsonConvert.DeserializeObject<Dictionary<string, object>>(layerBson.Value.ToString());
+            layerProperties.TryGetValue("IsLayerMembraneLayer", out var propertyValue);
+            if (propertyValue != null)
             {
-                var membraneStatu = membraneLayer.ToString();
-                membraneLayer = null;
-                javaScriptSerializer.TryGetValue("layerName", out membraneLayer);
-                revitElmLayer.LayerName = membraneLayer.ToString();
+                var membraneStatus = propertyValue.ToString();
+                propertyValue = null;
+                layerProperties.TryGetValue("layerName", out propertyValue);
+                revitElmLayer.LayerName = propertyValue.ToString();
                 
-                membraneLayer = null;
-                javaScriptSerializer.TryGetValue("BoundaryName", out membraneLayer);
+                propertyValue = null;
+                layerProperties.TryGetValue("BoundaryName", out propertyValue);
                 // BoundaryName must match exactly, as described on ConvertStringToBoundaryName.
-                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(membraneLayer.ToString());
+                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Function", out membraneLayer);
-                revitElmLayer.Function = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Function", out propertyValue);
+                revitElmLayer.Function = propertyValue.ToString();
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Material", out membraneLayer);
-                revitElmLayer.Material = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Material", out propertyValue);
+                revitElmLayer.Material = propertyValue.ToString();
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Function", out membraneLayer);
-                revitElmLayer.Function = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Function", out propertyValue);
+                revitElmLayer.Function = propertyValue.ToString();
                 
                 // Json.NET reads a JSON boolean as bool, whose text is "True" or "False". Any
                 // other value, such as the string "true", matches neither case and leaves the
                 // layer non-membrane with thickness 0.
-                switch (membraneStatu)
+                switch (membraneStatus)
                 {
                     case "True":
                         revitElmLayer.IsLayerMembraneLayer = true;
@@ -244,7 +244,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                         break;
                     case "False":
                         revitElmLayer.IsLayerMembraneLayer = false;
-                        javaScriptSerializer.TryGetValue("Thickness", out var thickness);
+                        layerProperties.TryGetValue("Thickness", out var thickness);
                         revitElmLayer.Thickness = Convert.ToDouble(thickness);
                         break;
                 }
@@ -266,33 +266,33 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         public static RevitElementLayer ConvertBsonToRevitEleLayer(KeyValuePair<string, object> layerBson, int number)
         {
             var revitElmLayer = new RevitElementLayer();
-            var javaScriptSerializer =  JsonConvert.DeserializeObject<Dictionary<string, object>>(layerBson.Value.ToString());
+            var layerProperties =  JsonConvert.DeserializeObject<Dictionary<string, object>>(layerBson.Value.ToString());
             
-            javaScriptSerializer.TryGetValue("IsLayerMembraneLayer", out var membraneLayer);
-            if (membraneLayer != null)
+            layerProperties.TryGetValue("IsLayerMembraneLayer", out var propertyValue);
+            if (propertyValue != null)
             {
-                var membraneStatu = membraneLayer.ToString();
-                membraneLayer = null;
-                javaScriptSerializer.TryGetValue("layerName", out membraneLayer);
-                revitElmLayer.LayerName = membraneLayer.ToString();
+                var membraneStatus = propertyValue.ToString();
+                propertyValue = null;
+                layerProperties.TryGetValue("layerName", out propertyValue);
+                revitElmLayer.LayerName = propertyValue.ToString();
                 
-                membraneLayer = null;
-                javaScriptSerializer.TryGetValue("BoundaryName", out membraneLayer);
-                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(membraneLayer.ToString());
+                propertyValue = null;
+                layerProperties.TryGetValue("BoundaryName", out propertyValue);
+                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Function", out membraneLayer);
-                revitElmLayer.Function = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Function", out propertyValue);
+                revitElmLayer.Function = propertyValue.ToString();
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Material", out membraneLayer);
-                revitElmLayer.Material = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Material", out propertyValue);
+                revitElmLayer.Material = propertyValue.ToString();
                 
-                membraneLayer= null;
-                javaScriptSerializer.TryGetValue("Function", out membraneLayer);
-                revitElmLayer.Function = membraneLayer.ToString();
+                propertyValue= null;
+                layerProperties.TryGetValue("Function", out propertyValue);
+                revitElmLayer.Function = propertyValue.ToString();
                 
-                switch (membraneStatu)
+                switch (membraneStatus)
                 {
                     case "True":
                         revitElmLayer.IsLayerMembraneLayer = true;
@@ -300,7 +300,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                         break;
                     case "False":
                         revitElmLayer.IsLayerMembraneLayer = false;
-                        javaScriptSerializer.TryGetValue("Thickness", out var thickness);
+                        layerProperties.TryGetValue("Thickness", out var thickness);
                         revitElmLayer.Thickness = Convert.ToDouble(thickness);
                         break;
                 }
@@ -316,7 +316,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         }
         /// <summary>
         /// This is an exact, case-sensitive match, unlike the boundary lookup in
-        /// ConvertRawJasonToRevitEleLayer. Any other text, null included, gives None.
+        /// ConvertRawJsonToRevitEleLayer. Any other text, null included, gives None.
         /// </summary>
         public static RevitData.WallBourndaryLayer ConvertStringToBoundaryName(string name)
         {
