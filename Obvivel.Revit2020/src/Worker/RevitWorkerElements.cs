@@ -28,7 +28,7 @@ namespace Obvivel.Revit2020.Worker
         /// </summary>
         /// <param name="dbMaterialName"></param>
         /// <returns></returns>
-        public static Material AddOrGetMaterialbyName(String dbMaterialName)
+        public static Material AddOrGetMaterialByName(String dbMaterialName)
         {
             // Look for an existing material with the same name
             Material mat = GetMaterialByName(variables.doc, dbMaterialName);
@@ -40,23 +40,23 @@ namespace Obvivel.Revit2020.Worker
             {
                 new RevitBaseWorker().CreateTemporaryMasterMaterial();
             }
-            catch (System.IO.IOException tEx)
+            catch (System.IO.IOException ioEx)
             {
                 // The exception is rewrapped with the temp folder path, and the original stays as
                 // the inner exception.
-                throw new System.IO.IOException("Problem with user write Permissions in folder " + variables.TempFolderPath + ".\\n" + tEx.Message, tEx);
+                throw new System.IO.IOException("Problem with user write Permissions in folder " + variables.TempFolderPath + ".\\n" + ioEx.Message, ioEx);
             }
 
-            // The opened document is closed inside CreateIndividualColourFamily on every path, so
+            // The opened document is closed inside CreateIndividualMaterialFamily on every path, so
             // it is not closed here.
-            Material disciplineMaterial = AddColourToProject(variables.uiapp.Application.OpenDocumentFile(variables.TempRevitMaterialPath), dbMaterialName, dbMaterialName);
+            Material loadedMaterial = AddMaterialToProject(variables.uiapp.Application.OpenDocumentFile(variables.TempRevitMaterialPath), dbMaterialName, dbMaterialName);
 
             // This runs after that close, and it also runs when the material was not found.
             new RevitBaseWorker().CleanupTempFiles();
 
             // This is null when the master file has no material of this name; the name is then
             // listed in Command.noMaterialList.
-            return disciplineMaterial;
+            return loadedMaterial;
         }
 
 
@@ -151,19 +151,19 @@ namespace Obvivel.Revit2020.Worker
         /// active project as a family and deletes the family. Returns null when the master file has
         /// no such material.
         /// </summary>
-        private static Material AddColourToProject(Document masterFamilyDocument, string materialName, string revitMaterialName)
+        private static Material AddMaterialToProject(Document masterFamilyDocument, string materialName, string revitMaterialName)
         {
-            if (!CreateIndividualColourFamily(masterFamilyDocument, materialName, revitMaterialName))
+            if (!CreateIndividualMaterialFamily(masterFamilyDocument, materialName, revitMaterialName))
                 return null;
-            Family docProFamily = null;
-            // docProFamily is filled by the out argument of LoadFamily and used by the next
+            Family materialFamily = null;
+            // materialFamily is filled by the out argument of LoadFamily and used by the next
             // transaction.
-            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.LoadFamily(variables.TempRevitMaterialPath, out docProFamily));
+            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.LoadFamily(variables.TempRevitMaterialPath, out materialFamily));
             // The material brought in by the load stays in the project after its carrier family is
             // deleted. The name lookup below depends on that.
-            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.Delete(docProFamily.Id));
+            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.Delete(materialFamily.Id));
             // The lookup uses materialName. The only caller passes the same value for both names,
-            // so the rename in CreateIndividualColourFamily leaves the material findable.
+            // so the rename in CreateIndividualMaterialFamily leaves the material findable.
             return GetMaterialByName(variables.doc, materialName);
         }
 
@@ -172,11 +172,11 @@ namespace Obvivel.Revit2020.Worker
         /// </summary>
         /// <param name="materialName"></param>
         /// <param name="revitMaterialName"></param>
-        private static bool CreateIndividualColourFamily(Document masterFamilyDocument, string materialName, string revitMaterialName)
+        private static bool CreateIndividualMaterialFamily(Document masterFamilyDocument, string materialName, string revitMaterialName)
         {
-            var matchingColour = GetMaterialByName(masterFamilyDocument, materialName);
+            var matchingMaterial = GetMaterialByName(masterFamilyDocument, materialName);
 
-            if (matchingColour == null)
+            if (matchingMaterial == null)
             {
                 // Each missing name is recorded once in the shared list.
                 if (!Command.noMaterialList.Contains(materialName))
@@ -203,13 +203,13 @@ namespace Obvivel.Revit2020.Worker
                     // The rename and the deletion share one transaction.
                     RevitWorkManager.InTransaction(masterFamilyDocument, "Delete Other Materials", doc =>
                     {
-                        if (doc.GetElement(matchingColour.Id) is Material elemMaterial)
+                        if (doc.GetElement(matchingMaterial.Id) is Material elemMaterial)
                             elemMaterial.Name = revitMaterialName;
                         doc.Delete(materialIdsToDelete);
                     });
 
                     // Saving writes the reduced document back to its file, which
-                    // AddColourToProject then loads by the same path.
+                    // AddMaterialToProject then loads by the same path.
                     masterFamilyDocument.Save();
                     return true;
                 }
@@ -237,12 +237,12 @@ namespace Obvivel.Revit2020.Worker
         /// <param name="ele"></param>
         public static void BlankAllParameterValues(Autodesk.Revit.DB.Element ele)
         {
-            var paramters = ele.Parameters;
+            var parameters = ele.Parameters;
 
             // Only parameters that hold a value are blanked, and this must run inside an open
             // transaction. The first parameter that refuses an empty string throws out, leaving
             // the ones before it blanked.
-            foreach (Autodesk.Revit.DB.Parameter p in paramters)
+            foreach (Autodesk.Revit.DB.Parameter p in parameters)
             {
                 if (p.HasValue)
                 {
@@ -750,7 +750,7 @@ namespace Obvivel.Revit2020.Worker
          
             // This may open the master material file and load into the active project when the
             // name is not there yet.
-            Material obvivelMaterial = AddOrGetMaterialbyName(RevitLayer.Material);
+            Material obvivelMaterial = AddOrGetMaterialByName(RevitLayer.Material);
             // When the master file lacks the material, the layer keeps its default material.
             if (obvivelMaterial != null)
                 newLayer.MaterialId = obvivelMaterial.Id;
@@ -1284,17 +1284,17 @@ namespace Obvivel.Revit2020.Worker
         /// <summary>
         /// This Function takes a list of materials and adds them all to a revit project
         /// </summary>
-        /// <param name="projctDoc"></param>
+        /// <param name="projectDoc"></param>
         /// <param name="materialToAdd"></param>
-        private static void AddMaterialsToProject(Document projctDoc, List<string> materialToAdd)
+        private static void AddMaterialsToProject(Document projectDoc, List<string> materialToAdd)
         {
             try
             {
                 new RevitBaseWorker().CreateTemporaryMasterMaterial();
             }
-            catch (System.IO.IOException tEx)
+            catch (System.IO.IOException ioEx)
             {
-                throw new System.IO.IOException("Problem with user write Permissions in folder " + variables.TempFolderPath + ".\\n" + tEx.Message, tEx);
+                throw new System.IO.IOException("Problem with user write Permissions in folder " + variables.TempFolderPath + ".\\n" + ioEx.Message, ioEx);
             }
 
             // Open the build document, which contains all of the build-specific materials
@@ -1342,12 +1342,12 @@ namespace Obvivel.Revit2020.Worker
                 masterMaterials.Close();
             }
 
-            Family docProFamily = null;
+            Family materialFamily = null;
             // Loading the saved file brings only the remaining materials into the project.
-            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.LoadFamily(variables.TempRevitMaterialPath, out docProFamily));
+            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.LoadFamily(variables.TempRevitMaterialPath, out materialFamily));
             // Deleting the family right after loading it leaves its materials in the project. The
             // material lookups that follow rely on that.
-            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.Delete(docProFamily.Id));
+            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.Delete(materialFamily.Id));
 
             new RevitBaseWorker().CleanupTempFiles();
         }
