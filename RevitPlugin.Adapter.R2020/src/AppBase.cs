@@ -78,8 +78,8 @@ namespace RevitPlugin.Adapter.R2020
 
         public virtual Result OnStartup(UIControlledApplication revitInstance)
         {
-            RibbonPanel barrelPlanningPanel = CreateRibbonPanels(revitInstance);
-            CreatePushButton(barrelPlanningPanel);
+            RibbonPanel ribbonPanel = CreateRibbonPanels(revitInstance);
+            CreatePushButton(ribbonPanel);
             Host = CreateServiceHost();
             Host.Open();
             revitInstance.Idling += OnIdling;
@@ -183,12 +183,12 @@ namespace RevitPlugin.Adapter.R2020
             return assembly.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith(normalizeName));
         }
 
-        public static TaskDialogResult ShowTaskMessage(string mainInstuction, string mainContent, string expandedContent)
+        public static TaskDialogResult ShowTaskMessage(string mainInstruction, string mainContent, string expandedContent)
         {
             // Titled with AppName and offers only a Close button.
             TaskDialog dialog = new TaskDialog(AppName)
             {
-                MainInstruction = mainInstuction,
+                MainInstruction = mainInstruction,
                 MainContent = mainContent,
                 ExpandedContent = expandedContent,
                 CommonButtons = TaskDialogCommonButtons.Close
