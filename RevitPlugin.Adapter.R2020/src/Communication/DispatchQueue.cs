@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using Autodesk.Revit.UI;
 using RevitPlugin.Adapter.R2020.Worker;
 using RevitPlugin.Services.Communications;
-using Convert = System.Convert;
 using SendKeys = System.Windows.Forms.SendKeys;
 
 namespace RevitPlugin.Adapter.R2020.Communication
@@ -109,7 +108,7 @@ namespace RevitPlugin.Adapter.R2020.Communication
         private static void FocusOnRevitWindow()
         {
             // GetProcessById throws if no process has this id.
-            IntPtr handle = Process.GetProcessById(Convert.ToInt32(AppBase.RevitProcessId)).MainWindowHandle;
+            IntPtr handle = Process.GetProcessById(AppBase.RevitProcessId).MainWindowHandle;
             SetForegroundWindow(handle);
         }
 
