@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
 using Obvivel.Gui.Views;
 using RevitPlugin.Services.Utility;

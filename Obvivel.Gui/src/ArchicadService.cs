@@ -1,6 +1,6 @@
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

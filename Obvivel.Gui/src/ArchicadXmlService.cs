@@ -1,6 +1,6 @@
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;

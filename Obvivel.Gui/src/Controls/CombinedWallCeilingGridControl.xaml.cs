@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
 
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.Models;
 
 namespace Obvivel.Gui.Services

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Newtonsoft.Json;
 
 namespace Obvivel.Gui.Services

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Obvivel.Gui.Models;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 
 namespace Obvivel.Gui.Services
 {

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using Obvivel.Gui.Models.Folders;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 
 namespace Obvivel.Gui.Services
 {

@@ -1,5 +1,5 @@
 using Obvivel.Gui.Models;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 
 namespace Obvivel.Gui.Services
 {

@@ -3,7 +3,7 @@ using System.Diagnostics.SymbolStore;
 using System.Windows;
 using System.Windows.Forms;
 using Obvivel.Gui.Models;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
 using Obvivel.DataAccessLayer;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Newtonsoft.Json;
 using RevitPlugin.Services.Communications;
 

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Obvivel.Gui.Models;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using System;
 using System.Linq;
 using System.Windows.Input;

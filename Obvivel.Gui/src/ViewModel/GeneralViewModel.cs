@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 using System.Windows.Input;
 using ElementType = Obvivel.Gui.Models.ElementType;
 

@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 using Obvivel.Gui.Models;
 using System.Windows.Input;
 

@@ -14,8 +14,8 @@ using Obvivel.DataAccessLayer;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Models.Folders;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities;
+using Obvivel.Gui.Utilities.Messages;
 using Obvivel.Gui.Views;
 
 namespace Obvivel.Gui.ViewModel

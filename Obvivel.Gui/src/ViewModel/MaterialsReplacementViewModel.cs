@@ -9,8 +9,8 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Obvivel.Gui.Controls;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities;
+using Obvivel.Gui.Utilities.Messages;
 
 
 namespace Obvivel.Gui.ViewModel

@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 
 namespace Obvivel.Gui.ViewModel
 {

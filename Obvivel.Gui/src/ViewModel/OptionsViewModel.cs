@@ -2,8 +2,8 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Obvivel.Gui.Utilitiies;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities;
+using Obvivel.Gui.Utilities.Messages;
 
 namespace Obvivel.Gui.ViewModel
 {

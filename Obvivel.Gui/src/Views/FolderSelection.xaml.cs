@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
 
 namespace Obvivel.Gui.Views

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using Obvivel.Gui.Controls;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 
 namespace Obvivel.Gui.Views
 {

@@ -1,9 +1,9 @@
 #region
 
 using GalaSoft.MvvmLight.Messaging;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 using System;
 using System.Diagnostics;
 using System.Windows;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Obvivel.Gui.Controls;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace Obvivel.Gui.Views

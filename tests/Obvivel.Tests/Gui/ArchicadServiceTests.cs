@@ -7,7 +7,7 @@ using Obvivel.DataAccessLayer;
 using Obvivel.Gui;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using OfficeOpenXml;
 using Xunit;
 

@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Xunit;
 
 namespace Obvivel.Tests.Gui

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Obvivel.Gui.Models.Folders;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Xunit;
 
 namespace Obvivel.Tests.Gui

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Obvivel.Gui.Models;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 
 namespace Obvivel.Tests.Gui
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.IO;
 using System.ServiceModel;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Obvivel.Gui.ViewModel;
 using Obvivel.Tests.Revit;
 using RevitPlugin.Adapter.R2020.Communication;

@@ -6,8 +6,8 @@ using GalaSoft.MvvmLight.Messaging;
 using Obvivel.DataAccessLayer;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies.Messages;
-using Obvivel.Gui.Utilitiies.RevitExporter;
+using Obvivel.Gui.Utilities.Messages;
+using Obvivel.Gui.Utilities.RevitExporter;
 using Obvivel.Gui.ViewModel;
 using Xunit;
 

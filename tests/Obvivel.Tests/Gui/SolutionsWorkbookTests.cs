@@ -1,5 +1,5 @@
 using System.Linq;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Xunit;
 
 namespace Obvivel.Tests.Gui

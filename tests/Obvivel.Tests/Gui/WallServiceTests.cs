@@ -3,7 +3,7 @@ using System.Linq;
 using Obvivel.DataAccessLayer;
 using Obvivel.Gui.Models;
 using Obvivel.Gui.Services;
-using Obvivel.Gui.Utilitiies;
+using Obvivel.Gui.Utilities;
 using Xunit;
 
 namespace Obvivel.Tests.Gui

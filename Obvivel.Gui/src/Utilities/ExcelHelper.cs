@@ -4,7 +4,7 @@ using System.Linq;
 using Obvivel.Gui.Models;
 using OfficeOpenXml;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Reads the solutions wizard workbook (Data/Solutions/SolutionsWizard.xlsx). Its first sheet

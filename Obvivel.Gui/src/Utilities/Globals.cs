@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Obvivel.Gui.Models.Folders;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Application-wide state. App sets the flavour and the material list at start-up, before the

@@ -1,6 +1,6 @@
 using System.Windows.Data;
 
-namespace Obvivel.Gui.Utilitiies.Messages
+namespace Obvivel.Gui.Utilities.Messages
 {
     /// <summary>
     /// MainView hands its walls CollectionViewSource to MainViewModel, which attaches the filters.

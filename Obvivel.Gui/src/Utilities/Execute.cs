@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Threading;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Runs actions on the UI thread, whose dispatcher is taken by InitializeWithDispatcher.

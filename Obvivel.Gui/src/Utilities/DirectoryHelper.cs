@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Where the program's data lives. BIMWizardPath is the installation folder that also holds

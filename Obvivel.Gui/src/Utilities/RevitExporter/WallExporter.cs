@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using RevitPlugin.Services.Communications;
 using Obvivel.Gui.Models;
 
-namespace Obvivel.Gui.Utilitiies.RevitExporter
+namespace Obvivel.Gui.Utilities.RevitExporter
 {
     internal class WallExporter : IRevitDataExporter<Models.Wall>
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     public static class Property
     {

@@ -2,9 +2,9 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
-using Obvivel.Gui.Utilitiies.Messages;
+using Obvivel.Gui.Utilities.Messages;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Runs work off the UI thread, one piece at a time in the order given (the database file

@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Net;
 using System.Net.Mail;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Sends mail through the SMTP server named in the application settings (FeedbackSmtp*,

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Obvivel.Gui.Models.Folders;
 
-namespace Obvivel.Gui.Utilitiies
+namespace Obvivel.Gui.Utilities
 {
     /// <summary>
     /// Builds the folder trees. Each item's Tag is its folder's Guid, and its header holds the
