@@ -277,27 +277,27 @@ namespace Obvivel.Gui
         {
             // The JSON is expected to be an object of objects, each holding layers made of string
             // properties such as Material, Function and Thickness.
-            var boundries = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundries["Boundaries"]);
-            var boundryValues = boundries.Values.ToList();
+            var boundaries = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundries["Boundaries"]);
+            var boundaryValues = boundaries.Values.ToList();
 
             var skinsXML = "";
 
             // These are archicad 'skins', or layers of materials that will make up this wall.
-            for (int sktIdx = 0; sktIdx < boundryValues.Count(); sktIdx++)
+            for (int boundaryIndex = 0; boundaryIndex < boundaryValues.Count(); boundaryIndex++)
             {
-                var sktValues = boundryValues[sktIdx].Values.ToList();
-                for (int skInrIdx = 0; skInrIdx < sktValues.Count(); skInrIdx++)
+                var layers = boundaryValues[boundaryIndex].Values.ToList();
+                for (int layerIndex = 0; layerIndex < layers.Count(); layerIndex++)
                 {
-                    var skinInnerDict = sktValues[skInrIdx];
+                    var skinInnerDict = layers[layerIndex];
 
                     skinInnerDict.TryGetValue("Function", out var skinFunc);
                     // Only these two function values count as finish, and everything else,
                     // including a missing Function, is treated as core.
-                    var skinfunctio = skinFunc == "Finish 1 [4]" || skinFunc == "Finish 2 [5]" ? "SkinIsFinish" : "SkinIsCore";
-                    if(!skinInnerDict.TryGetValue("Thickness", out var thicckneass))
+                    var flagBits = skinFunc == "Finish 1 [4]" || skinFunc == "Finish 2 [5]" ? "SkinIsFinish" : "SkinIsCore";
+                    if(!skinInnerDict.TryGetValue("Thickness", out var thickness))
                     {
                         // A layer with no thickness is written with a FillThickness of 0.
-                        thicckneass = "0";
+                        thickness = "0";
                     }
                    if(!buildingMaterialsDictionary.ContainsKey(skinInnerDict["Material"]))
                     {
@@ -321,8 +321,8 @@ namespace Obvivel.Gui
                         <Skin>
                         	<BuildingMaterialIndex>{buildingMaterialsDictionary[skinInnerDict["Material"]].Index}</BuildingMaterialIndex>
                         	<EndFacePen>1</EndFacePen>
-                        	<FlagBits>{skinfunctio}</FlagBits>
-                        	<FillThickness>{ParseAndGetAsMeters(thicckneass).ToString(CultureInfo.InvariantCulture)}</FillThickness>
+                        	<FlagBits>{flagBits}</FlagBits>
+                        	<FillThickness>{ParseAndGetAsMeters(thickness).ToString(CultureInfo.InvariantCulture)}</FillThickness>
                         </Skin>";
 
                     skinsXML += skinxml;
