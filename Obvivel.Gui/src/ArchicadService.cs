@@ -116,11 +116,11 @@ namespace Obvivel.Gui
             _excelService = excelService;
         }
 
-        public string TransformWallToArchicadJson(Wall wall, bool isCeiling, int PerformingAction, string customIndexNumber)
+        public string TransformWallToArchicadJson(Wall wall, bool isCeiling, int performingAction, string customIndexNumber)
         {
-            IDictionary<string, object> testMats = new Dictionary<string, object>();
+            IDictionary<string, object> materials = new Dictionary<string, object>();
             IDictionary<string, object> buildingMaterials = new Dictionary<string, object>();
-            IDictionary<string, object> fillType = new Dictionary<string, object>();
+            IDictionary<string, object> fillTypes = new Dictionary<string, object>();
             var customTypeNames = isCeiling ? _settingsService.GetCeilingNameFields() : _settingsService.GetWallNameFields();
             
             var generatedName = wall.GenerateName(customTypeNames);
@@ -134,8 +134,7 @@ namespace Obvivel.Gui
             var structDisplay = isCeiling ? "CompositeSlab|CompositeRoof" : "CompositeWall";
 
             var finalJob = new ArchicadComposite();
-            var archicadLayers = new List<ArchicadLayer>();
-            archicadLayers = GetLayers(wall,buildingMaterials,testMats,fillType);
+            var archicadLayers = GetLayers(wall,buildingMaterials,materials,fillTypes);
 
             //Add in additional fire rating for barriers and cavities. Firestop or Shaftliner
             if(wall.FS_Core != null) {
@@ -147,7 +146,7 @@ namespace Obvivel.Gui
             }
 
             //Running an upload of the composite json for updated materials and compsites
-            if (PerformingAction == 1 || PerformingAction == 2) {
+            if (performingAction == 1 || performingAction == 2) {
                 finalJob.name = generatedName;
                 finalJob.layers = archicadLayers;
                 finalJob.thickness = ParseAndGetAsMeters(wall.TrueWidth);
@@ -170,7 +169,7 @@ namespace Obvivel.Gui
 
                     finalJob.index = tempIndex;
                 }
-                if (PerformingAction == 1)
+                if (performingAction == 1)
                 {
                     finalJob.isDrawing = true;
                 }
@@ -178,14 +177,13 @@ namespace Obvivel.Gui
                 {
                     finalJob.isDrawing = false;
                 }
-                finalJob.elementProperties = new ArchicadElementProperties();
                 finalJob.elementProperties = setElementProperties(wall);
                 return JsonConvert.SerializeObject(finalJob);
             }
 
-            string fillType_ = "";
-            foreach (dynamic fType in fillType.Values) {
-                fillType_ +=
+            string fillXmlChunk = "";
+            foreach (dynamic fType in fillTypes.Values) {
+                fillXmlChunk +=
                    string.Format(@"
                    {0}",
                     ArchicadMaterialHelper.SerializeToXml(fType,"Fill"));
@@ -197,7 +195,7 @@ namespace Obvivel.Gui
 
             // Each serialized material is reshaped on its own, so the chunk is replaced each pass
             // while the reshaped result accumulates.
-            foreach (dynamic mat in testMats.Values) {
+            foreach (dynamic mat in materials.Values) {
                 materialXmlChunk =  string.Format(@"
 
                    {0}",
@@ -252,7 +250,7 @@ namespace Obvivel.Gui
                                 {_xmlStaticPartB}
                                 <Attributes Type=""Fill Types"">
 			                        <RefID>1179208755</RefID>
-                                    {fillType_}
+                                    {fillXmlChunk}
 		                        </Attributes>
                                 {_xmlStaticPartC}
                                 <Attributes Type=""Surfaces"">
@@ -305,8 +303,7 @@ namespace Obvivel.Gui
                 }
             }
 
-            var test = string.Join(" ", tempXml);
-            return test;
+            return string.Join(" ", tempXml);
 
         }
 
@@ -477,27 +474,27 @@ namespace Obvivel.Gui
                         // Each boundary maps layer keys to a field map with "Material", and
                         // optionally "Function" and "Thickness"; every layer becomes one skin, in
                         // boundary order and then layer order.
-                        var currentBoundary = layers[count];
+                        var currentLayer = layers[count];
 
 
                         var isOutsideSkin = i == (boundaries.Count() - 1) && count == layers.Count() - 1;
 
-                        currentBoundary.TryGetValue("Function", out string function);
+                        currentLayer.TryGetValue("Function", out string function);
                         // Only the two finish functions are marked as finish skins; any other or
                         // missing function counts as core.
                         var bits = (function == "Finish 1 [4]" || function == "Finish 2 [5]") ? "SkinIsFinish" : "SkinIsCore";
                         // A layer without Thickness is taken as 1 mm, i.e. 0.001 m.
-                        if (!currentBoundary.TryGetValue("Thickness", out string thickness)) { thickness = "1"; };
+                        if (!currentLayer.TryGetValue("Thickness", out string thickness)) { thickness = "1"; };
 
                         // Building materials are keyed by name and materials and fills by their
                         // Index, so a material, surface or fill shared by several layers is
                         // written only once. A lookup failure is swallowed here and then throws at
                         // the layerIndex line, which stops the whole composite below.
-                        if (!buildingMaterialsDictionary.ContainsKey(currentBoundary["Material"]))
+                        if (!buildingMaterialsDictionary.ContainsKey(currentLayer["Material"]))
                         {
                             try
                             {
-                                var matGroup = ArchicadMaterialHelper.GetMaterialGroupByName(currentBoundary["Material"]);
+                                var matGroup = ArchicadMaterialHelper.GetMaterialGroupByName(currentLayer["Material"]);
                                 buildingMaterialsDictionary.Add(matGroup.BuildingMaterial.Name, matGroup.BuildingMaterial);
                                 materialDictionary[matGroup.Material.Index] = matGroup.Material;
                                 fillDictionary[matGroup.Fill.Index] = matGroup.Fill;
@@ -508,10 +505,10 @@ namespace Obvivel.Gui
                         }
 
                         archicadLayer.bits = bits;
-                        archicadLayer.layerIndex = Int32.Parse(((dynamic)buildingMaterialsDictionary[currentBoundary["Material"]]).Index);
+                        archicadLayer.layerIndex = Int32.Parse(((dynamic)buildingMaterialsDictionary[currentLayer["Material"]]).Index);
                         
                         archicadLayer.fillThickness = ParseAndGetAsMeters(thickness);
-                        archicadLayer.name = currentBoundary["Material"];
+                        archicadLayer.name = currentLayer["Material"];
                         archicadLayer.lineType =  10000;
                         archicadLayer.pen = 1;
                         archicadLayer.endFacePen = 1;
@@ -571,10 +568,10 @@ namespace Obvivel.Gui
         /// before Shaftliner, so a layer named in both ends up as Shaftliner.
         /// </summary>
         private List<ArchicadLayer> swapFireBarrierMats(List<ArchicadLayer> archicadLayers, string core, bool isFS) {
-            string[] MouldstopLayers = new string[2];
+            string[] coreLayers = new string[2];
             if (core != null) {
                 if (core.Contains(",")) {
-                    MouldstopLayers = core.Split(',');
+                    coreLayers = core.Split(',');
 
                     //loop through the archicad layers and replace with fire stop or shaftliner layers.
                     string newArchicadLayer;
@@ -584,7 +581,7 @@ namespace Obvivel.Gui
                         newArchicadLayer = "Plasterboard_Obvivel_Shaftliner™_MouldStop_CORE_25mm";
                     }
                     for (int i = 0; i < archicadLayers.Count(); i++) {
-                        if (((Convert.ToInt32(MouldstopLayers[0])) - 1 == i) || ((Convert.ToInt32(MouldstopLayers[1])) - 1 == i)) {
+                        if (((Convert.ToInt32(coreLayers[0])) - 1 == i) || ((Convert.ToInt32(coreLayers[1])) - 1 == i)) {
                             archicadLayers[i].name = newArchicadLayer;
                         }
                     }

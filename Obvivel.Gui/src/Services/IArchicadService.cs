@@ -6,9 +6,9 @@ namespace Obvivel.Gui.Services
     public interface IArchicadService
     {
         /// <summary>
-        /// Returns JSON text. PerformingAction and customIndexNumber are passed into that output as
+        /// Returns JSON text. performingAction and customIndexNumber are passed into that output as
         /// given.
         /// </summary>
-        string TransformWallToArchicadJson(Wall wall, bool isCeiling, int PerformingAction, string customIndexNumber);
+        string TransformWallToArchicadJson(Wall wall, bool isCeiling, int performingAction, string customIndexNumber);
     }
 }
