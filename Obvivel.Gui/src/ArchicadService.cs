@@ -459,7 +459,7 @@ namespace Obvivel.Gui
 
         private List<ArchicadLayer> GetLayers(Wall wall,IDictionary<string, object> buildingMaterialsDictionary,IDictionary<string, object> materialDictionary, IDictionary<string, object> fillDictionary)
         {
-            var json = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundries["Boundaries"]);
+            var json = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundaries["Boundaries"]);
             var boundaries = json.Values.ToList();
 
             var archicadLayerList = new List<ArchicadLayer>();

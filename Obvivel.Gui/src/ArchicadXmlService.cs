@@ -277,7 +277,7 @@ namespace Obvivel.Gui
         {
             // The JSON is expected to be an object of objects, each holding layers made of string
             // properties such as Material, Function and Thickness.
-            var boundaries = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundries["Boundaries"]);
+            var boundaries = JsonConvert.DeserializeObject<IDictionary<string, IDictionary<string, IDictionary<string, string>>>>(wall.Boundaries["Boundaries"]);
             var boundaryValues = boundaries.Values.ToList();
 
             var skinsXML = "";

@@ -30,7 +30,7 @@ namespace Obvivel.Gui.Models
         public Wall()
         {
             Properties = new Dictionary<string, string>();
-            Boundries = new Dictionary<string, string>();
+            Boundaries = new Dictionary<string, string>();
         }
         
         /// <summary>
@@ -193,7 +193,7 @@ namespace Obvivel.Gui.Models
         /// so "width" and "Width" are separate entries.
         /// </summary>
         public Dictionary<string,string> Properties { get; set; }
-        public Dictionary<string,string> Boundries { get; set; }
+        public Dictionary<string,string> Boundaries { get; set; }
 
         /// <summary>
         /// Copies each boundary into Properties, overwriting any entry with the same key, then
@@ -202,9 +202,9 @@ namespace Obvivel.Gui.Models
         /// </summary>
         public Dictionary<string,string> ExportData()
         {
-            foreach(var boundry in Boundries)
+            foreach(var boundary in Boundaries)
             {
-                Properties[boundry.Key] = boundry.Value;
+                Properties[boundary.Key] = boundary.Value;
             }
             return Properties;
         }
@@ -256,7 +256,7 @@ namespace Obvivel.Gui.Models
         public static bool IsInvalidNameChar(char c) => char.IsControl(c) || _invalidChars.Contains(c);
 
         /// <summary>
-        /// The copy shares the same Properties and Boundries dictionaries, so edits or ExportData
+        /// The copy shares the same Properties and Boundaries dictionaries, so edits or ExportData
         /// on either wall show through both.
         /// </summary>
         public Wall ShallowCopy()

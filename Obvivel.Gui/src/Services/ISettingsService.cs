@@ -15,7 +15,7 @@ namespace Obvivel.Gui.Services
         void UpdateCeilingNameFields(CustomTypeName nameFields);
         void UpdateAutoMinimizeField(GeneralSettings generalSettings);
         void UpdateShowHelpOnStartupField(bool showHelpOnStartup);
-        void UpdateShowExportButton(GeneralSettings generalSettingS);
+        void UpdateShowExportButton(GeneralSettings generalSettings);
         /// <summary>
         /// SaveUpdate takes no arguments, so it acts on values handed to the earlier Update calls.
         /// </summary>

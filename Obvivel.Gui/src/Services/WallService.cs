@@ -31,13 +31,13 @@ namespace Obvivel.Gui.Services
         public IEnumerable<WallCeilingType> GetWallTypes()
         {
             var documentCollection = _repository.GetWallTypes();
-            return TranslateDocumentsToWallCelingTypes(documentCollection);
+            return TranslateDocumentsToWallCeilingTypes(documentCollection);
         }
 
         public IEnumerable<WallCeilingType> GetCeilingTypes()
         {
             var documentCollection = _repository.GetCeilingTypes();
-            return TranslateDocumentsToWallCelingTypes(documentCollection);
+            return TranslateDocumentsToWallCeilingTypes(documentCollection);
         }
 
         public ElementType GetElementType(Wall obj)
@@ -100,7 +100,7 @@ namespace Obvivel.Gui.Services
                 var wall = new Wall();
                 foreach (var keyValue in document)
                 {
-                    // Only the "Boundaries" entry goes into both Properties and Boundries; every
+                    // Only the "Boundaries" entry goes into both Properties and Boundaries; every
                     // other entry goes only into Properties.
                     if (keyValue.Key != "Boundaries")
                     {
@@ -109,7 +109,7 @@ namespace Obvivel.Gui.Services
                     }
 
                     wall.Properties.Add(keyValue.Key, keyValue.Value.ToString());
-                    wall.Boundries.Add(keyValue.Key, keyValue.Value.ToString());
+                    wall.Boundaries.Add(keyValue.Key, keyValue.Value.ToString());
                 }
                 wallList.Add(wall);
             }
@@ -118,17 +118,17 @@ namespace Obvivel.Gui.Services
             return wallList.OrderBy(w => w.Priority).ToList();
         }
 
-        private IEnumerable<WallCeilingType> TranslateDocumentsToWallCelingTypes(DocumentCollection results)
+        private IEnumerable<WallCeilingType> TranslateDocumentsToWallCeilingTypes(DocumentCollection results)
         {
             // Select is lazy, so each enumeration translates the documents again, and a parse
             // error surfaces when the result is enumerated rather than when this method returns.
-            return results.Select(TranslateDocumentToWallCelingType);
+            return results.Select(TranslateDocumentToWallCeilingType);
         }
 
         /// <summary>
         /// Factory method
         /// </summary>
-        private WallCeilingType TranslateDocumentToWallCelingType(Document doc)
+        private WallCeilingType TranslateDocumentToWallCeilingType(Document doc)
         {
             // ListPos must hold an integer string, or int.Parse throws.
             var wt = new WallCeilingType

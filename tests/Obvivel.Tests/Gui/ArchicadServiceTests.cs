@@ -59,7 +59,7 @@ namespace Obvivel.Tests.Gui
 		public void UnderADecimalCommaCultureTheDataStillReadsAsMillimetres()
 		{
 			var wall = Wall("OBV-IW-01");
-			wall.Boundries["Boundaries"] = wall.Boundries["Boundaries"].Replace("\"Thickness\": \"64\"", "\"Thickness\": \"64.5\"");
+			wall.Boundaries["Boundaries"] = wall.Boundaries["Boundaries"].Replace("\"Thickness\": \"64\"", "\"Thickness\": \"64.5\"");
 			CultureInfo culture = CultureInfo.CurrentCulture;
 			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			try
@@ -78,7 +78,7 @@ namespace Obvivel.Tests.Gui
 		public void AWallWithALayerMaterialOutsideTheLibraryIsRefusedWhole()
 		{
 			var wall = Wall("OBV-IW-01");
-			wall.Boundries["Boundaries"] = wall.Boundries["Boundaries"].Replace("Obvivel Steel Stud 64mm", "Unknown Stud");
+			wall.Boundaries["Boundaries"] = wall.Boundaries["Boundaries"].Replace("Obvivel Steel Stud 64mm", "Unknown Stud");
 
 			Assert.Throws<InvalidOperationException>(() => _service.TransformWallToArchicadJson(wall, false, 1, null));
 		}

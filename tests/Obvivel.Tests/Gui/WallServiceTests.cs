@@ -42,7 +42,7 @@ namespace Obvivel.Tests.Gui
 			var walls = _service.GetWalls(new[] { 2, 1 }).ToList();
 
 			Assert.Equal(new[] { "OBV-IW-01", "OBV-IW-02" }, walls.Select(w => w.Model));
-			Assert.Contains("Plasterboard", walls[0].Boundries["Boundaries"]);
+			Assert.Contains("Plasterboard", walls[0].Boundaries["Boundaries"]);
 			Assert.Equal("1101", walls[0].AC23_Index);
 			// With nothing entered, the span and acoustic filters keep only such walls.
 			Assert.All(walls, w => Assert.Equal(("1", "1"), (w.BlankOr2, w.NoAcoustic)));
