@@ -13,16 +13,16 @@ namespace Obvivel.Gui.Services
     {
         IEnumerable<WallCeilingType> GetWallTypes();
         IEnumerable<WallCeilingType> GetCeilingTypes();
-        ElementType GetElementType(Wall obj);
+        ElementType GetElementType(Wall wall);
         /// <summary>
         /// The two GetWalls overloads differ only in key type, so calling GetWalls(null) without a
         /// cast is a compile error.
         /// </summary>
-        IEnumerable<Wall> GetWalls(IEnumerable<int> enumerable);
-        IEnumerable<Wall> GetWalls(IEnumerable<string> enumerable);
+        IEnumerable<Wall> GetWalls(IEnumerable<int> marks);
+        IEnumerable<Wall> GetWalls(IEnumerable<string> models);
         /// <summary>
         /// The sample wall is chosen by a collection of integer marks.
         /// </summary>
-        Wall GetSampleWall(IEnumerable<int> mark);
+        Wall GetSampleWall(IEnumerable<int> marks);
     }
 }

@@ -40,10 +40,10 @@ namespace Obvivel.Gui.Services
             return TranslateDocumentsToWallCeilingTypes(documentCollection);
         }
 
-        public ElementType GetElementType(Wall obj)
+        public ElementType GetElementType(Wall wall)
         {
             // A missing or non-numeric Mark is classed as a wall, never as a ceiling.
-            if (!int.TryParse(obj.TryGetValue("Mark"), out int mark))
+            if (!int.TryParse(wall.TryGetValue("Mark"), out int mark))
             {
                 return ElementType.Wall;
             }
