@@ -315,7 +315,7 @@ namespace Obvivel.Gui
             //Adding static reference lines to ensure order color etc.
             var buildingMaterialsXmlChunk = "";
 
-            foreach (var bmat in archicadLayers) {
+            foreach (var layer in archicadLayers) {
                 var formattedMaterials = String.Format(CultureInfo.InvariantCulture, @"
                         <SkinFaceLine>
                             <LineType>10000</LineType>
@@ -326,7 +326,7 @@ namespace Obvivel.Gui
                         	<EndFacePen>{1}</EndFacePen>
                         	<FlagBits>{2}</FlagBits>
                         	<FillThickness>{3}</FillThickness>
-                        </Skin>", bmat.layerIndex, bmat.endFacePen, bmat.bits, bmat.fillThickness);
+                        </Skin>", layer.layerIndex, layer.endFacePen, layer.bits, layer.fillThickness);
                     buildingMaterialsXmlChunk += formattedMaterials;
             }
 
