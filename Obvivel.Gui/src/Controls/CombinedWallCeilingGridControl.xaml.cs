@@ -19,26 +19,26 @@ namespace Obvivel.Gui.Controls
         /// IsForAcousticTiles both default to false, while IsForWall defaults to true, so an
         /// unconfigured grid behaves as a wall grid.
         /// </summary>
-        public static readonly DependencyProperty _isForCeiling = DependencyProperty.Register("IsForCeiling", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsForCeilingProperty = DependencyProperty.Register("IsForCeiling", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty _isForAcousticTiles = DependencyProperty.Register("IsForAcousticTiles", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsForAcousticTilesProperty = DependencyProperty.Register("IsForAcousticTiles", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty _isForWall = DependencyProperty.Register("IsForWall", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty IsForWallProperty = DependencyProperty.Register("IsForWall", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(true));
 
-        public static readonly DependencyProperty _isForFoldersTab = DependencyProperty.Register("IsForFoldersTab", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsForFoldersTabProperty = DependencyProperty.Register("IsForFoldersTab", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty _isForSolutionsTab = DependencyProperty.Register("IsForSolutionsTab", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsForSolutionsTabProperty = DependencyProperty.Register("IsForSolutionsTab", typeof(bool), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(false));
 
         /// <summary>
         /// The command properties default to null and are expected to be bound by the owning view.
         /// </summary>
-        public static readonly DependencyProperty _drawCommand = DependencyProperty.Register("DrawCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty DrawCommandProperty = DependencyProperty.Register("DrawCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty _saveToArchicadCommand = DependencyProperty.Register("SaveToArchicadCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty SaveToArchicadCommandProperty = DependencyProperty.Register("SaveToArchicadCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty _saveToFolderCommand = DependencyProperty.Register("SaveToFolderCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty SaveToFolderCommandProperty = DependencyProperty.Register("SaveToFolderCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty _updateTypeForCombinedGridCommand = DependencyProperty.Register("UpdateTypeForCombinedGridCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty UpdateTypeForCombinedGridCommandProperty = DependencyProperty.Register("UpdateTypeForCombinedGridCommand", typeof(ICommand), typeof(CombinedWallCeilingGridControl), new PropertyMetadata(null));
         #endregion
 
         public CombinedWallCeilingGridControl()
@@ -50,56 +50,56 @@ namespace Obvivel.Gui.Controls
 
         public bool IsForCeiling
         {
-            get => (bool)GetValue(_isForCeiling);
-            set => SetValue(_isForCeiling, value);
+            get => (bool)GetValue(IsForCeilingProperty);
+            set => SetValue(IsForCeilingProperty, value);
         }
 
         public bool IsForAcousticTiles
         {
-            get => (bool)GetValue(_isForAcousticTiles);
-            set => SetValue(_isForAcousticTiles, value);
+            get => (bool)GetValue(IsForAcousticTilesProperty);
+            set => SetValue(IsForAcousticTilesProperty, value);
         }
 
         public bool IsForWall
         {
-            get => (bool)GetValue(_isForWall);
-            set => SetValue(_isForWall, value);
+            get => (bool)GetValue(IsForWallProperty);
+            set => SetValue(IsForWallProperty, value);
         }
 
         public bool IsForFoldersTab
         {
-            get => (bool)GetValue(_isForFoldersTab);
-            set => SetValue(_isForFoldersTab, value);
+            get => (bool)GetValue(IsForFoldersTabProperty);
+            set => SetValue(IsForFoldersTabProperty, value);
         }
 
         public bool IsForSolutionsTab
         {
-            get => (bool)GetValue(_isForSolutionsTab);
-            set => SetValue(_isForSolutionsTab, value);
+            get => (bool)GetValue(IsForSolutionsTabProperty);
+            set => SetValue(IsForSolutionsTabProperty, value);
         }
 
         public ICommand DrawCommand
         {
-            get => (ICommand)GetValue(_drawCommand);
-            set => SetValue(_drawCommand, value);
+            get => (ICommand)GetValue(DrawCommandProperty);
+            set => SetValue(DrawCommandProperty, value);
         }
 
         public ICommand SaveToArchicadCommand
         {
-            get => (ICommand)GetValue(_saveToArchicadCommand);
-            set => SetValue(_saveToArchicadCommand, value);
+            get => (ICommand)GetValue(SaveToArchicadCommandProperty);
+            set => SetValue(SaveToArchicadCommandProperty, value);
         }
 
         public ICommand SaveToFolderCommand
         {
-            get => (ICommand)GetValue(_saveToFolderCommand);
-            set => SetValue(_saveToFolderCommand, value);
+            get => (ICommand)GetValue(SaveToFolderCommandProperty);
+            set => SetValue(SaveToFolderCommandProperty, value);
         }
 
         public ICommand UpdateTypeForCombinedGridCommand
         {
-            get => (ICommand)GetValue(_updateTypeForCombinedGridCommand);
-            set => SetValue(_updateTypeForCombinedGridCommand, value);
+            get => (ICommand)GetValue(UpdateTypeForCombinedGridCommandProperty);
+            set => SetValue(UpdateTypeForCombinedGridCommandProperty, value);
         }
 
         /// <summary>
