@@ -35,7 +35,6 @@ namespace Obvivel.Gui.Views
 
         private void Cancel_OnClick(object sender, RoutedEventArgs e)
         {
-            MainViewModel viewModel = (MainViewModel)this.DataContext;
             // Cancel only closes the window and leaves the view model unchanged.
             this.Close();
         }
@@ -47,7 +46,6 @@ namespace Obvivel.Gui.Views
             // nothing is saved.
             if (viewModel.SelectedWall != null)
             {
-                var selectedFolderGuid = viewModel.SelectedFolderGuid;
                 if (viewModel.SelectedFolderGuid != Guid.Empty)
                 {
                     viewModel.SaveToFolderSelectionCommand.Execute(null);

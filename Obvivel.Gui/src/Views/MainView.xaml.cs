@@ -200,7 +200,7 @@ namespace Obvivel.Gui.Views
         private void TreeViewItem_PreviewMouseLeftButtonDownEvent(object sender, RoutedEventArgs e)
         {
             (sender as TreeViewItem).IsSelected = true;
-            var curPanel = string.Empty;
+            var treeName = string.Empty;
             // Each TreeViewItem's Tag must hold a Guid, or this cast throws.
             var folderGuid = (Guid) (sender as TreeViewItem).Tag;
 
@@ -208,9 +208,9 @@ namespace Obvivel.Gui.Views
             // selection window. Only the "treeViewFolders" tree refreshes the grid. A parent that
             // is not a TreeView gives a null name and takes the else branch.
             if (sender is TreeViewItem)
-                curPanel = (TreeViewHelper.GetSelectedTreeViewItemParent(sender as TreeViewItem) as TreeView)?.Name;
+                treeName = (TreeViewHelper.GetSelectedTreeViewItemParent(sender as TreeViewItem) as TreeView)?.Name;
 
-            if (curPanel == "treeViewFolders")
+            if (treeName == "treeViewFolders")
             {
                 _vm.SelectedFolderGuid = folderGuid;
                 _vm.RefreshDataGrid.Execute(null);

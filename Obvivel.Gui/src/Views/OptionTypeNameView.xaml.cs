@@ -21,8 +21,7 @@ namespace Obvivel.Gui.Views
         private void ValidateRevitNameCharsOnInput(object sender, TextCompositionEventArgs e)
         {
             // If any typed character fails Wall.IsInvalidNameChar, the whole input is rejected.
-            bool hasChar = e.Text.Any(Wall.IsInvalidNameChar);
-            e.Handled = hasChar;
+            e.Handled = e.Text.Any(Wall.IsInvalidNameChar);
         }
 
         private void ValidateRevitNameCharsOnPaste(object sender, DataObjectPastingEventArgs e)
@@ -32,8 +31,8 @@ namespace Obvivel.Gui.Views
             {
                 String dataString = (String)e.DataObject.GetData(typeof(String));
                 // Pasting is all or nothing: one invalid character cancels the entire paste.
-                bool hasChar = dataString.Any(Wall.IsInvalidNameChar);
-                if (hasChar)
+                bool hasInvalidChar = dataString.Any(Wall.IsInvalidNameChar);
+                if (hasInvalidChar)
                     e.CancelCommand();
             }
 
