@@ -91,14 +91,14 @@ namespace Obvivel.Gui.ViewModel
             // A cancelled dialog or a blank selection leaves the mapping unchanged.
             if (popup.Success && !string.IsNullOrWhiteSpace((string)popup.MaterialsListBox.SelectedItem))
             {
-                var selectNewMaterial = (string)popup.MaterialsListBox.SelectedItem;
+                var newMaterial = (string)popup.MaterialsListBox.SelectedItem;
                 // SelectedMaterial's default value has a null Key, which matches no row, so
                 // nothing changes.
-                ReplaceMaterial(SelectedMaterial.Key, selectNewMaterial);
+                ReplaceMaterial(SelectedMaterial.Key, newMaterial);
             }
         }
 
-        private void HandleSaveOptionsMessage(SaveOptionsMessage obj)
+        private void HandleSaveOptionsMessage(SaveOptionsMessage message)
         {
             // Keys come from a dictionary, so ToDictionary cannot meet a duplicate here.
             _materialsReplacementService.SetSavedMaterials(
