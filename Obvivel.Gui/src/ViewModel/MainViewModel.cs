@@ -115,7 +115,7 @@ namespace Obvivel.Gui.ViewModel
 
         #region Constructors
 
-        public MainViewModel(IWallService wallService, IFilterService filterService, IFolderService folderService, IArchicadService archicadXmlService, ISettingsService settingsService, IAnalyticsService analyticsService)
+        public MainViewModel(IWallService wallService, IFilterService filterService, IFolderService folderService, IArchicadService archicadService, ISettingsService settingsService, IAnalyticsService analyticsService)
         {
             // The key comes from app settings and the user name identifies the session. The start
             // event is flushed at once.
@@ -127,7 +127,7 @@ namespace Obvivel.Gui.ViewModel
             _wallService = wallService;
             _filterService = filterService;
             _folderService = folderService;
-            _archicadService = archicadXmlService;
+            _archicadService = archicadService;
             _settingsService = settingsService;
 
             // The connector needs the communication service that is being built around it. The
@@ -1790,13 +1790,13 @@ namespace Obvivel.Gui.ViewModel
 
         private void FilterByAcoustingRating(object sender, FilterEventArgs e)
         {
-            var prestwick = e.Item as Wall;
-            if (prestwick == null)
+            var wall = e.Item as Wall;
+            if (wall == null)
             {
                 e.Accepted = false;
                 return;
             }
-            if (!ValidateAcoustingRating(prestwick))
+            if (!ValidateAcoustingRating(wall))
             {
                 e.Accepted = false;
             }
@@ -1849,33 +1849,33 @@ namespace Obvivel.Gui.ViewModel
                 return hasNoAcoustics;
             }
 
-            int preststwick;
+            int enteredValue;
             if (RwWall && !string.IsNullOrEmpty(RwWallValue))
             {
                 // An unparsable entry leaves 0. Walls pass when the entry does not exceed their
                 // rating: entering 45 keeps RwNRC "50" and drops "40". Wall ratings must be
                 // integer text, or int.Parse throws.
-                int.TryParse(RwWallValue, out preststwick);
-                rw = wall.RwNRC != null && !(preststwick > int.Parse(wall.RwNRC));
+                int.TryParse(RwWallValue, out enteredValue);
+                rw = wall.RwNRC != null && !(enteredValue > int.Parse(wall.RwNRC));
             }
             if (RwCtrWall && !string.IsNullOrEmpty(RwWallValue))
             {
-                int.TryParse(RwWallValue, out preststwick);
-                rwCtr = wall.RwCtrCAC != null && !(preststwick > int.Parse(wall.RwCtrCAC));
+                int.TryParse(RwWallValue, out enteredValue);
+                rwCtr = wall.RwCtrCAC != null && !(enteredValue > int.Parse(wall.RwCtrCAC));
             }
 
             if (RwCeiling && !string.IsNullOrEmpty(RwCeilingValue))
             {
-                int.TryParse(RwCeilingValue, out preststwick);
+                int.TryParse(RwCeilingValue, out enteredValue);
                 // Ceilings use the opposite direction: they pass when their value is at most the
                 // entry, e.g. entering 55 keeps LnwCICAC "50" and drops "60". RwCeiling reads
                 // LnwCICAC and RwCtrCeiling reads LnwCI.
-                lnwCICAC = wall.LnwCICAC != null && !(preststwick < int.Parse(wall.LnwCICAC));
+                lnwCICAC = wall.LnwCICAC != null && !(enteredValue < int.Parse(wall.LnwCICAC));
             }
             if (RwCtrCeiling && !string.IsNullOrEmpty(RwCeilingValue))
             {
-                int.TryParse(RwCeilingValue, out preststwick);
-                lnwCI = wall.LnwCI != null && !(preststwick < int.Parse(wall.LnwCI));
+                int.TryParse(RwCeilingValue, out enteredValue);
+                lnwCI = wall.LnwCI != null && !(enteredValue < int.Parse(wall.LnwCI));
             }
             return rw && rwCtr && lnwCICAC && lnwCI;
         }
@@ -1885,13 +1885,13 @@ namespace Obvivel.Gui.ViewModel
         #region WallCeilingPressure
         private void FilterByWallCeilingPressure(object sender, FilterEventArgs e)
         {
-            var prestwick = e.Item as Wall;
-            if (prestwick == null)
+            var wall = e.Item as Wall;
+            if (wall == null)
             {
                 e.Accepted = false;
                 return;
             }
-            if (!ValidateWallHeightSpanAndPressure(prestwick))
+            if (!ValidateWallHeightSpanAndPressure(wall))
             {
                 e.Accepted = false;
             }
@@ -1937,9 +1937,9 @@ namespace Obvivel.Gui.ViewModel
                 if (string.IsNullOrEmpty(WallHeightCeilingSpan))
                 {
                     // With no span entered, only walls whose BlankOr2 parses to 1 pass.
-                    var forp4 = 0;
-                    int.TryParse(wall.BlankOr2, out forp4);
-                    return forp4 == 1;
+                    var blankOr2 = 0;
+                    int.TryParse(wall.BlankOr2, out blankOr2);
+                    return blankOr2 == 1;
                 }
 
                 // The two spacing checkboxes choose the column set: neither uses InNoTick, max
@@ -2429,16 +2429,16 @@ namespace Obvivel.Gui.ViewModel
             }
             var wall = e.Item as Wall;
 
-            wall.Properties.TryGetValue("RwNRC", out string RwNRC);
+            wall.Properties.TryGetValue("RwNRC", out string wallNrc);
 
-            if (wall == null || RwNRC == null || string.IsNullOrWhiteSpace(NRC))
+            if (wall == null || wallNrc == null || string.IsNullOrWhiteSpace(NRC))
             {
                 e.Accepted = false;
                 return;
             }
             // Passes when the wall's "RwNRC" property is at least the entry, compared as decimals:
             // an entry of "0.7" keeps "0.75". Both must parse.
-            if (decimal.Parse(RwNRC) < decimal.Parse(NRC))
+            if (decimal.Parse(wallNrc) < decimal.Parse(NRC))
             {
                 e.Accepted = false;
             }
@@ -2467,16 +2467,16 @@ namespace Obvivel.Gui.ViewModel
             }
             var wall = e.Item as Wall;
 
-            wall.Properties.TryGetValue("LnwCICAC", out string RwNRC);
+            wall.Properties.TryGetValue("LnwCICAC", out string wallCac);
 
-            if (wall == null || RwNRC == null)
+            if (wall == null || wallCac == null)
             {
                 e.Accepted = false;
                 return;
             }
             // Integer comparison against the wall's "LnwCICAC" property; walls at or above the
             // entry pass.
-            if (int.Parse(RwNRC) < int.Parse(CAC))
+            if (int.Parse(wallCac) < int.Parse(CAC))
             {
                 e.Accepted = false;
             }
@@ -2505,15 +2505,15 @@ namespace Obvivel.Gui.ViewModel
 
             var wall = e.Item as Wall;
 
-            wall.Properties.TryGetValue("LR_Rating", out string RwNRC);
+            wall.Properties.TryGetValue("LR_Rating", out string wallLrRating);
 
             // "n/a" in any case counts as no rating and is rejected.
-            if (wall == null || RwNRC == null || RwNRC.ToLower().Equals("n/a"))
+            if (wall == null || wallLrRating == null || wallLrRating.ToLower().Equals("n/a"))
             {
                 e.Accepted = false;
                 return;
             }
-            if (decimal.Parse(RwNRC) < decimal.Parse(LRRating))
+            if (decimal.Parse(wallLrRating) < decimal.Parse(LRRating))
             {
                 e.Accepted = false;
             }
@@ -2540,15 +2540,15 @@ namespace Obvivel.Gui.ViewModel
             }
             var wall = e.Item as Wall;
 
-            wall.Properties.TryGetValue("Recycle-filter", out string RwNRC);
+            wall.Properties.TryGetValue("Recycle-filter", out string wallRecycledContent);
 
-            if (wall == null || RwNRC == null)
+            if (wall == null || wallRecycledContent == null)
             {
                 e.Accepted = false;
                 return;
             }
             // Read from the "Recycle-filter" property; walls at or above the entry pass.
-            if (decimal.Parse(RwNRC) < decimal.Parse(RecycledContent))
+            if (decimal.Parse(wallRecycledContent) < decimal.Parse(RecycledContent))
             {
                 e.Accepted = false;
             }
@@ -3328,19 +3328,19 @@ namespace Obvivel.Gui.ViewModel
             }
         }
 
-        private CustomTypeName GetWallNameFields(Wall obj)
+        private CustomTypeName GetWallNameFields(Wall wall)
         {
-            CustomTypeName systemNumber = null;
-            if (_wallService.GetElementType(obj) == ElementType.Wall)
+            CustomTypeName nameFields = null;
+            if (_wallService.GetElementType(wall) == ElementType.Wall)
             {
-                systemNumber = _settingsService.GetWallNameFields();
+                nameFields = _settingsService.GetWallNameFields();
             }
             else
             {
-                systemNumber = _settingsService.GetCeilingNameFields();
+                nameFields = _settingsService.GetCeilingNameFields();
             }
 
-            return systemNumber;
+            return nameFields;
         }
 
 
@@ -3351,24 +3351,24 @@ namespace Obvivel.Gui.ViewModel
 
         public void GetSolutionAnswers()
         {
-            var solutionsMD = new Dictionary<string, string>();
+            var trackedAnswers = new Dictionary<string, string>();
 
             // BuildingClass must be set, since Split runs before the emptiness check below. The
             // text before the first comma is the class, e.g. "5,6" gives "5".
             var buildingClass = BuildingClass.Split(',')[0];
-            solutionsMD.Add("Building Class", buildingClass);
+            trackedAnswers.Add("Building Class", buildingClass);
 
             var stories = Stories;
-            solutionsMD.Add("Stories", Stories);
+            trackedAnswers.Add("Stories", Stories);
 
             var framing = Framing;
-            solutionsMD.Add("Framing", Framing);
+            trackedAnswers.Add("Framing", Framing);
 
             // "4" stands for four or more stories (see the Stories setter).
             bool overFour = stories == "4";
 
             // Sent before validation, so incomplete answers are tracked too.
-            _analyticsService.TrackEvent("Solutions Wizard", solutionsMD);
+            _analyticsService.TrackEvent("Solutions Wizard", trackedAnswers);
 
             if (string.IsNullOrWhiteSpace(buildingClass) || string.IsNullOrWhiteSpace(stories) || string.IsNullOrWhiteSpace(framing))
             {
@@ -3385,28 +3385,28 @@ namespace Obvivel.Gui.ViewModel
 
             // Merges all rows' recommendations; a key found in several rows gets the distinct
             // union of its model names.
-            var strings = solutionAnswers
+            var recommendations = solutionAnswers
                            .Select(x => x.Recommendations) // Project the dictionaries into a set of pairs
                            .SelectMany(dict => dict) // Each pair represents a category and a string                          
                            .ToLookup(pair => pair.Key, pair => pair.Value) // Each key (category) might have multiple values (strings).
                            .ToDictionary(group => group.Key, group => group.Distinct().ToList());
 
             // Transform pairs into the appropriate format
-            var uniqueWallTypes = strings.Values.Select(x => x).SelectMany(x => x).Distinct();
+            var uniqueWallTypes = recommendations.Values.Select(x => x).SelectMany(x => x).Distinct();
 
 
             // Maps each Model to its wall. A duplicate Model from GetWalls would make ToDictionary
             // throw.
-            var ml = _wallService.GetWalls(uniqueWallTypes).ToDictionary(w => w.Model, w => w);
+            var wallsByModel = _wallService.GetWalls(uniqueWallTypes).ToDictionary(w => w.Model, w => w);
 
             // Keys have the form "type%advantage": "External Wall%Economical" splits into type
             // "External Wall" and advantage "Economical". A key without '%' throws. Model names
             // with no matching wall are dropped.
-            var sa = strings.ToDictionary(x => new KeyValuePair<string, string>(x.Key.Split('%')[0],
+            var wallsByTypeAndAdvantage = recommendations.ToDictionary(x => new KeyValuePair<string, string>(x.Key.Split('%')[0],
                                                                        x.Key.Split('%')[1]),
                                                                     x => x.Value.Select(y =>
                                                                     {
-                                                                        return ml.TryGetValue(y, out var w)
+                                                                        return wallsByModel.TryGetValue(y, out var w)
                                                                             ? w : null;
                                                                     })
                                                                     .Where(y => y != null)
@@ -3414,9 +3414,9 @@ namespace Obvivel.Gui.ViewModel
 
 
 
-            var baseWalls = sa.Keys.Select(x => x.Key).Distinct().ToDictionary(x => x, y => new List<Wall>());
+            var baseWalls = wallsByTypeAndAdvantage.Keys.Select(x => x.Key).Distinct().ToDictionary(x => x, y => new List<Wall>());
 
-            foreach (var kv in sa)
+            foreach (var kv in wallsByTypeAndAdvantage)
             {
                 var advantage = kv.Key.Value;
                 var type = kv.Key.Key;
@@ -3432,10 +3432,10 @@ namespace Obvivel.Gui.ViewModel
 
             // Types whose name contains "ceiling" in any case go to the ceiling answers. Except
             // then removes those same entries (same key and list reference) to leave the walls.
-            var lol = baseWalls.Where(x => x.Key.ToLower().Contains("ceiling")).ToDictionary(x => x.Key, x => x.Value);
+            var ceilingAnswers = baseWalls.Where(x => x.Key.ToLower().Contains("ceiling")).ToDictionary(x => x.Key, x => x.Value);
             //used for template when creating the wall type answers
-            SolutionAnswersWalls = baseWalls.Except(lol).ToDictionary(x => x.Key, x => x.Value);
-            SolutionAnswersCeilings = lol;
+            SolutionAnswersWalls = baseWalls.Except(ceilingAnswers).ToDictionary(x => x.Key, x => x.Value);
+            SolutionAnswersCeilings = ceilingAnswers;
         }
 
         private void SetTypeSelectedInGrid(object type)
