@@ -45,7 +45,7 @@ namespace Obvivel.Gui.ViewModel
         private bool _isCeilingType;
         private bool _isAcousticTiles;
 
-        private bool _rw;
+        private bool _rwWall;
         private bool _rwCtrWall;
         private string _rwWallValue;
         private bool _rwCeiling;
@@ -71,7 +71,7 @@ namespace Obvivel.Gui.ViewModel
         private string _selectedMaterialFilter3;
         private string _nrc;
         private string _cac;
-        private string _lr_Rating;
+        private string _lrRating;
         private string _recycledContent;
 
         private bool _canRemoveTestFilter;
@@ -98,7 +98,7 @@ namespace Obvivel.Gui.ViewModel
         private bool _canRemoveNRCFilter;
         private bool _canRemoveCACFilter;
         private bool _canRemoveLRRatingFilter;
-        private bool _canRemoveRecycledContent;
+        private bool _canRemoveRecycledContentFilter;
 
         private string _systemNumber;
         private bool _canRemoveSystemNumberFilter;
@@ -248,11 +248,7 @@ namespace Obvivel.Gui.ViewModel
 
         #region MaterialFilterFields
         private bool _materialFilter1IsAdd = true;
-        #endregion
-        #region MaterialFilterFields
         private bool _materialFilter2IsAdd = true;
-        #endregion
-        #region MaterialFilterFields
         private bool _materialFilter3IsAdd = true;
         #endregion
 
@@ -943,16 +939,16 @@ namespace Obvivel.Gui.ViewModel
 
         public bool RwWall
         {
-            get { return _rw; }
+            get { return _rwWall; }
             set
             {
-                if (_rw == value) return;
-                _rw = value;
+                if (_rwWall == value) return;
+                _rwWall = value;
                 // Rw and Rw+Ctr are exclusive: turning one on turns the other off. The equality
                 // guard stops the pair from setting each other endlessly.
                 if (value) RwCtrWall = false;
                 RaisePropertyChanged("RwWall");
-                ApplyFilter(_rw ? FilterField.RwWall : FilterField.None);
+                ApplyFilter(_rwWall ? FilterField.RwWall : FilterField.None);
             }
         }
         public bool RwCtrWall
@@ -976,7 +972,7 @@ namespace Obvivel.Gui.ViewModel
                 _rwWallValue = value;
                 RaisePropertyChanged("RwWallValue");
                 // The acoustic handler is also attached when the value is empty but a radio is on.
-                // See ValidateAcoustingRating for what empty values let through.
+                // See ValidateAcousticRating for what empty values let through.
                 ApplyFilter(!string.IsNullOrEmpty(_rwWallValue) || RwWall || RwCtrWall ? FilterField.RwWallValue : FilterField.None);
             }
         }
@@ -1337,11 +1333,11 @@ namespace Obvivel.Gui.ViewModel
         }
         public string LRRating
         {
-            get { return _lr_Rating; }
+            get { return _lrRating; }
             set
             {
-                if (_lr_Rating == value) return;
-                _lr_Rating = value;
+                if (_lrRating == value) return;
+                _lrRating = value;
                 RaisePropertyChanged("LRRating");
                 ApplyFilter(FilterField.LRRating);
             }
@@ -1576,10 +1572,10 @@ namespace Obvivel.Gui.ViewModel
         }
         public bool CanRemoveRecycledContentFilter
         {
-            get { return _canRemoveRecycledContent; }
+            get { return _canRemoveRecycledContentFilter; }
             set
             {
-                _canRemoveRecycledContent = value;
+                _canRemoveRecycledContentFilter = value;
                 RaisePropertyChanged("CanRemoveRecycledContentFilter");
             }
         }
@@ -1627,7 +1623,7 @@ namespace Obvivel.Gui.ViewModel
                 case FilterField.RwCeiling:
                 case FilterField.RwCtrCeiling:
                 case FilterField.RwCeilingValue:
-                    AddAcoustingRatingFilter();
+                    AddAcousticRatingFilter();
                     break;
                 case FilterField.WallCeilingPressure:
                 case FilterField.WallHeightCeilingSpan:
@@ -1692,7 +1688,7 @@ namespace Obvivel.Gui.ViewModel
                 e.Accepted = false;
                 return;
             }
-            if (!ValidateFireResitanceLevel(wall))
+            if (!ValidateFireResistanceLevel(wall))
             {
                 e.Accepted = false;
             }
@@ -1702,7 +1698,7 @@ namespace Obvivel.Gui.ViewModel
         /// Filters must contain "FRL", and SelectedFireRatingLevel must be set while that flag is
         /// on.
         /// </summary>
-        private bool ValidateFireResitanceLevel(Wall wall)
+        private bool ValidateFireResistanceLevel(Wall wall)
         {
             // If filter is off, yield all walls
             if (!Filters["FRL"]) return true;
@@ -1786,9 +1782,9 @@ namespace Obvivel.Gui.ViewModel
             }
         }
 
-        #region Acousting Rating
+        #region Acoustic Rating
 
-        private void FilterByAcoustingRating(object sender, FilterEventArgs e)
+        private void FilterByAcousticRating(object sender, FilterEventArgs e)
         {
             var wall = e.Item as Wall;
             if (wall == null)
@@ -1796,24 +1792,24 @@ namespace Obvivel.Gui.ViewModel
                 e.Accepted = false;
                 return;
             }
-            if (!ValidateAcoustingRating(wall))
+            if (!ValidateAcousticRating(wall))
             {
                 e.Accepted = false;
             }
         }
 
-        public void AddAcoustingRatingFilter()
+        public void AddAcousticRatingFilter()
         {
             // Any of the six acoustic flags means the handler is attached. On first attach, only
             // the flags for the current wall or ceiling type are set.
             if (CanRemoveRwWallFilter || CanRemoveRwCtrWallFilter || CanRemoveRwWallValueFilter || CanRemoveRwCeilingFilter || CanRemoveRwCtrCeilingFilter || CanRemoveRwCeilingValueFilter)
             {
-                DataSource.Filter -= FilterByAcoustingRating;
-                DataSource.Filter += FilterByAcoustingRating;
+                DataSource.Filter -= FilterByAcousticRating;
+                DataSource.Filter += FilterByAcousticRating;
             }
             else
             {
-                DataSource.Filter += FilterByAcoustingRating;
+                DataSource.Filter += FilterByAcousticRating;
                 if (IsWallType)
                 {
                     CanRemoveRwWallFilter = true;
@@ -1829,7 +1825,7 @@ namespace Obvivel.Gui.ViewModel
             }
         }
 
-        private bool ValidateAcoustingRating(Wall wall)
+        private bool ValidateAcousticRating(Wall wall)
         {
             // If filter is off, yield all walls
             if (!Filters["AcousticR1"] && !Filters["AcousticR2"] && !Filters["AcousticI1"] && !Filters["AcousticI2"])
@@ -2754,42 +2750,42 @@ namespace Obvivel.Gui.ViewModel
 
         private void RemoveRwWallValueFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwWallValue = "";
             CanRemoveRwWallValueFilter = false;
         }
 
         private void RemoveRwCtrWallFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwCtrWall = false;
             CanRemoveRwCtrWallFilter = false;
         }
 
         private void RemoveRwWallFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwWall = false;
             CanRemoveRwWallFilter = false;
         }
 
         private void RemoveRwCeilingValueFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwCeilingValue = "";
             CanRemoveRwCeilingValueFilter = false;
         }
 
         private void RemoveRwCtrCeilingFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwCtrCeiling = false;
             CanRemoveRwCtrCeilingFilter = false;
         }
 
         private void RemoveRwCeilingFilter()
         {
-            DataSource.Filter -= FilterByAcoustingRating;
+            DataSource.Filter -= FilterByAcousticRating;
             RwCeiling = false;
             CanRemoveRwCeilingFilter = false;
         }
@@ -3072,7 +3068,7 @@ namespace Obvivel.Gui.ViewModel
                         ServiceDispatcher.InvokeAsync(delegate { Walls = _wallService.GetWalls(SelectedCeilingType.Mark).ToList(); });
 
                         Filters = SelectedCeilingType.ActiveFilters;
-                        FireWAllHeightCeilingSpan();
+                        FireWallHeightCeilingSpan();
                         UpdateAcousticFilters();
 
                     });
@@ -3095,7 +3091,7 @@ namespace Obvivel.Gui.ViewModel
                         IsWallType = true;
                         ServiceDispatcher.InvokeAsync(delegate { Walls = _wallService.GetWalls(SelectedWallType.Mark).ToList(); });
                         Filters = SelectedWallType.ActiveFilters;
-                        FireWAllHeightCeilingSpan();
+                        FireWallHeightCeilingSpan();
                         UpdateAcousticFilters();
 
                     });
@@ -3149,7 +3145,7 @@ namespace Obvivel.Gui.ViewModel
             }
         }
 
-        private void FireWAllHeightCeilingSpan()
+        private void FireWallHeightCeilingSpan()
         {
             // ContainsKey guard: not every type's Filters has "HeightSpan".
             if (Filters.ContainsKey("HeightSpan") && Filters["HeightSpan"])
@@ -3180,10 +3176,10 @@ namespace Obvivel.Gui.ViewModel
             get { return _saveToFolderSelectionCommand ?? (_saveToFolderSelectionCommand = new RelayCommand(SaveToFolderSelection)); }
         }
 
-        private ICommand _populateQuestionAnswers;
+        private ICommand _populateSolutionAnswers;
         public ICommand PopulateSolutionAnswers
         {
-            get { return _populateQuestionAnswers ?? (_populateQuestionAnswers = new RelayCommand(GetSolutionAnswers)); }
+            get { return _populateSolutionAnswers ?? (_populateSolutionAnswers = new RelayCommand(GetSolutionAnswers)); }
         }
 
 
