@@ -116,7 +116,7 @@ namespace Obvivel.Revit2018
         public void UpdateMaterials()
         {
             UIApplication uiApplication = new UIApplication(currentDocument.Application);
-            CurrentMaterials =  DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(uiApplication, RevitAction.GetMaterialsList);
+            CurrentMaterials =  DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(uiApplication, RevitAction.GetAvailableMaterials);
         }
 
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)

@@ -41,9 +41,9 @@ namespace Obvivel.Revit2018
             // The app's data is converted once and used by both actions.
             var revitElement = Program.ConvertDbObjectToRevitElement(getDataFunc().Dictionary);
 
-            // CreateClientElement builds the type and then starts placement.
-            // CreateMaterialsDatabase below only builds the type.
-            if (RevitAction.CreateClientElement.Equals(action))
+            // Paint builds the type and then starts placement.
+            // Save below only builds the type.
+            if (RevitAction.Paint.Equals(action))
             {
                 Dictionary<string, string> replacements = new Dictionary<string, string>();
                 // When additionalData is present it must contain "materialReplacements" holding a
@@ -75,7 +75,7 @@ namespace Obvivel.Revit2018
                     }
                 }
             }
-            else if (RevitAction.CreateMaterialsDatabase.Equals(action))
+            else if (RevitAction.Save.Equals(action))
             {
                 Dictionary<string, string> replacements = new Dictionary<string, string>();
                 if (additionalData != null)
@@ -97,7 +97,7 @@ namespace Obvivel.Revit2018
         }
 
         /// <summary>
-        /// Only GetMaterialsList produces data. It returns a JSON array of material names, such as
+        /// Only GetAvailableMaterials produces data. It returns a JSON array of material names, such as
         /// ["A","B"]. Every other action returns null, as does any action without an active UI
         /// document, whose Document is read directly.
         /// </summary>
@@ -116,7 +116,7 @@ namespace Obvivel.Revit2018
             Autodesk.Revit.DB.Document doc = uidoc.Document;
 
 
-            if (RevitAction.GetMaterialsList.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 var materialList = Worker.RevitWorkerElements.GetMaterialList(doc);
                 var response = JsonConvert.SerializeObject(materialList.Select(x => x.Name));
