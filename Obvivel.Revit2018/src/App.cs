@@ -61,13 +61,10 @@ namespace Obvivel.Revit2018
         /// </summary>
         protected override void OnViewActivated(object sender, ViewActivatedEventArgs e)
         {
-            UIApplication uiApplication;
-
             // UpdateMaterials and OnDocumentChanged both read this field, so it must be set before
             // either runs.
             currentDocument = e.CurrentActiveView.Document;
-            uiApplication = new UIApplication(currentDocument.Application);
-            UIApplication = uiApplication;
+            UIApplication = new UIApplication(currentDocument.Application);
 
             // Sends a fresh material list whenever the user switches views or documents.
             UpdateMaterials();

@@ -119,8 +119,7 @@ namespace Obvivel.Revit2018
             if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 var materialList = Worker.RevitWorkerElements.GetMaterialList(doc);
-                var response = JsonConvert.SerializeObject(materialList.Select(x => x.Name));
-                return response;
+                return JsonConvert.SerializeObject(materialList.Select(x => x.Name));
             }
 
             return null; 
