@@ -17,8 +17,7 @@ namespace Obvivel.Revit2018
 {
     /// <summary>
     /// Ribbon add-in entry point. The base class takes the connector endpoint, ribbon and tooltip
-    /// settings, and the companion app's executable and project names. AppManufacturer is passed
-    /// twice, in two different argument positions.
+    /// settings, and the companion app's executable and project names.
     /// </summary>
     public class App : AppBase
     {
@@ -41,9 +40,9 @@ namespace Obvivel.Revit2018
         public App() : base(
             ServiceEndpoint,
             typeof(App).Assembly,
-            RibbonPanelName,
+            ButtonName,
             ButtonDescription,
-            AppManufacturer,
+            RibbonPanelName,
             ButtonImageRelativePath,
             ButtonToolTip,
             ToolTipImageRelativePath,
