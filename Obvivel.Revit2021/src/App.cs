@@ -86,7 +86,7 @@ namespace Obvivel.Revit2021
 
         public void UpdateMaterials()
         {
-            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.MaterialUpdate);
+            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.GetAvailableMaterials);
         }
 
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)

@@ -37,11 +37,11 @@ namespace Obvivel.Revit2021
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
-            // Both upload actions use the same converted element. It is built once, before the
+            // Paint and Save use the same converted element. It is built once, before the
             // action is examined.
             Program.RevitElement revitElement = Program.ConvertDbObjectToRevitElement(getDataFunc.Invoke().Dictionary);
 
-            if (RevitAction.UploadToRevit.Equals(action))
+            if (RevitAction.Paint.Equals(action))
             {
 				Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
 				// When additionalData is supplied it must contain a "materialReplacements" key
@@ -76,8 +76,8 @@ namespace Obvivel.Revit2021
                 }
             }
 
-            // Same type creation as UploadToRevit, but the user is not asked to place an instance.
-            if (RevitAction.UploadToRevitWithoutPlacingElement.Equals(action))
+            // Same type creation as Paint, but the user is not asked to place an instance.
+            if (RevitAction.Save.Equals(action))
             {
 				Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
 				if(additionalData != null)
@@ -110,9 +110,9 @@ namespace Obvivel.Revit2021
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
-            // Only MaterialUpdate produces data: a JSON array of material names, such as
+            // Only GetAvailableMaterials produces data: a JSON array of material names, such as
             // ["Concrete","Gypsum Board"]. Every other action returns null.
-            if (RevitAction.MaterialUpdate.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 var materialList = RevitWorkerElements.GetMaterialList(doc).Select(x => x.Name);
                 string jsonMaterials = JsonConvert.SerializeObject(materialList);
