@@ -61,7 +61,7 @@ namespace Obvivel.Revit2021
 
         public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
-            ElementType et = newCeilingType as ElementType;
+            ElementType et = newCeilingType;
 
             // The placement request is only queued. Revit starts placing the type once control
             // returns to it.
@@ -71,7 +71,7 @@ namespace Obvivel.Revit2021
 
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
         {
-            ElementType et = wt as ElementType;
+            ElementType et = wt;
 
             if (et != null)
                 uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(et);

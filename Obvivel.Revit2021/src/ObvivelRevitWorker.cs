@@ -115,8 +115,7 @@ namespace Obvivel.Revit2021
             if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 var materialList = RevitWorkerElements.GetMaterialList(doc).Select(x => x.Name);
-                string jsonMaterials = JsonConvert.SerializeObject(materialList);
-                return jsonMaterials;
+                return JsonConvert.SerializeObject(materialList);
             }
 
             return null;
