@@ -68,10 +68,10 @@ namespace Obvivel.Revit2021
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Ceiling)
                 {
                     //create ceiling type and make instance of it for user place in model
-                    CeilingType ct_pick = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, materialReplacements);
-                    if (ct_pick != null)
+                    CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, materialReplacements);
+                    if (newCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, ct_pick);
+                        Command.DrawCeilngInProject(uiapp, uidoc, doc, newCeilingType);
                     }
                 }
             }

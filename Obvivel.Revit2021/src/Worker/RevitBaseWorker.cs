@@ -66,7 +66,7 @@ namespace Obvivel.Revit2021.Worker
         /// </summary>
         protected void Execute(int numRetries, int waitTime, System.Action action)
         {
-            var exception = true;
+            var retry = true;
             var iterations = 0;
 
             do
@@ -74,7 +74,7 @@ namespace Obvivel.Revit2021.Worker
                 try
                 {
                     action();
-                    exception = false;
+                    retry = false;
                 }
                 catch (Exception)
                 {
@@ -85,7 +85,7 @@ namespace Obvivel.Revit2021.Worker
                     }
                     Delay(waitTime).Wait();
                 }
-            } while (exception && iterations <= numRetries);
+            } while (retry && iterations <= numRetries);
         }
 
         protected void SetupTemporaryFolders()
