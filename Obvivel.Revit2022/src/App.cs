@@ -115,7 +115,7 @@ namespace Obvivel.Revit2022
         public void UpdateMaterials()
         {
             var uiApp = new UIApplication(currentDocument.Application);
-            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(uiApp, RevitAction.GetMaterials);
+            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(uiApp, RevitAction.GetAvailableMaterials);
         }
         #endregion
     }

@@ -45,9 +45,9 @@ namespace Obvivel.Revit2022
             // one conversion.
             var dynamicDict = getDataFunc();
             var revitElement = Program.ConvertDbObjectToRevitElement(dynamicDict.Dictionary);
-            // AddWallType creates the type, or reuses one with the same name, and then asks the
-            // user to place it. AddWallTypeToProject only creates it.
-            if (RevitAction.AddWallType.Equals(action))
+            // Paint creates the type, or reuses one with the same name, and then asks the
+            // user to place it. Save only creates it.
+            if (RevitAction.Paint.Equals(action))
             {
                 var mr = new Dictionary<string, string>();
                 // Without additional data the replacement map stays empty. With it, the
@@ -80,7 +80,7 @@ namespace Obvivel.Revit2022
                     
                 }
             }
-            else if (RevitAction.AddWallTypeToProject.Equals(action))
+            else if (RevitAction.Save.Equals(action))
             {
                 var mr = new Dictionary<string, string>();
                 if (additionalData != null)
@@ -100,7 +100,7 @@ namespace Obvivel.Revit2022
         }
 
         /// <summary>
-        /// Only GetMaterials produces a value, a JSON array of material names. Every other action
+        /// Only GetAvailableMaterials produces a value, a JSON array of material names. Every other action
         /// returns null.
         /// </summary>
         public override string DoGet(UIApplication uiApp, RevitAction action)
@@ -116,7 +116,7 @@ namespace Obvivel.Revit2022
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Autodesk.Revit.DB.Document doc = uidoc.Document;
 
-            if (RevitAction.GetMaterials.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 return JsonConvert.SerializeObject(RevitWorkerElements.GetMaterialList(doc).Select(x => x.Name));
             }
