@@ -86,7 +86,7 @@ namespace Obvivel.Revit2022
         /// </summary>
         public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, CeilingType newCeilingType)
         {
-            ElementType newC = (ElementType)newCeilingType;
+            ElementType newC = newCeilingType;
             if (newC != null)
             {
                 uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newC);
@@ -94,7 +94,7 @@ namespace Obvivel.Revit2022
         }
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, WallType wt)
         {
-            ElementType newWall = (ElementType)wt;
+            ElementType newWall = wt;
             if (newWall != null)
             {
                 uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newWall);
@@ -211,7 +211,7 @@ namespace Obvivel.Revit2022
                 // Assign wall layers to the wall
                 try
                 {
-                    ((HostObjAttributes)newWallType).SetCompoundStructure(wallCs);
+                    newWallType.SetCompoundStructure(wallCs);
                     // The user's shared parameter file is restored before committing.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                     // Commit Transaction
@@ -320,7 +320,7 @@ namespace Obvivel.Revit2022
                     // Assign Ceiling layers to the ceiling
                     try
                     {
-                        ((HostObjAttributes)newCeilingType).SetCompoundStructure(wallCs);
+                        newCeilingType.SetCompoundStructure(wallCs);
                     }
                     catch (Exception ex)
                     {
