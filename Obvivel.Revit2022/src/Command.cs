@@ -86,10 +86,10 @@ namespace Obvivel.Revit2022
         /// </summary>
         public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, CeilingType newCeilingType)
         {
-            ElementType newC = newCeilingType;
-            if (newC != null)
+            ElementType newCeiling = newCeilingType;
+            if (newCeiling != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newC);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeiling);
             }
         }
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, WallType wt)
@@ -258,8 +258,8 @@ namespace Obvivel.Revit2022
             }
 
             // Get Basic Ceiling Type to Duplicate
-            var ceilingTypesToDuplicate = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
-            if (ceilingTypesToDuplicate != null)
+            var ceilingTypeToDuplicate = RevitWorkerElements.GetBasicCeilingTypeToDuplicate(doc);
+            if (ceilingTypeToDuplicate != null)
             {
                 using (Transaction transaction = new Transaction(doc, "Create Ceiling"))
                 {
@@ -272,7 +272,7 @@ namespace Obvivel.Revit2022
 
                     try
                     {
-                        newCeilingType = ceilingTypesToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
+                        newCeilingType = ceilingTypeToDuplicate.Duplicate(revitElement.RevitFamilyTypeName) as CeilingType;
                         RevitWorkerElements.BlankAllParameterValues(newCeilingType);
                         // Assign parameter to ceiling type
                         RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
@@ -292,7 +292,7 @@ namespace Obvivel.Revit2022
 
                 using (Transaction transLayer = new Transaction(doc, "Adding Ceiling Layers"))
                 {
-                    CompoundStructure wallCs;
+                    CompoundStructure ceilingCs;
                     try
                     {
                         // Ceilings reuse the wall layer material step.
@@ -300,7 +300,7 @@ namespace Obvivel.Revit2022
 
                         // Create Ceiling Layers
 
-                        wallCs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
+                        ceilingCs = RevitWorkerElements.CreateCeilingLayers(doc, revitElement, newCeilingType);
                     }
                     catch
                     {
@@ -320,7 +320,7 @@ namespace Obvivel.Revit2022
                     // Assign Ceiling layers to the ceiling
                     try
                     {
-                        newCeilingType.SetCompoundStructure(wallCs);
+                        newCeilingType.SetCompoundStructure(ceilingCs);
                     }
                     catch (Exception ex)
                     {

@@ -49,20 +49,20 @@ namespace Obvivel.Revit2022
             // user to place it. Save only creates it.
             if (RevitAction.Paint.Equals(action))
             {
-                var mr = new Dictionary<string, string>();
+                var materialReplacements = new Dictionary<string, string>();
                 // Without additional data the replacement map stays empty. With it, the
                 // "materialReplacements" key must be present, since the dictionary indexer throws
                 // on a missing key.
                 if (additionalData != null)
                 {
-                    mr = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
+                    materialReplacements = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
                 }
 
                 // The wall and ceiling checks are independent, so an element of any other type
                 // does nothing.
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Wall)
                 {
-                    WallType newWallType = Command.CreateRevitWallType(uiapp, uidoc, doc, revitElement, mr);
+                    WallType newWallType = Command.CreateRevitWallType(uiapp, uidoc, doc, revitElement, materialReplacements);
                     // Null means every candidate base type failed, so nothing is offered for
                     // placement.
                     if (newWallType != null)
@@ -72,7 +72,7 @@ namespace Obvivel.Revit2022
                 }
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Ceiling)
                 {
-                    CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, mr);
+                    CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, materialReplacements);
                     if (newCeilingType != null)
                     {
                         Command.DrawCeilngInProject(uiapp, uidoc, doc, newCeilingType);
@@ -82,19 +82,19 @@ namespace Obvivel.Revit2022
             }
             else if (RevitAction.Save.Equals(action))
             {
-                var mr = new Dictionary<string, string>();
+                var materialReplacements = new Dictionary<string, string>();
                 if (additionalData != null)
                 {
-                    mr = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
+                    materialReplacements = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
                 }
 
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Wall)
                 {
-                    WallType newWallType = Command.CreateRevitWallType(uiapp, uidoc, doc, revitElement, mr);
+                    WallType newWallType = Command.CreateRevitWallType(uiapp, uidoc, doc, revitElement, materialReplacements);
                 }
                 if (revitElement.RevitElementType == Program.RevitData.RevitElementType.Ceiling)
                 {
-                    CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, mr);
+                    CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, materialReplacements);
                 }
             }
         }

@@ -28,14 +28,14 @@ namespace Obvivel.Revit2022.Updaters
             Document doc = data.GetDocument();
 
             // Union drops ids that appear in more than one list, so each element is checked once.
-            foreach (ElementId addedElemId in data.GetAddedElementIds().Union(data.GetDeletedElementIds()).Union(data.GetModifiedElementIds()))
+            foreach (ElementId changedElementId in data.GetAddedElementIds().Union(data.GetDeletedElementIds()).Union(data.GetModifiedElementIds()))
             {
                 // A deleted element no longer resolves and comes back null, so a deleted id counts
                 // as a material change.
-                Element elem = doc.GetElement(addedElemId);
+                Element elem = doc.GetElement(changedElementId);
 
                 Material mat = elem as Material;
-                if (mat != null || data.GetDeletedElementIds().Contains(addedElemId))
+                if (mat != null || data.GetDeletedElementIds().Contains(changedElementId))
                 {
                     // Runs once per changed material or deleted id, so a change touching three
                     // materials calls the action three times.

@@ -10,11 +10,11 @@ namespace Obvivel.Revit2022.Worker
         public static void InTransaction(Document document, string name, Action<Document> action)
         {
             // If the action throws, disposing the started transaction rolls it back.
-            using (var tranny = new Transaction(document, name))
+            using (var transaction = new Transaction(document, name))
             {
-                tranny.Start();
+                transaction.Start();
                 action(document);
-                tranny.Commit();
+                transaction.Commit();
             }
         }
         
