@@ -38,7 +38,7 @@ namespace Obvivel.Revit2022
 
         #region Constructors
         public App() : base(ServiceEndpoint, typeof(App).Assembly,
-          RibbonPanelName, ButtonDescription, ButtonName, ButtonImageRelativePath, ButtonToolTip, ToolTipImageRelativePath, AppName, AppExe, AppManufacturer, DevProjectName)
+          ButtonName, ButtonDescription, RibbonPanelName, ButtonImageRelativePath, ButtonToolTip, ToolTipImageRelativePath, AppName, AppExe, AppManufacturer, DevProjectName)
         {
         }
         #endregion
