@@ -4,13 +4,10 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI.Events;
 using RevitPlugin.Adapter.R2022.Helpers;
 using RevitPlugin.Adapter.R2022.Worker;
-using RevitPlugin.Services.Models;
-using RevitPlugin.Services.Util;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Document = Autodesk.Revit.DB.Document;
-using LogLevel = RevitPlugin.Services.Util.LogLevel;
 
 namespace Obvivel.Revit2022.Worker
 {
