@@ -102,7 +102,7 @@ namespace Obvivel.Revit2024
         public void UpdateMaterials()
         {
             CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(
-                new UIApplication(currentDocument.Application), RevitAction.GetMaterials);
+                new UIApplication(currentDocument.Application), RevitAction.GetAvailableMaterials);
         }
 
         /// <summary>

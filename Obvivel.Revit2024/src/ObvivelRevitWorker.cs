@@ -49,7 +49,7 @@ namespace Obvivel.Revit2024
             // must supply element data.
             RevitElement element = Program.ConvertDbObjectToRevitElement(getDataFunc.Invoke().Dictionary);
 
-            if (RevitAction.CreateRevitFamily.Equals(action))
+            if (RevitAction.Paint.Equals(action))
             {
                 //materialReplacements maps Obvivel-named Materials to the project materials
                 var materialReplacements = new Dictionary<string, string>();
@@ -79,7 +79,7 @@ namespace Obvivel.Revit2024
                     }
                 }
             }
-            else if (RevitAction.ApplyUpdatedElements.Equals(action))
+            else if (RevitAction.Save.Equals(action))
             {
                 var materialReplacements = new Dictionary<string, string>();
                 if (additionalData != null) {
@@ -99,7 +99,7 @@ namespace Obvivel.Revit2024
         }
 
         /// <summary>
-        /// Only GetMaterials yields data: a JSON array of the project's material names, e.g.
+        /// Only GetAvailableMaterials yields data: a JSON array of the project's material names, e.g.
         /// ["Concrete","Glass"]. Every other action returns null, as does any action without an
         /// active UI document.
         /// </summary>
@@ -117,7 +117,7 @@ namespace Obvivel.Revit2024
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
-            if (RevitAction.GetMaterials.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 return JsonConvert.SerializeObject(RevitWorkerElements.GetMaterialList(doc).Select(x => x.Name));
             }
