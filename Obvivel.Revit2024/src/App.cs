@@ -55,8 +55,7 @@ namespace Obvivel.Revit2024
         /// </summary>
         protected override void OnViewActivated(object sender, ViewActivatedEventArgs e)
         {
-            var theNewView = (Autodesk.Revit.DB.Element)e.CurrentActiveView;
-            currentDocument = theNewView.Document;
+            currentDocument = e.CurrentActiveView.Document;
             UIApplication = new UIApplication(currentDocument.Application);
 
             UpdateMaterials();
