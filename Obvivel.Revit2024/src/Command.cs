@@ -112,9 +112,9 @@ namespace Obvivel.Revit2024
             IDictionary<string, string> materialReplacements, WallType wallTypeToDuplicate, out WallType newWallType)
         {
             //1) create new wall type, duplicate basic wall type
-            using (Transaction transaction_type = new Transaction(doc, "Creating Wall"))
+            using (Transaction transaction = new Transaction(doc, "Creating Wall"))
             {
-                transaction_type.Start();
+                transaction.Start();
                 // The user's shared parameter file path is saved here and restored when the
                 // first step fails or the layer step either commits or fails.
                 variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
@@ -127,7 +127,7 @@ namespace Obvivel.Revit2024
                     RevitWorkerElements.AddParameters(doc, newWallType, revitElement);
                     RevitWorkerElements.AddParametersWalls(doc, newWallType, revitElement);
 
-                    transaction_type.Commit();
+                    transaction.Commit();
                 }
                 catch (System.Exception)
                 {
@@ -139,7 +139,7 @@ namespace Obvivel.Revit2024
             }
             
             //2) create wall layers in new type
-            using (Transaction transaction_type = new Transaction(doc, "Adding Wall Layers"))
+            using (Transaction transaction = new Transaction(doc, "Adding Wall Layers"))
             {
                 // Materials must exist before the layers that reference them are built.
                 CompoundStructure myCS;
@@ -155,36 +155,36 @@ namespace Obvivel.Revit2024
                     // The user's file is restored and the half-built type deleted before the
                     // exception is passed on.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    using (Transaction transaction_type_c = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTransaction = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        transaction_type_c.Start();
+                        cleanupTransaction.Start();
                         doc.Delete(newWallType.Id);
-                        transaction_type_c.Commit();
+                        cleanupTransaction.Commit();
                     }
                     throw;
                 }
                 
-                transaction_type.Start();
+                transaction.Start();
                 try
                 {
                     //assign new wall type 
                     newWallType.SetCompoundStructure(myCS);
 
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    transaction_type.Commit();
+                    transaction.Commit();
                 }
                 catch (System.Exception e)
                 {
                     System.Console.WriteLine(e);
                     // Disposing the started, uncommitted transaction rolls it back; it has to be
                     // closed before the clean-up transaction can start.
-                    transaction_type.Dispose();
+                    transaction.Dispose();
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    using (Transaction transaction_type_c = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTransaction = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        transaction_type_c.Start();
+                        cleanupTransaction.Start();
                         doc.Delete(newWallType.Id);
-                        transaction_type_c.Commit();
+                        cleanupTransaction.Commit();
                     }
                     newWallType = null;
                     return false;
@@ -224,9 +224,9 @@ namespace Obvivel.Revit2024
 
             if (ceilingTypeToDuplicate != null)
             {
-                using (Transaction transaction_type = new Transaction(doc, "Create Ceiling"))
+                using (Transaction transaction = new Transaction(doc, "Create Ceiling"))
                 {
-                    transaction_type.Start();
+                    transaction.Start();
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
@@ -237,7 +237,7 @@ namespace Obvivel.Revit2024
                         RevitWorkerElements.AddParameters(doc, newCeilingType, revitElement);
                         RevitWorkerElements.AddParametersCeiling(doc, newCeilingType, revitElement);
 
-                        transaction_type.Commit();
+                        transaction.Commit();
                     }
                     catch (System.Exception)
                     {
@@ -249,7 +249,7 @@ namespace Obvivel.Revit2024
                 }
 
                 //2) create ceiling layers in new type
-                using (Transaction transaction_type = new Transaction(doc, "Adding Ceiling Layers"))
+                using (Transaction transaction = new Transaction(doc, "Adding Ceiling Layers"))
                 {
                     // Ceilings share the wall-layer material helper.
                     CompoundStructure myCS;
@@ -263,15 +263,15 @@ namespace Obvivel.Revit2024
                     catch (System.Exception)
                     {
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                        using (Transaction transaction_type_c = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTransaction = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            transaction_type_c.Start();
+                            cleanupTransaction.Start();
                             doc.Delete(newCeilingType.Id);
-                            transaction_type_c.Commit();
+                            cleanupTransaction.Commit();
                         }
                         throw;
                     }
-                    transaction_type.Start();
+                    transaction.Start();
                     try
                     {
                         //assign new ceiling type 
@@ -280,20 +280,20 @@ namespace Obvivel.Revit2024
                     catch (System.Exception e)
                     {
                         System.Console.WriteLine(e);
-                        transaction_type.Dispose();
+                        transaction.Dispose();
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                        using (Transaction transaction_type_c = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTransaction = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            transaction_type_c.Start();
+                            cleanupTransaction.Start();
                             doc.Delete(newCeilingType.Id);
-                            transaction_type_c.Commit();
+                            cleanupTransaction.Commit();
                         }
                         return null;
                     }
                     // Restores the user's shared parameter file once the layers are set; the catch
                     // restores it before its clean-up.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    transaction_type.Commit();
+                    transaction.Commit();
                 }
             }
 
