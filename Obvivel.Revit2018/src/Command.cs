@@ -29,7 +29,7 @@ namespace Obvivel.Revit2018
         /// Placement is posted rather than run here. Revit starts the interactive placement after
         /// the current API call returns.
         /// </summary>
-        public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
+        public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
             ElementType selectedElementType = newCeilingType;
             if (selectedElementType != null)

@@ -71,7 +71,7 @@ namespace Obvivel.Revit2018
                     var newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, replacements);
                     if (newCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, newCeilingType);
+                        Command.DrawCeilingInProject(uiapp, uidoc, doc, newCeilingType);
                     }
                 }
             }
