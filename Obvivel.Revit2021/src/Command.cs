@@ -59,7 +59,7 @@ namespace Obvivel.Revit2021
         public static List<Material> docMaterialsList = new List<Material>();
         public static List<string> noMaterialList = new List<string>();
 
-        public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
+        public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
             ElementType et = newCeilingType;
 
