@@ -84,7 +84,7 @@ namespace Obvivel.Revit2022
         /// Asks Revit to start interactive placement of the type. The user places it after this
         /// returns.
         /// </summary>
-        public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, CeilingType newCeilingType)
+        public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, CeilingType newCeilingType)
         {
             ElementType newCeiling = newCeilingType;
             if (newCeiling != null)

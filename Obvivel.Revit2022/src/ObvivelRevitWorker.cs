@@ -75,7 +75,7 @@ namespace Obvivel.Revit2022
                     CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, materialReplacements);
                     if (newCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, newCeilingType);
+                        Command.DrawCeilingInProject(uiapp, uidoc, doc, newCeilingType);
                     }
                     
                 }
