@@ -35,7 +35,7 @@ namespace Obvivel.Revit2024
         /// Queues interactive placement of the new type, so the user places instances after this
         /// call returns. A null type is ignored.
         /// </summary>
-        public static void DrawCeilngInProject(UIApplication uiapp,
+        public static void DrawCeilingInProject(UIApplication uiapp,
             UIDocument uidoc, Document doc,
             CeilingType newCeilingType)
         {

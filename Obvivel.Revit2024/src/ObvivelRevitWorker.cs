@@ -75,7 +75,7 @@ namespace Obvivel.Revit2024
                     CeilingType newRevitCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, element, materialReplacements);
                     if (newRevitCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, newRevitCeilingType);
+                        Command.DrawCeilingInProject(uiapp, uidoc, doc, newRevitCeilingType);
                     }
                 }
             }
