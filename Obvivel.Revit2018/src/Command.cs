@@ -31,19 +31,17 @@ namespace Obvivel.Revit2018
         /// </summary>
         public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
-            ElementType selectedElementType = newCeilingType;
-            if (selectedElementType != null)
+            if (newCeilingType != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(selectedElementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
 
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
         {
-            ElementType selectedElementType = wt;
-            if (selectedElementType != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(selectedElementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
         }
 
