@@ -61,20 +61,16 @@ namespace Obvivel.Revit2021
 
         public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
-            ElementType et = newCeilingType;
-
             // The placement request is only queued. Revit starts placing the type once control
             // returns to it.
-            if (et != null)
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(et);
+            if (newCeilingType != null)
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
         }
 
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
         {
-            ElementType et = wt;
-
-            if (et != null)
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(et);
+            if (wt != null)
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
         }
 
         public static WallType CreateRevitWallType(UIApplication uiapp, UIDocument uidoc, Document doc, Program.RevitElement revitElement, IDictionary<string, string> materialReplacements)
