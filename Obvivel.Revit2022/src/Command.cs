@@ -86,18 +86,16 @@ namespace Obvivel.Revit2022
         /// </summary>
         public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, CeilingType newCeilingType)
         {
-            ElementType newCeiling = newCeilingType;
-            if (newCeiling != null)
+            if (newCeilingType != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeiling);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Autodesk.Revit.DB.Document doc, WallType wt)
         {
-            ElementType newWall = wt;
-            if (newWall != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newWall);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
         }
 

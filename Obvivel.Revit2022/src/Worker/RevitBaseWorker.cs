@@ -48,10 +48,9 @@ namespace Obvivel.Revit2022.Worker
             }
             foreach (string file in Directory.GetFiles(variables.TempFolderPath))
             {
-                string theFile = file;
                 Execute(NumRetries, WaitTime, () =>
                 {
-                    File.Delete(theFile);
+                    File.Delete(file);
                 });
             }
         }

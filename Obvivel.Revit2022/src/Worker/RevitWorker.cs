@@ -43,10 +43,9 @@ namespace Obvivel.Revit2022.Worker
             }
             foreach (string file in Directory.GetFiles(TempFolderPath))
             {
-                string theFile = file;
                 RevitWorkManager.Execute(NumRetries, WaitTime, () =>
                 {
-                    File.Delete(theFile);
+                    File.Delete(file);
                 });
             }
         }
