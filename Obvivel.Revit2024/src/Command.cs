@@ -39,11 +39,9 @@ namespace Obvivel.Revit2024
             UIDocument uidoc, Document doc,
             CeilingType newCeilingType)
         {
-            ElementType theElement = newCeilingType;
-
-            if (theElement != null)
+            if (newCeilingType != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(theElement);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
 
@@ -51,11 +49,9 @@ namespace Obvivel.Revit2024
             UIDocument uidoc, Document doc,
             WallType wt)
         {
-            ElementType theElement = wt;
-
-            if (theElement != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(theElement);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
         }
 

@@ -48,7 +48,6 @@ namespace Obvivel.Revit2024.Worker
 
             foreach (string file in files)
             {
-                string theFile = file;
                 // Each delete is retried so a file that is briefly locked does not abort the
                 // clean-up.
                 Execute(
@@ -56,7 +55,7 @@ namespace Obvivel.Revit2024.Worker
                     WaitTime,
                     () =>
                     {
-                        System.IO.File.Delete(theFile);
+                        System.IO.File.Delete(file);
                     });
             }
         }

@@ -44,11 +44,10 @@ namespace Obvivel.Revit2024.Worker
 
             foreach (string file in files)
             {
-                string theFile = file;
                 RevitWorkManager.Execute(
                     NumRetries,
                     WaitTime,
-                    () => File.Delete(theFile));
+                    () => File.Delete(file));
             }
         }
     }
