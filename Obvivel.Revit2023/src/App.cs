@@ -124,9 +124,9 @@ namespace Obvivel.Revit2023
 
         public void UpdateMaterials()
         {
-            // The worker answers SelectMaterial by serializing the names of the project's
+            // The worker answers GetAvailableMaterials by serializing the names of the project's
             // materials.
-            AppBase.CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.SelectMaterial);
+            AppBase.CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(currentDocument.Application), RevitAction.GetAvailableMaterials);
             
         }
 

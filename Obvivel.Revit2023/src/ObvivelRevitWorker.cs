@@ -20,8 +20,8 @@ namespace Obvivel.Revit2023
     
 
     /// <summary>
-    /// Handles requests from the companion app. AddElement and LoadElement create wall or ceiling
-    /// types, and SelectMaterial returns the material names.
+    /// Handles requests from the companion app. Paint and Save create wall or ceiling
+    /// types, and GetAvailableMaterials returns the material names.
     /// </summary>
     public class ObvivelRevitWorker : RevitWorker
     {
@@ -50,7 +50,7 @@ namespace Obvivel.Revit2023
             // path runs. Any other type does nothing.
             var element = Program.ConvertDbObjectToRevitElement(dictionary.Dictionary);
 
-            if (RevitAction.AddElement.Equals(action))
+            if (RevitAction.Paint.Equals(action))
             {
                 // When additionalData is present, it must contain the key "materialReplacements",
                 // or the indexer throws KeyNotFoundException. Its value is a JSON object of string
@@ -61,7 +61,7 @@ namespace Obvivel.Revit2023
                     additionDataDecode = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
                 }
 
-                // AddElement creates or reuses the type and then starts placement. LoadElement,
+                // Paint creates or reuses the type and then starts placement. Save,
                 // below, only creates the type.
                 if (element.RevitElementType == Program.RevitData.RevitElementType.Wall)
                 {
@@ -82,7 +82,7 @@ namespace Obvivel.Revit2023
                     }
                 }
             }
-            else if (RevitAction.LoadElement.Equals(action))
+            else if (RevitAction.Save.Equals(action))
             {
                 var additionDataDecode = new Dictionary<string, string>();
                 if (additionalData != null)
@@ -103,7 +103,7 @@ namespace Obvivel.Revit2023
         }
 
         /// <summary>
-        /// Only SelectMaterial returns data, as a JSON array of names such as
+        /// Only GetAvailableMaterials returns data, as a JSON array of names such as
         /// ["Concrete","Gypsum"]. Every other action returns null.
         /// </summary>
         public override string DoGet(UIApplication uiApp, RevitAction action)
@@ -119,7 +119,7 @@ namespace Obvivel.Revit2023
             var revitApp = revitUiApp.Application;
             var revitDocument = revitUiDocument.Document;
 
-            if (RevitAction.SelectMaterial.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 return JsonConvert.SerializeObject(RevitWorkerElements.GetMaterialList(revitDocument).Select(x => x.Name));         
             }
