@@ -55,17 +55,17 @@ namespace Obvivel.Revit2023
                 // When additionalData is present, it must contain the key "materialReplacements",
                 // or the indexer throws KeyNotFoundException. Its value is a JSON object of string
                 // to string. The literal JSON null yields a null map.
-                var additionDataDecode = new Dictionary<string, string>();
+                var materialReplacements = new Dictionary<string, string>();
                 if (additionalData != null)
                 {
-                    additionDataDecode = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
+                    materialReplacements = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
                 }
 
                 // Paint creates or reuses the type and then starts placement. Save,
                 // below, only creates the type.
                 if (element.RevitElementType == Program.RevitData.RevitElementType.Wall)
                 {
-                    var newWallType = Command.CreateRevitWallType(revitUiApp, revitUiDocument, revitDocument, element, additionDataDecode);
+                    var newWallType = Command.CreateRevitWallType(revitUiApp, revitUiDocument, revitDocument, element, materialReplacements);
                     // Null means no wall type could be created, so no placement is posted.
                     if (newWallType != null)
                     {
@@ -75,7 +75,7 @@ namespace Obvivel.Revit2023
 
                 if (element.RevitElementType == Program.RevitData.RevitElementType.Ceiling)
                 {
-                    var newCeilingType = Command.CreateRevitCeilingType(revitUiApp, revitUiDocument, revitDocument, element, additionDataDecode);
+                    var newCeilingType = Command.CreateRevitCeilingType(revitUiApp, revitUiDocument, revitDocument, element, materialReplacements);
                     if (newCeilingType != null)
                     {
                         Command.DrawCeilngInProject(revitUiApp, revitUiDocument, revitDocument, newCeilingType);
@@ -84,20 +84,20 @@ namespace Obvivel.Revit2023
             }
             else if (RevitAction.Save.Equals(action))
             {
-                var additionDataDecode = new Dictionary<string, string>();
+                var materialReplacements = new Dictionary<string, string>();
                 if (additionalData != null)
                 {
-                    additionDataDecode = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
+                    materialReplacements = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
                 }
 
                 if (element.RevitElementType == Program.RevitData.RevitElementType.Wall)
                 {
-                    Command.CreateRevitWallType(revitUiApp, revitUiDocument, revitDocument, element, additionDataDecode);
+                    Command.CreateRevitWallType(revitUiApp, revitUiDocument, revitDocument, element, materialReplacements);
                 }
 
                 if (element.RevitElementType == Program.RevitData.RevitElementType.Ceiling)
                 {
-                    Command.CreateRevitCeilingType(revitUiApp, revitUiDocument, revitDocument, element, additionDataDecode);
+                    Command.CreateRevitCeilingType(revitUiApp, revitUiDocument, revitDocument, element, materialReplacements);
                 }
             }
         }
