@@ -55,21 +55,21 @@ namespace Obvivel.Revit2023.Worker
         /// </summary>
         public static void PurgeMaterialAssetsNotInUse(Document doc)
         {
-            List<int> materialAssertList = new List<int>();
-            List<int> materialSpecList = new List<int>();
+            List<int> appearanceAssetIds = new List<int>();
+            List<int> materialAssetIds = new List<int>();
 
             foreach (Material material in GetMaterialList(doc))
             {
-                materialAssertList.Add(material.AppearanceAssetId.IntegerValue);
-                materialSpecList.Add(material.StructuralAssetId.IntegerValue);
-                materialSpecList.Add(material.ThermalAssetId.IntegerValue);
+                appearanceAssetIds.Add(material.AppearanceAssetId.IntegerValue);
+                materialAssetIds.Add(material.StructuralAssetId.IntegerValue);
+                materialAssetIds.Add(material.ThermalAssetId.IntegerValue);
             }
 
             // Add in default Assest that we dont want to remove
-            materialAssertList.AddRange(new List<int> { 2059, 2060, 2191, 2192, 2193, 2194, 2195, 2196 });
+            appearanceAssetIds.AddRange(new List<int> { 2059, 2060, 2191, 2192, 2193, 2194, 2195, 2196 });
 
-            DeleteAllOfType(doc, materialSpecList, typeof(PropertySetElement));
-            DeleteAllOfType(doc, materialAssertList, typeof(AppearanceAssetElement));
+            DeleteAllOfType(doc, materialAssetIds, typeof(PropertySetElement));
+            DeleteAllOfType(doc, appearanceAssetIds, typeof(AppearanceAssetElement));
         }
 
         public static void DeleteAllOfType(Document doc, List<int> exclusionList, Type type)
