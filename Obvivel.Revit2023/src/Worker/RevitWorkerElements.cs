@@ -592,9 +592,9 @@ namespace Obvivel.Revit2023.Worker
 
             foreach (ReadDB.Program.RevitElementLayer revitLayer in revitElement.LayerList)
             {
-                CompoundStructureLayer newWallLayer = CreateNewElementLayer(revitLayer, ref exterior_layers, ref interior_layers);
+                CompoundStructureLayer newCeilingLayer = CreateNewElementLayer(revitLayer, ref exterior_layers, ref interior_layers);
 
-                cpstLayerArr.Add(newWallLayer);
+                cpstLayerArr.Add(newCeilingLayer);
             }
             // GetCompoundStructure returns a copy, so the ceiling type is unchanged until the
             // returned structure is set on it.
