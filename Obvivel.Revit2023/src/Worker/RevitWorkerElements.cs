@@ -753,11 +753,9 @@ namespace Obvivel.Revit2023.Worker
 
         public static double ConvertToFeet(double mm)
         {
-            double quantity = mm;
             // This factor converts millimetres to feet, Revit's internal length unit. For example,
             // a 13 mm board gives 13 × 0.0032808 = 0.0426504 ft.
-            double quantity_feet = quantity * 0.0032808;
-            return quantity_feet;
+            return mm * 0.0032808;
         }
 
         /// <summary>
