@@ -44,7 +44,7 @@ namespace Obvivel.Revit2023
             typeof(App).Assembly,
             ButtonName,
             ButtonDescription,
-            AppManufacturer,
+            RibbonPanelName,
             ButtonImageRelativePath,
             ButtonToolTip,
             ToolTipImageRelativePath,
