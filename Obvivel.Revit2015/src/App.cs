@@ -109,7 +109,7 @@ namespace Obvivel.Revit2015
         /// </summary>
         public void UpdateMaterials()
         {
-            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(this.currentDocument.Application), RevitAction.WorkerRequest);
+            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UIApplication(this.currentDocument.Application), RevitAction.GetAvailableMaterials);
         }
 
 

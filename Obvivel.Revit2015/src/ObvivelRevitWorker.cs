@@ -13,7 +13,7 @@ using RevitPlugin.Services.Communications;
 namespace Obvivel.Revit2015
 {
     /// <summary>
-    /// Carries out add and discover requests for wall and ceiling types, and answers material-list
+    /// Carries out paint and save requests for wall and ceiling types, and answers material-list
     /// requests.
     /// </summary>
     public class ObvivelRevitWorker : RevitWorker
@@ -42,7 +42,7 @@ namespace Obvivel.Revit2015
             var item = getDataFunc.Invoke().Dictionary;
             var revitElement=Program.ConvertDbObjectToRevitElement(item);
 
-            if (RevitAction.AddAction.Equals(action))
+            if (RevitAction.Paint.Equals(action))
             {
                 var replacementMaterials = new Dictionary<string, string>();
                 // When additionalData is present it must contain a "materialReplacements" key, or
@@ -53,7 +53,7 @@ namespace Obvivel.Revit2015
                         additionalData["materialReplacements"]);
                 }
 
-                // Add creates or reuses the type. It starts placement only if a type was actually
+                // Paint creates or reuses the type. It starts placement only if a type was actually
                 // obtained.
                 if (Program.RevitData.RevitElementType.Wall == revitElement.RevitElementType)
                 {
@@ -72,7 +72,7 @@ namespace Obvivel.Revit2015
                     }
                 }
             }
-            else if (RevitAction.DiscoverAction.Equals(action))
+            else if (RevitAction.Save.Equals(action))
             {
                 var replacementMaterials = new Dictionary<string, string>();
                 if (additionalData != null)
@@ -92,7 +92,7 @@ namespace Obvivel.Revit2015
         }
 
         /// <summary>
-        /// Only WorkerRequest produces a result: a JSON array of material names, such as
+        /// Only GetAvailableMaterials produces a result: a JSON array of material names, such as
         /// ["Concrete","Gypsum"]. Every other action returns null.
         /// </summary>
         public override string DoGet(UIApplication uiApp, RevitAction action)
@@ -108,7 +108,7 @@ namespace Obvivel.Revit2015
             Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
             Document doc = uidoc.Document;
 
-            if (RevitAction.WorkerRequest.Equals(action))
+            if (RevitAction.GetAvailableMaterials.Equals(action))
             {
                 var materials = Worker.RevitWorkerElements.GetMaterialList(doc);
                 var materialNames = materials.Select(x => x.Name);
