@@ -61,14 +61,14 @@ namespace Obvivel.Revit2015.Worker
         /// </summary>
         protected void Execute(int numRetries, int waitTime, Action action)
         {
-            bool flag = true;
+            bool retry = true;
             int tries = 0;
             do
             {
                 try
                 {
                     action.Invoke();
-                    flag = false;
+                    retry = false;
                 }
                 catch (Exception)
                 {
@@ -81,7 +81,7 @@ namespace Obvivel.Revit2015.Worker
                         Delay(waitTime).Wait();
                 }
             }
-            while (flag && tries <= numRetries);
+            while (retry && tries <= numRetries);
         }
 
         protected void SetupTemporaryFolders()
