@@ -238,9 +238,9 @@ namespace Obvivel.Revit2015
             if (ct != null)
             {
                 //Create Ceiling Type and set parameters
-                using (Transaction txCreateWallType = new Transaction(doc, "Create Ceiling"))
+                using (Transaction txCreateCeilingType = new Transaction(doc, "Create Ceiling"))
                 {
-                    txCreateWallType.Start();
+                    txCreateCeilingType.Start();
                     variables.existingSharedParameterFilePath = doc.Application.SharedParametersFilename;
                     doc.Application.SharedParametersFilename = variables.ObvivelSharedParameterFilePath;
 
@@ -252,7 +252,7 @@ namespace Obvivel.Revit2015
                         RevitWorkerElements.AddParameters(doc, ctNew, revitElement);
                         RevitWorkerElements.AddParametersCeiling(doc, ctNew, revitElement);
 
-                        txCreateWallType.Commit();
+                        txCreateCeilingType.Commit();
                     }
                     catch
                     {
@@ -263,7 +263,7 @@ namespace Obvivel.Revit2015
                 }
 
                 //Create ceiling layers
-                using (Transaction txSetWallLayers = new Transaction(doc, "Adding Ceiling Layers"))
+                using (Transaction txSetCeilingLayers = new Transaction(doc, "Adding Ceiling Layers"))
                 {
                     CompoundStructure ctStructure;
                     try
@@ -286,7 +286,7 @@ namespace Obvivel.Revit2015
                         throw;
                     }
 
-                    txSetWallLayers.Start();
+                    txSetCeilingLayers.Start();
 
                     try
                     {
@@ -297,7 +297,7 @@ namespace Obvivel.Revit2015
                         Console.WriteLine(e);
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
                         // Disposing the uncommitted transaction rolls it back before the clean-up.
-                        txSetWallLayers.Dispose();
+                        txSetCeilingLayers.Dispose();
                         using (Transaction txDelete = new Transaction(doc, "Clean up Ceiling Type"))
                         {
                             txDelete.Start();
@@ -307,7 +307,7 @@ namespace Obvivel.Revit2015
                         return null;
                     }
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    txSetWallLayers.Commit();
+                    txSetCeilingLayers.Commit();
                 }
             }
             return ctNew;
