@@ -105,7 +105,7 @@ namespace Obvivel.Revit2017
         {
             // Reads the list synchronously for currentDocument, so it must not run before
             // OnViewActivated has assigned that field.
-            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UI.UIApplication(currentDocument.Application), RevitAction.GetMaterialList);
+            CurrentMaterials = DispatchQueue.ProcessImmediately<ObvivelRevitWorker>(new UI.UIApplication(currentDocument.Application), RevitAction.GetAvailableMaterials);
         }
 
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)

@@ -21,8 +21,8 @@ using UI = Autodesk.Revit.UI;
 namespace Obvivel.Revit2017
 {
     /// <summary>
-    /// Handles the actions sent by the companion app. Apply builds the type and then asks the user
-    /// to place it, while Create only builds the type.
+    /// Handles the actions sent by the companion app. Paint builds the type and then asks the user
+    /// to place it, while Save only builds the type.
     /// </summary>
     public class ObvivelRevitWorker : RevitWorker
     {
@@ -53,7 +53,7 @@ namespace Obvivel.Revit2017
             // decides which branch below runs.
             Worker.ReadDB.Program.RevitElement newRevitElement = Worker.ReadDB.Program.ConvertDbObjectToRevitElement(getDataFunc().Dictionary);
 
-            if (action.Equals(RevitAction.Apply))
+            if (action.Equals(RevitAction.Paint))
             {
                 Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
                 // When additionalData is present it must hold a "materialReplacements" key whose
@@ -83,8 +83,8 @@ namespace Obvivel.Revit2017
                 }
             }
 
-            // Create stops once the type exists, and nothing is placed.
-            if (action.Equals(RevitAction.Create))
+            // Save stops once the type exists, and nothing is placed.
+            if (action.Equals(RevitAction.Save))
             {
                 Dictionary<string, string> materialReplacements = new Dictionary<string, string>();
                 if (additionalData != null) materialReplacements = JsonConvert.DeserializeObject<Dictionary<string, string>>(additionalData["materialReplacements"]);
@@ -104,7 +104,7 @@ namespace Obvivel.Revit2017
         }
 
         /// <summary>
-        /// Only GetMaterialList returns data: a JSON array of material names, for example
+        /// Only GetAvailableMaterials returns data: a JSON array of material names, for example
         /// ["Concrete","Glass"]. Every other action returns null, as does any action without an
         /// active UI document.
         /// </summary>
@@ -124,7 +124,7 @@ namespace Obvivel.Revit2017
             Document doc = uidoc.Document;
 
             // get material list
-            if (action.Equals(RevitAction.GetMaterialList))
+            if (action.Equals(RevitAction.GetAvailableMaterials))
             {
                 return JsonConvert.SerializeObject(Worker.RevitWorkerElements.GetMaterialList(doc).Select(x => x.Name));
             }
