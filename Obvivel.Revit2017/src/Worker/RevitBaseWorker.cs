@@ -82,24 +82,24 @@ namespace Obvivel.Revit2017.Worker
         /// </summary>
         protected void Execute(int numRetries, int waitTime, Action action)
         {
-            var rettry = true;
-            var cnt = 0;
+            var retry = true;
+            var count = 0;
 
             do
             {
                 try
                 {
                     action();
-                    rettry = false;
+                    retry = false;
                 }
                 catch (Exception)
                 {
-                    cnt++;
-                    if (cnt > numRetries) throw;
+                    count++;
+                    if (count > numRetries) throw;
                     Delay(waitTime).Wait();
                 }
 
-            } while (rettry && cnt <= numRetries);            
+            } while (retry && count <= numRetries);            
         }
 
         protected void SetupTemporaryFolders()
