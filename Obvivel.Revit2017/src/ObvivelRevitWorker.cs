@@ -92,13 +92,13 @@ namespace Obvivel.Revit2017
                 // Wall
                 if (newRevitElement.RevitElementType == Worker.ReadDB.Program.RevitData.RevitElementType.Wall)
                 {
-                    WallType wallTypeMade = Command.CreateRevitWallType(uiapp, uidoc, doc, newRevitElement, materialReplacements);        // key objects.
+                    Command.CreateRevitWallType(uiapp, uidoc, doc, newRevitElement, materialReplacements);        // key objects.
                 }
 
                 // Ceiling
                 if (newRevitElement.RevitElementType == Worker.ReadDB.Program.RevitData.RevitElementType.Ceiling)
                 {
-                    CeilingType ceilingTypeMade = Command.CreateRevitCeilingType(uiapp, uidoc, doc, newRevitElement, materialReplacements);        // key objects.
+                    Command.CreateRevitCeilingType(uiapp, uidoc, doc, newRevitElement, materialReplacements);        // key objects.
                 }
             }
         }
