@@ -45,9 +45,9 @@ namespace Obvivel.Revit2017
         public App() 
             : base(ServiceEndpoint, 
                    typeof(App).Assembly, 
-                   RibbonPanelName, 
+                   ButtonName, 
                    ButtonDescription,
-                   AppManufacturer,
+                   RibbonPanelName,
                    ButtonImageRelativePath,
                    ButtonToolTip,
                    ToolTipImageRelativePath,
