@@ -78,7 +78,7 @@ namespace Obvivel.Revit2023
                     var newCeilingType = Command.CreateRevitCeilingType(revitUiApp, revitUiDocument, revitDocument, element, materialReplacements);
                     if (newCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(revitUiApp, revitUiDocument, revitDocument, newCeilingType);
+                        Command.DrawCeilingInProject(revitUiApp, revitUiDocument, revitDocument, newCeilingType);
                     }
                 }
             }
@@ -168,7 +168,7 @@ namespace Obvivel.Revit2023
             return Result.Succeeded;
         }
 
-        public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
+        public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
             var newElementType = (ElementType)newCeilingType;
 
