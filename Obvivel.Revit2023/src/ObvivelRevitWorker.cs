@@ -288,11 +288,11 @@ namespace Obvivel.Revit2023
                     // A failure here also gives back the user's shared parameter file and deletes
                     // the half-built type before the error is passed on.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                    using (Transaction trans2 = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        trans2.Start();
+                        cleanupTrans.Start();
                         doc.Delete(newWallType.Id);
-                        trans2.Commit();
+                        cleanupTrans.Commit();
                     }
                     throw;
                 }
@@ -314,11 +314,11 @@ namespace Obvivel.Revit2023
                     trans.Dispose();
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                    using (Transaction trans2 = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        trans2.Start();
+                        cleanupTrans.Start();
                         doc.Delete(newWallType.Id);
-                        trans2.Commit();
+                        cleanupTrans.Commit();
                     }
 
                     newWallType = null;
@@ -404,11 +404,11 @@ namespace Obvivel.Revit2023
                         // As for walls, the user's file comes back and the half-built type is
                         // deleted before the error is passed on.
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
-                        using (Transaction trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            trans2.Start();
+                            cleanupTrans.Start();
                             doc.Delete(newCeilingType.Id);
-                            trans2.Commit();
+                            cleanupTrans.Commit();
                         }
                         throw;
                     }
@@ -423,11 +423,11 @@ namespace Obvivel.Revit2023
                         trans.Dispose();
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                        using (Transaction trans2 = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            trans2.Start();
+                            cleanupTrans.Start();
                             doc.Delete(newCeilingType.Id);
-                            trans2.Commit();
+                            cleanupTrans.Commit();
                         }
                         return null;
                     }
