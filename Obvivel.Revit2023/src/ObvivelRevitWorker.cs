@@ -170,23 +170,19 @@ namespace Obvivel.Revit2023
 
         public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
-            var newElementType = (ElementType)newCeilingType;
-
-            if (newElementType != null)
+            if (newCeilingType != null)
             {
                 // Placement is posted to Revit and starts after the current API call returns, so
                 // the user places the element interactively.
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newElementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
 
         public static void DrawWallInProject(UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
         {
-            var newElementType = (ElementType)wt;
-
-            if (newElementType != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newElementType);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
         }
 
