@@ -66,8 +66,7 @@ namespace Obvivel.Revit2023.Worker
             foreach (var file in Directory.GetFiles(variables.TempFolderPath))
             {
 
-                var theFile = file;
-                Execute(NumRetries, WaitTime, () => File.Delete(theFile));
+                Execute(NumRetries, WaitTime, () => File.Delete(file));
             }
         }
 

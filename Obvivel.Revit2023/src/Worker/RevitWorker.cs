@@ -57,8 +57,7 @@ namespace Obvivel.Revit2023.Worker
             // Only files directly in the folder are deleted. Subfolders stay.
             foreach (var file in Directory.GetFiles(TempFolderPath))
             {
-                var theFile = file;
-                RevitWorkManager.Execute(NumRetries, WaitTime, () => File.Delete(theFile));
+                RevitWorkManager.Execute(NumRetries, WaitTime, () => File.Delete(file));
             }
         }
     }
