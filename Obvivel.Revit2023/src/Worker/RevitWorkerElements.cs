@@ -20,7 +20,7 @@ namespace Obvivel.Revit2023.Worker
         /// of the master material file. The result is null when the master file has no such
         /// material, and the name is then added to Command.noMaterialList.
         /// </summary>
-        public static Material AddOrGetMaterialbyName(string dbMaterialName)
+        public static Material AddOrGetMaterialByName(string dbMaterialName)
         {
             Material material = GetMaterialByName(variables.doc, dbMaterialName);
             if (material != null)
@@ -41,7 +41,7 @@ namespace Obvivel.Revit2023.Worker
                 throw new IOException("Problem with user write Permissions in folder " + variables.TempFolderPath + ".\\n" + e.Message, e);
             }
             Document masterFamilyDocument = variables.uiapp.Application.OpenDocumentFile(variables.TempRevitMaterialPath);
-            Material returnMaterial = AddColourToProject(masterFamilyDocument, dbMaterialName, dbMaterialName);
+            Material returnMaterial = AddMaterialToProject(masterFamilyDocument, dbMaterialName, dbMaterialName);
             // Temporary files are removed after the import, whether or not a material was
             // returned.
             new RevitBaseWorker().CleanupTempFiles();
@@ -121,20 +121,20 @@ namespace Obvivel.Revit2023.Worker
             return new FilteredElementCollector(_doc).WhereElementIsNotElementType().OfCategory(BuiltInCategory.OST_Materials).OfClass(typeof(Material)).ToElements().Cast<Material>();
         }
 
-        private static Material AddColourToProject(Document masterFamilyDocument, string materialName, string revitMaterialName)
+        private static Material AddMaterialToProject(Document masterFamilyDocument, string materialName, string revitMaterialName)
         {
-            if (!CreateIndividualColourFamily(masterFamilyDocument, materialName, revitMaterialName))
+            if (!CreateIndividualMaterialFamily(masterFamilyDocument, materialName, revitMaterialName))
             {
                 return null;
             }
 
-            Family docProFamily = null;
+            Family materialFamily = null;
             // Loading the reduced master file as a family brings its material into this project.
             // The family is then deleted, and the material stays behind for the name lookup below.
             // Both steps run in variables.doc, not in the master document.
             RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc =>
-                doc.LoadFamily(variables.TempRevitMaterialPath, out docProFamily));
-            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.Delete(docProFamily.Id));
+                doc.LoadFamily(variables.TempRevitMaterialPath, out materialFamily));
+            RevitWorkManager.InTransaction(variables.doc, "Creating Material", doc => doc.Delete(materialFamily.Id));
 
             //new Element material
             return GetMaterialByName(variables.doc, materialName);
@@ -146,10 +146,10 @@ namespace Obvivel.Revit2023.Worker
         /// <param name="materialName"></param>
         /// <param name="revitMaterialName"></param>
         /// <returns></returns>
-        private static bool CreateIndividualColourFamily(Document masterFamilyDocument, string materialName, string revitMaterialName)
+        private static bool CreateIndividualMaterialFamily(Document masterFamilyDocument, string materialName, string revitMaterialName)
         {
-            Material matchingColour = GetMaterialByName(masterFamilyDocument, materialName);
-            if (matchingColour == null)
+            Material matchingMaterial = GetMaterialByName(masterFamilyDocument, materialName);
+            if (matchingMaterial == null)
             {
                 // Each unknown name is recorded once, however many layers ask for it.
                 if (!Command.noMaterialList.Contains(materialName))
@@ -175,12 +175,12 @@ namespace Obvivel.Revit2023.Worker
                     {
                         // The material is fetched again by id inside this document's transaction.
                         // It is renamed and the others are deleted in that one transaction.
-                        var searchMat = doc.GetElement(matchingColour.Id); //Added a quick null check here.
+                        var searchMat = doc.GetElement(matchingMaterial.Id); //Added a quick null check here.
                         if (searchMat is Material mat) { mat.Name = revitMaterialName; }
                         doc.Delete(materialIdsToDelete);
                     });
                     // Save comes before Close so the file at TempRevitMaterialPath holds only the
-                    // renamed material when AddColourToProject loads it.
+                    // renamed material when AddMaterialToProject loads it.
                     masterFamilyDocument.Save();
                 }
                 catch (Exception e)
@@ -675,7 +675,7 @@ namespace Obvivel.Revit2023.Worker
             }
 
             // Assign material (revitMaterial)
-            Material material = AddOrGetMaterialbyName(RevitLayer.Material);
+            Material material = AddOrGetMaterialByName(RevitLayer.Material);
             // When the material can neither be found nor imported, MaterialId keeps the new
             // layer's default and the layer is still added.
             if (material != null)
@@ -1166,7 +1166,7 @@ namespace Obvivel.Revit2023.Worker
         /// unused assets are purged, and the file is loaded into the project as a family. Names
         /// absent from the master file are not reported here.
         /// </summary>
-        private static void AddMaterialsToProject(Document projctDoc, List<string> materialToAdd)
+        private static void AddMaterialsToProject(Document projectDoc, List<string> materialToAdd)
         {
             try
             {
@@ -1216,13 +1216,13 @@ namespace Obvivel.Revit2023.Worker
             {
                 masterFamilyDocument.Close();
             }
-            Family docProFamily = null;
-            // This is the same load-then-delete step as in AddColourToProject. The loaded family
+            Family materialFamily = null;
+            // This is the same load-then-delete step as in AddMaterialToProject. The loaded family
             // carries the kept materials into variables.doc, and deleting the family leaves them
             // in place.
             RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc =>
-                doc.LoadFamily(variables.TempRevitMaterialPath, out docProFamily));
-            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.Delete(docProFamily.Id));
+                doc.LoadFamily(variables.TempRevitMaterialPath, out materialFamily));
+            RevitWorkManager.InTransaction(variables.doc, "Batch Creating Materials", doc => doc.Delete(materialFamily.Id));
 
             new RevitBaseWorker().CleanupTempFiles();
         }
