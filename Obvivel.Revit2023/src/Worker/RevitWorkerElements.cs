@@ -1136,8 +1136,8 @@ namespace Obvivel.Revit2023.Worker
                 if (revitLayer.Material != null)
                 {
                     // Check if custom dictionary has a material replacement
-                    string materialColour;
-                    string customMaterial = materialReplacements.TryGetValue(revitLayer.Material, out materialColour) ? materialColour : null;
+                    string replacementMaterial;
+                    string customMaterial = materialReplacements.TryGetValue(revitLayer.Material, out replacementMaterial) ? replacementMaterial : null;
 
                     // Check if that material is already present in the database
                     // Otherwise add it
