@@ -80,7 +80,7 @@ namespace Obvivel.Revit2015
         /// The placement request is posted and runs after the current API call returns, not
         /// immediately.
         /// </summary>
-        public static void DrawCeilngInProject(UIApplication uiapp, UIDocument uidoc, Document doc,CeilingType newCeilingType)
+        public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc,CeilingType newCeilingType)
         {
             ElementType element = newCeilingType;
             if (element != null)

@@ -68,7 +68,7 @@ namespace Obvivel.Revit2015
                     CeilingType newCeilingType = Command.CreateRevitCeilingType(uiapp, uidoc, doc, revitElement, replacementMaterials);
                     if (newCeilingType != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, newCeilingType);
+                        Command.DrawCeilingInProject(uiapp, uidoc, doc, newCeilingType);
                     }
                 }
             }
