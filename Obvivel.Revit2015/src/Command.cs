@@ -82,20 +82,18 @@ namespace Obvivel.Revit2015
         /// </summary>
         public static void DrawCeilingInProject(UIApplication uiapp, UIDocument uidoc, Document doc,CeilingType newCeilingType)
         {
-            ElementType element = newCeilingType;
-            if (element != null)
+            if (newCeilingType != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(element);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
 
         public static void DrawWallInProject(UIApplication uiapp,UIDocument uidoc, Document doc, WallType wt)
         {
-            ElementType element = wt;
             // do next command with that wall type selected
-            if (element != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(element);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }
             
         }
