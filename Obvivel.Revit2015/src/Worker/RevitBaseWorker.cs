@@ -47,11 +47,10 @@ namespace Obvivel.Revit2015.Worker
             // attempt throws, and the remaining files are skipped.
             foreach (string fi in System.IO.Directory.GetFiles(variables.TempFolderPath))
             {
-                string theFile = fi;
                 Execute(NumRetries, WaitTime,
                     () =>
                     {
-                        System.IO.File.Delete(theFile);
+                        System.IO.File.Delete(fi);
                     });
             }
         }

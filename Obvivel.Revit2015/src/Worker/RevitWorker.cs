@@ -53,11 +53,10 @@ namespace Obvivel.Revit2015.Worker
             // not checked here.
             foreach (string fi in System.IO.Directory.GetFiles(TempFolderPath))
             {
-                string theFile = fi;
                 RevitWorkManager.Execute(NumRetries, WaitTime,
                     () =>
                     {
-                        System.IO.File.Delete(theFile);
+                        System.IO.File.Delete(fi);
                     });
             }
         }
