@@ -45,12 +45,12 @@ namespace Obvivel.Revit2015.Worker
 
             // Each file is deleted with retries. A file that is still locked after the last
             // attempt throws, and the remaining files are skipped.
-            foreach (string fi in System.IO.Directory.GetFiles(variables.TempFolderPath))
+            foreach (string file in System.IO.Directory.GetFiles(variables.TempFolderPath))
             {
                 Execute(NumRetries, WaitTime,
                     () =>
                     {
-                        System.IO.File.Delete(fi);
+                        System.IO.File.Delete(file);
                     });
             }
         }

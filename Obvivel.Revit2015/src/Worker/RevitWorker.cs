@@ -51,12 +51,12 @@ namespace Obvivel.Revit2015.Worker
 
             // Relies on SetupTemporaryFolders having created the folder, because its existence is
             // not checked here.
-            foreach (string fi in System.IO.Directory.GetFiles(TempFolderPath))
+            foreach (string file in System.IO.Directory.GetFiles(TempFolderPath))
             {
                 RevitWorkManager.Execute(NumRetries, WaitTime,
                     () =>
                     {
-                        System.IO.File.Delete(fi);
+                        System.IO.File.Delete(file);
                     });
             }
         }
