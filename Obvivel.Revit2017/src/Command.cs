@@ -40,7 +40,7 @@ namespace Obvivel.Revit2017
         /// <param name="uidoc"></param>
         /// <param name="doc"></param>
         /// <param name="newCeilingType"></param>
-        public static void DrawCeilngInProject
+        public static void DrawCeilingInProject
             (UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
             ElementType type = newCeilingType;

@@ -78,7 +78,7 @@ namespace Obvivel.Revit2017
                     CeilingType ceilingTypeMade = Command.CreateRevitCeilingType(uiapp, uidoc, doc, newRevitElement, materialReplacements);        // key objects.
                     if (ceilingTypeMade != null)
                     {
-                        Command.DrawCeilngInProject(uiapp, uidoc, doc, ceilingTypeMade);
+                        Command.DrawCeilingInProject(uiapp, uidoc, doc, ceilingTypeMade);
                     }
                 }
             }
