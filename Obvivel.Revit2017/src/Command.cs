@@ -43,13 +43,11 @@ namespace Obvivel.Revit2017
         public static void DrawCeilingInProject
             (UIApplication uiapp, UIDocument uidoc, Document doc, CeilingType newCeilingType)
         {
-            ElementType type = newCeilingType;
-
-            if (type != null)
+            if (newCeilingType != null)
             {
                 // The request is queued and runs after the current API call returns, so the user
                 // places the element interactively.
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(type);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(newCeilingType);
             }
         }
 
@@ -57,11 +55,9 @@ namespace Obvivel.Revit2017
         public static void DrawWallInProject
             (UIApplication uiapp, UIDocument uidoc, Document doc, WallType wt)
         {
-            ElementType type = wt;
-
-            if (type != null)
+            if (wt != null)
             {
-                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(type);
+                uiapp.ActiveUIDocument.PostRequestForElementTypePlacement(wt);
             }     
         }
 
