@@ -171,11 +171,11 @@ namespace Obvivel.Revit2017
                     // first phase before it is passed on.
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                    using (Transaction r = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        r.Start();
+                        cleanupTrans.Start();
                         doc.Delete(newWallType.Id);
-                        r.Commit();
+                        cleanupTrans.Commit();
                     }
                     throw;
                 }
@@ -199,11 +199,11 @@ namespace Obvivel.Revit2017
                     t.Dispose(); // abort transaction, but still do a cleanup
                     doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                    using (Transaction r = new Transaction(doc, "Clean up Wall Type"))
+                    using (Transaction cleanupTrans = new Transaction(doc, "Clean up Wall Type"))
                     {
-                        r.Start();
+                        cleanupTrans.Start();
                         doc.Delete(newWallType.Id);
-                        r.Commit();
+                        cleanupTrans.Commit();
                     }
                     
                     newWallType = null;
@@ -276,11 +276,11 @@ namespace Obvivel.Revit2017
                     {
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                        using (Transaction r = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            r.Start();
+                            cleanupTrans.Start();
                             doc.Delete(ceilingType.Id);
-                            r.Commit();
+                            cleanupTrans.Commit();
                         }
                         throw;
                     }
@@ -297,11 +297,11 @@ namespace Obvivel.Revit2017
                         t.Dispose();
                         doc.Application.SharedParametersFilename = variables.existingSharedParameterFilePath;
 
-                        using (Transaction r = new Transaction(doc, "Clean up Ceiling Type"))
+                        using (Transaction cleanupTrans = new Transaction(doc, "Clean up Ceiling Type"))
                         {
-                            r.Start();
+                            cleanupTrans.Start();
                             doc.Delete(ceilingType.Id);
-                            r.Commit();
+                            cleanupTrans.Commit();
                         }
                         return null;
                     }
