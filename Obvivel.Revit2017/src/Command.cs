@@ -85,10 +85,10 @@ namespace Obvivel.Revit2017
 
             // An existing type with the same name is returned unchanged, so a repeated request
             // does not rebuild its layers or parameters.
-            WallType nWt = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
-            if (nWt != null)
+            WallType existingWallType = RevitWorkerElements.GetWallByName(doc, revitElement.RevitFamilyTypeName);
+            if (existingWallType != null)
             {
-                return nWt;
+                return existingWallType;
             }
 
             WallType wallTypeToDuplicate = null;
