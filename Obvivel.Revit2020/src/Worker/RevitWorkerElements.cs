@@ -763,8 +763,8 @@ namespace Obvivel.Revit2020.Worker
 
             // Only the counts are kept, and they drive the shell setup in CreateWallLayers and
             // CreateCeilingLayers.
-            if (RevitLayer.WallBourndaryLayer == RevitData.WallBourndaryLayer.Exterior) layersExterior++;
-            if (RevitLayer.WallBourndaryLayer == RevitData.WallBourndaryLayer.Interior) layersInterior++;
+            if (RevitLayer.WallBoundaryLayer == RevitData.WallBoundaryLayer.Exterior) layersExterior++;
+            if (RevitLayer.WallBoundaryLayer == RevitData.WallBoundaryLayer.Interior) layersInterior++;
      
             return newLayer;
         }

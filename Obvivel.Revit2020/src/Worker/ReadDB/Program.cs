@@ -64,28 +64,28 @@ namespace Obvivel.Revit2020.Worker.ReadDB
             foreach (var item in boundaries) // boundaries: Exterior, Core, Interior
             {
                 // get the Wall boundary layer
-                RevitData.WallBourndaryLayer wallBourndaryLayer;
+                RevitData.WallBoundaryLayer wallBoundaryLayer;
                 // Boundary names match case-insensitively here, and any other name becomes None.
-                if (RevitData.WallBourndaryLayer.Exterior.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
+                if (RevitData.WallBoundaryLayer.Exterior.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
                 {
-                    wallBourndaryLayer = RevitData.WallBourndaryLayer.Exterior;
-                }else if (RevitData.WallBourndaryLayer.Core.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
+                    wallBoundaryLayer = RevitData.WallBoundaryLayer.Exterior;
+                }else if (RevitData.WallBoundaryLayer.Core.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
                 {
-                    wallBourndaryLayer = RevitData.WallBourndaryLayer.Core;
-                }else if (RevitData.WallBourndaryLayer.Interior.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
+                    wallBoundaryLayer = RevitData.WallBoundaryLayer.Core;
+                }else if (RevitData.WallBoundaryLayer.Interior.ToString().Equals(item.Key,StringComparison.InvariantCultureIgnoreCase))
                 {
-                    wallBourndaryLayer = RevitData.WallBourndaryLayer.Interior;
+                    wallBoundaryLayer = RevitData.WallBoundaryLayer.Interior;
                 }
                 else
                 {
-                    wallBourndaryLayer = RevitData.WallBourndaryLayer.None;
+                    wallBoundaryLayer = RevitData.WallBoundaryLayer.None;
                 }
                     
                 // item - is layers with key, value properties
                 foreach (var entry in item.Value) // each boundary < Layer Name, key value>
                 {
                     var newRevitEle = new RevitElementLayer();
-                    newRevitEle.WallBourndaryLayer = wallBourndaryLayer;
+                    newRevitEle.WallBoundaryLayer = wallBoundaryLayer;
                     newRevitEle.Thickness = 0;
                     newRevitEle.LayerName = entry.Key;
                     // These two layer names are membranes whatever their properties say. Their
@@ -132,7 +132,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                         IsLayerMembraneLayer = newRevitEle.IsLayerMembraneLayer,
                         LayerNumber = newRevitEle.LayerNumber,
                         LayerName = newRevitEle.LayerName,
-                        WallBourndaryLayer = newRevitEle.WallBourndaryLayer
+                        WallBoundaryLayer = newRevitEle.WallBoundaryLayer
                     });
                     counter ++;
                 }
@@ -219,7 +219,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                 propertyValue = null;
                 layerProperties.TryGetValue("BoundaryName", out propertyValue);
                 // BoundaryName must match exactly, as described on ConvertStringToBoundaryName.
-                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
+                revitElmLayer.WallBoundaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
                 
                 propertyValue= null;
                 layerProperties.TryGetValue("Function", out propertyValue);
@@ -278,7 +278,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                 
                 propertyValue = null;
                 layerProperties.TryGetValue("BoundaryName", out propertyValue);
-                revitElmLayer.WallBourndaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
+                revitElmLayer.WallBoundaryLayer = ConvertStringToBoundaryName(propertyValue.ToString());
                 
                 propertyValue= null;
                 layerProperties.TryGetValue("Function", out propertyValue);
@@ -318,18 +318,18 @@ namespace Obvivel.Revit2020.Worker.ReadDB
         /// This is an exact, case-sensitive match, unlike the boundary lookup in
         /// ConvertRawJsonToRevitEleLayer. Any other text, null included, gives None.
         /// </summary>
-        public static RevitData.WallBourndaryLayer ConvertStringToBoundaryName(string name)
+        public static RevitData.WallBoundaryLayer ConvertStringToBoundaryName(string name)
         {
              switch (name)
                 {
                     case "Exterior":
-                        return RevitData.WallBourndaryLayer.Exterior;
+                        return RevitData.WallBoundaryLayer.Exterior;
                     case "Core":
-                        return RevitData.WallBourndaryLayer.Core;
+                        return RevitData.WallBoundaryLayer.Core;
                     case "Interior":
-                        return RevitData.WallBourndaryLayer.Interior;
+                        return RevitData.WallBoundaryLayer.Interior;
                     default:
-                        return RevitData.WallBourndaryLayer.None;
+                        return RevitData.WallBoundaryLayer.None;
                 }
 
         }
@@ -356,7 +356,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                 IsLayerMembraneLayer = revitLayer.IsLayerMembraneLayer;
                 LayerNumber = revitLayer.LayerNumber;
                 LayerName = revitLayer.LayerName;
-                WallBourndaryLayer = revitLayer.WallBourndaryLayer;
+                WallBoundaryLayer = revitLayer.WallBoundaryLayer;
             }
             
             public string Function { get; set; }
@@ -365,7 +365,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
             public bool IsLayerMembraneLayer { get; set; }
             public int LayerNumber { get; set; }
             public string LayerName { get; set; }
-            public RevitData.WallBourndaryLayer WallBourndaryLayer { get; set; }
+            public RevitData.WallBoundaryLayer WallBoundaryLayer { get; set; }
         }
 
         public class RevitData
@@ -376,7 +376,7 @@ namespace Obvivel.Revit2020.Worker.ReadDB
                 Ceiling
             }
 
-            public enum WallBourndaryLayer
+            public enum WallBoundaryLayer
             {
                 /// <summary>
                 /// None is the default value, so a new layer has no boundary until one is set.
