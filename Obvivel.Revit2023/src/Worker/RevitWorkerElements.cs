@@ -689,11 +689,11 @@ namespace Obvivel.Revit2023.Worker
                 newLayer.Width = ConvertToFeet(RevitLayer.Thickness);
             }
             // Assign wall bourndary
-            if (RevitLayer.WallBourndaryLayer == ReadDB.Program.RevitData.WallBourndaryLayer.Exterior)
+            if (RevitLayer.WallBoundaryLayer == ReadDB.Program.RevitData.WallBoundaryLayer.Exterior)
             {
                 layersExterior++;
             }
-            if (RevitLayer.WallBourndaryLayer == ReadDB.Program.RevitData.WallBourndaryLayer.Interior)
+            if (RevitLayer.WallBoundaryLayer == ReadDB.Program.RevitData.WallBoundaryLayer.Interior)
             {
                 layersInterior++;
             }
